@@ -1,0 +1,1235 @@
+using System;
+using System.Collections.Generic;
+using System.IO.Compression;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Diagnostics;
+using System.IO;
+using System.Management;
+
+namespace PelmeLix
+{
+    public class Youtube
+    {
+        #region Alaphelyzetbe hozó komponensek
+        string macska = "\"";
+        public string UserName = "";
+        public string PassWord = "";
+        public static string temp = Path.GetTempPath();
+        public static bool HideCMD = true;
+        public static string YoutubePath = Environment.CurrentDirectory;
+        public static string FFMpegPath = Environment.CurrentDirectory;
+        public static bool OnlyAudio = false;
+        public static bool OnlyVideo = false;
+        public static string AudioFormat = "mp3";
+        public static string AudioBitrate = "128k";
+        public static string VideoFormat = "mp4";
+        public static string VideoExt = "webm";
+        public static bool IsThumbnail = false;
+        public static string ThumbnailUrl = "";
+        public static string VideoName = "";
+        public static string VideoDuration = "";
+        public static bool AudioCover = false;
+        public static string SWCommands = "";
+        public static bool Error = false;
+        public static bool IsOriginal = false;
+        public static bool CertError = false;
+        public static string Certificate = "";
+        /// <summary>
+        /// A youtube-dl.exe kimenete
+        /// </summary>
+        public static Dictionary<int, string> YoutubeDict = new Dictionary<int, string>();
+        /// <summary>
+        /// A letöltés remaining ideje
+        /// </summary>
+        public static Dictionary<int, string> YoutubeRemain = new Dictionary<int, string>();
+        /// <summary>
+        /// A letöltés letöltési sebessége
+        /// </summary>
+        public static Dictionary<int, string> YoutubeDownSpeed = new Dictionary<int, string>();
+        /// <summary>
+        /// Konvertálás als szöveg
+        /// </summary>
+        public static Dictionary<int, string> YoutubeConvertInfo = new Dictionary<int, string>();
+        /// <summary>
+        /// Kezdje
+        /// </summary>
+        public static Dictionary<int, string> YoutubeConvertMSG = new Dictionary<int, string>();
+        /// <summary>
+        /// Letöltött fájl méret
+        /// </summary>
+        public static Dictionary<int, string> YoutubeFilesize = new Dictionary<int, string>();
+        /// <summary>
+        /// A folyamat állapota
+        /// </summary>
+        public static Dictionary<int, double> YTProgress = new Dictionary<int, double>();
+        /// <summary>
+        /// Ha nincs adatfolyam mutasson adatfolyamot
+        /// </summary>
+        public static Dictionary<int, bool> YTIsNoData = new Dictionary<int, bool>();
+        /// <summary>
+        /// Vége a letöltésnek
+        /// </summary>
+        public static Dictionary<int, bool> DownloadEnd = new Dictionary<int, bool>();
+        #endregion
+
+        #region Nyelvi szótár
+        static string WaitString = "Várakozik...";
+        static string EndString = "Kész!";
+        static string AlreadyString = "A fájl már letöltve!";
+        static string ErrorString = "Hiba!";
+        static string DownloadString = "Letöltés...";
+        static string DataString = "Adatfolyam...";
+        static string ConvertString = "Konvertálás...";
+        #endregion
+
+        public delegate void VideoInfoListEvent();
+        public event VideoInfoListEvent VideoInfoListEventStart;
+
+        /// <summary>
+        /// Creates the work folder in the user's temp directory. YTInfo checks that this folder
+        /// exists before it parses any status.
+        /// </summary>
+        static void TempFolderCreate()
+        {
+            if (!Directory.Exists(temp + @"\rensalix"))
+            {
+                Directory.CreateDirectory(temp + @"\rensalix");
+            }
+        }
+
+        /// <summary>
+        /// Only "hu" and "en" are recognised. Any other code leaves the current texts unchanged.
+        /// </summary>
+        public static void lang(string Language)
+        {
+            switch (Language)
+            {
+                case "hu":
+                    WaitString = "Várakozik...";
+                    EndString = "Kész!";
+                    AlreadyString = "A fájl már letöltve!";
+                    ErrorString = "Hiba!";
+                    DownloadString = "Letöltés...";
+                    DataString = "Adatfolyam...";
+                    ConvertString = "Konvertálás...";
+                    break;
+                case "en":
+                    WaitString = "Wait...";
+                    EndString = "Finished!";
+                    AlreadyString = "Already downloaded!";
+                    ErrorString = "Error!";
+                    DownloadString = "Downloading...";
+                    DataString = "Data stream...";
+                    ConvertString = "Encoding...";
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// Letöltött fragmentumok eltávolítása
+        /// </summary>
+        public static void CacheCleanup()
+        {
+            // Starts the downloader with the option that clears its cache directory, then returns
+            // without waiting for it to finish.
+            Process proc = new Process();
+            proc.StartInfo.FileName = "\"" + YoutubePath + "\"";
+            proc.StartInfo.WorkingDirectory = Path.GetDirectoryName(YoutubePath);
+            proc.StartInfo.Arguments = "--rm-cache-dir";
+
+            if (HideCMD == true)
+            {
+                proc.StartInfo.CreateNoWindow = true;
+                proc.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+            }
+            proc.Start();
+        }
+
+        /// <summary>
+        /// Removes every per-download entry for this ID. A missing key is ignored by
+        /// Dictionary.Remove.
+        /// </summary>
+        public static void DeleteIDInfo(int ID)
+        {
+            Infodata.Remove(ID);
+            YoutubeConvertMSG.Remove(ID);
+            YTIsNoData.Remove(ID);
+            YTProgress.Remove(ID);
+            YoutubeFilesize.Remove(ID);
+            YoutubeConvertInfo.Remove(ID);
+            YoutubeDownSpeed.Remove(ID);
+            YoutubeRemain.Remove(ID);
+            YoutubeDict.Remove(ID);
+            DownloadEnd.Remove(ID);
+        }
+
+        #region Playlist Video Infó kérése
+        Dictionary<int, List<string>> InfoOut = new Dictionary<int, List<string>>();
+        public static List<string> AviableFormats = new List<string>();
+        public static List<string> AviableListInfo = new List<string>();
+        public static Dictionary<int, List<string>> Infodata = new Dictionary<int, List<string>>();
+        public static Dictionary<int, List<string>> InfoListdata = new Dictionary<int, List<string>>();
+
+        public void VideoInfoByList(string URL)
+        {
+            TempFolderCreate();
+            // Only playlist URLs are handled. Each output line, from stdout and from stderr,
+            // raises YouTubeInfoListAdd with the process ID.
+            if (URL.Contains("&list="))
+            {
+                // The file name template packs the title, ID, length and resolution into one line,
+                // so every playlist entry arrives as a single string.
+                string par = "--get-thumbnail --get-filename -o \"%(title)s VideoID=%(id)s VideoLenght=%(duration)s Resolution=%(resolution)s\" ";
+                try
+                {
+                    Process myProcess = new Process();
+                    myProcess.StartInfo.FileName = macska + YoutubePath + macska;
+                    myProcess.StartInfo.WorkingDirectory = Path.GetDirectoryName(YoutubePath);
+                    myProcess.StartInfo.Arguments = par + Certificate + macska + URL.Replace("\"", "%22") + macska;
+
+                    if (HideCMD == true)
+                    {
+                        myProcess.StartInfo.CreateNoWindow = true;
+                        myProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                    }
+
+                    myProcess.StartInfo.UseShellExecute = false;
+                    myProcess.EnableRaisingEvents = true;
+                    myProcess.StartInfo.RedirectStandardOutput = true;
+                    myProcess.StartInfo.RedirectStandardError = true;
+
+                    myProcess.OutputDataReceived += new DataReceivedEventHandler(
+                        this.videoInfoList_DataReceived);
+
+                    myProcess.ErrorDataReceived += new DataReceivedEventHandler(
+                        this.videoInfoList_DataReceived);
+
+                    myProcess.Exited += new EventHandler(
+                        this.youTubeInfoList_Exited);
+
+                    myProcess.Start();
+                    myProcess.BeginOutputReadLine();
+                    myProcess.BeginErrorReadLine();
+
+                    List<string> valami = new List<string>();
+                    valami.Add(URL);
+
+                    // The key is the process ID. Adding a second entry with a reused ID throws,
+                    // and the catch ignores it.
+                    InfoOut.Add(myProcess.Id, valami);
+                }
+                catch
+                {
+                }
+            }
+        }
+        #endregion
+
+        #region Video Infó kérése
+
+        public void VideoInfo(string URL)
+        {
+            TempFolderCreate();
+            // The playlist part is removed so that only the single video's details are requested.
+            if (URL.Contains("&list="))
+            {
+                int index = URL.IndexOf("&list=");
+                string NURL = URL.Substring(0, index);
+                URL = NURL;
+            }
+
+            string par = "";
+            if (IsThumbnail == true)
+            {
+                par = "--get-thumbnail ";
+            }
+
+            // "-e" prints the title and "--get-duration" the length. The optional thumbnail switch
+            // asks for its URL as well.
+            string par2 = "-e ";
+            string durpar = "--get-duration ";
+
+            try
+            {
+                Process myProcess = new Process();
+                myProcess.StartInfo.FileName = macska + YoutubePath + macska;
+                myProcess.StartInfo.WorkingDirectory = Path.GetDirectoryName(YoutubePath);
+                myProcess.StartInfo.Arguments = (par2 + durpar + par + Certificate + macska + URL.Replace("\"", "%22") + macska);
+
+                if (HideCMD == true)
+                {
+                    myProcess.StartInfo.CreateNoWindow = true;
+                    myProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                }
+
+                myProcess.StartInfo.UseShellExecute = false;
+                myProcess.EnableRaisingEvents = true;
+                myProcess.StartInfo.RedirectStandardOutput = true;
+                myProcess.StartInfo.RedirectStandardError = true;
+
+                myProcess.OutputDataReceived += new DataReceivedEventHandler(
+                    this.videoInfo_DataReceived);
+
+                myProcess.ErrorDataReceived += new DataReceivedEventHandler(
+                    this.videoInfo_DataReceived);
+
+                myProcess.Exited += new EventHandler(
+                    this.youTubeInfo_Exited);
+
+                myProcess.Start();
+                myProcess.BeginOutputReadLine();
+                myProcess.BeginErrorReadLine();
+
+                List<string> valami = new List<string>();
+                valami.Add(URL);
+
+                InfoOut.Add(myProcess.Id, valami);
+            }
+            catch
+            {
+            }
+        }
+        #endregion
+
+        #region Platformfüggő videok Format lehetőségeinek a kilistázása
+        List<string> AviableFormatList = new List<string>();
+
+        public void YoutubeVideoResInfo(string URL)
+        {
+            if (URL.Contains("&list="))
+            {
+                int index = URL.IndexOf("&list=");
+                string NURL = URL.Substring(0, index);
+                URL = NURL;
+            }
+
+            try
+            {
+                Process myProcess = new Process();
+                myProcess.StartInfo.FileName = macska + YoutubePath + macska;
+                myProcess.StartInfo.WorkingDirectory = Path.GetDirectoryName(YoutubePath);
+                myProcess.StartInfo.Arguments = ("-F " + Certificate + macska + URL.Replace("\"", "%22") + macska);
+
+                if (HideCMD == true)
+                {
+                    myProcess.StartInfo.CreateNoWindow = true;
+                    myProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                }
+
+                myProcess.StartInfo.UseShellExecute = false;
+                myProcess.EnableRaisingEvents = true;
+                myProcess.StartInfo.RedirectStandardOutput = true;
+                myProcess.StartInfo.RedirectStandardError = true;
+
+                myProcess.OutputDataReceived += new DataReceivedEventHandler(
+                    this.videoInfo2_DataReceived);
+
+                myProcess.ErrorDataReceived += new DataReceivedEventHandler(
+                    this.videoInfo2_DataReceived);
+
+                myProcess.Exited += new EventHandler(
+                    this.youTubeResInfo_Exited);
+
+                myProcess.Start();
+                myProcess.BeginOutputReadLine();
+                myProcess.BeginErrorReadLine();
+            }
+            catch
+            {
+            }
+        }
+        #endregion
+
+        #region Platformfüggő videok Thumbnail lehetőségeinek a kilistázása
+        List<string> aviablethumb = new List<string>();
+        List<string> InfoThumb = new List<string>();
+        int thumbID = 0;
+        string defaultIMG = "";
+
+        public void YoutubeVideoThumbInfo(string URL)
+        {
+            if (URL.Contains("&list="))
+            {
+                int index = URL.IndexOf("&list=");
+                string NURL = URL.Substring(0, index);
+                URL = NURL;
+            }
+
+            try
+            {
+                Process myProcess = new Process();
+                myProcess.StartInfo.FileName = macska + YoutubePath + macska;
+                myProcess.StartInfo.WorkingDirectory = Path.GetDirectoryName(YoutubePath);
+                myProcess.StartInfo.Arguments = ("--list-thumbnail " + Certificate + macska + URL.Replace("\"", "%22") + macska);
+
+                if (HideCMD == true)
+                {
+                    myProcess.StartInfo.CreateNoWindow = true;
+                    myProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                }
+
+                myProcess.StartInfo.UseShellExecute = false;
+                myProcess.EnableRaisingEvents = true;
+                myProcess.StartInfo.RedirectStandardOutput = true;
+                myProcess.StartInfo.RedirectStandardError = true;
+
+                myProcess.OutputDataReceived += new DataReceivedEventHandler(
+                    this.videoInfo3_DataReceived);
+
+                myProcess.ErrorDataReceived += new DataReceivedEventHandler(
+                    this.videoInfo3_DataReceived);
+
+                myProcess.Exited += new EventHandler(
+                    this.youTubeThumbInfo_Exited);
+
+                myProcess.Start();
+                myProcess.BeginOutputReadLine();
+                myProcess.BeginErrorReadLine();
+                // Blocks until listing ends, so the chosen thumbnail is already appended when
+                // Information continues.
+                myProcess.WaitForExit();
+            }
+            catch
+            {
+            }
+        }
+
+        private void videoInfo3_DataReceived(object sender, DataReceivedEventArgs e)
+        {
+            try
+            {
+                string test = e.Data;
+                InfoThumb.Add(test);
+            }
+            catch (Exception err)
+            {
+            }
+        }
+
+        private void youTubeThumbInfo_Exited(object sender, EventArgs e)
+        {
+            // The table header column is named "height" in youtube-dl and "Height" in yt-dlp,
+            // which is detected from the executable path.
+            string kulcs = "height";
+            if (YoutubePath.Contains("yt-dlp.exe")) kulcs = "Height";
+
+            for (int i = 0; i < InfoThumb.Count; i++)
+            {
+                try
+                {
+                    if (InfoThumb[i] != null)
+                    {
+                        if (InfoThumb[i].Contains(kulcs))
+                        {
+                            // Each line after a header line that is not WEBP is read from "http"
+                            // up to ".jpg". A line without "http" or ".jpg" throws and is skipped
+                            // by the catch.
+                            for (int j = 0; j < InfoThumb.Count; j++)
+                            {
+                                if (i < j)
+                                {
+                                    if (InfoThumb[j] != null)
+                                    {
+                                        if (!InfoThumb[j].Contains(kulcs))
+                                        {
+                                            if (!InfoThumb[j].Contains(".webp"))
+                                            {
+                                                int ind = InfoThumb[j].IndexOf("http");
+                                                string NztchURL = InfoThumb[j].Substring(ind);
+                                                aviablethumb.Add(NztchURL.Substring(0, NztchURL.IndexOf(".jpg")) + ".jpg");
+                                            }
+                                        }
+                                    }
+                                }
+                            }
+                        }
+                    }
+                }
+                catch (Exception err)
+                {
+                }
+            }
+
+            // Preference order: the first "mqdefault.jpg", then any "default.jpg", otherwise the
+            // first JPG found. The result is appended to InfoOut for thumbID.
+            if (aviablethumb.Count > 0)
+            {
+                for (int i = 0; i < aviablethumb.Count; i++)
+                {
+                    if (aviablethumb[i].Contains("mqdefault.jpg"))
+                    {
+                        InfoOut[thumbID].Add(aviablethumb[i]);
+                        return;
+                    }
+                }
+
+                for (int i = 0; i < aviablethumb.Count; i++)
+                {
+                    if (aviablethumb[i].Contains("default.jpg"))
+                    {
+                        InfoOut[thumbID].Add(aviablethumb[i]);
+                        return;
+                    }
+                }
+
+                InfoOut[thumbID].Add(aviablethumb[0]);
+            }
+        }
+        #endregion
+
+        private void videoInfo_DataReceived(object sender, DataReceivedEventArgs e)
+        {
+            try
+            {
+                if (e.Data != null)
+                {
+                    string test = e.Data;
+                    Process call = (Process)sender;
+
+                    if (!String.IsNullOrEmpty(e.Data))
+                    {
+                        // Empty and null lines are not stored, so the fixed indexes used in
+                        // Information count only real lines.
+                        InfoOut[call.Id].Add(test);
+                    }
+                }
+            }
+            catch (Exception err)
+            {
+            }
+        }
+
+        private void videoInfo2_DataReceived(object sender, DataReceivedEventArgs e)
+        {
+            try
+            {
+                string test = e.Data;
+                AviableFormatList.Add(test);
+            }
+            catch (Exception err)
+            {
+            }
+        }
+
+        private void videoInfoList_DataReceived(object sender, DataReceivedEventArgs e)
+        {
+            try
+            {
+                string test = e.Data;
+                AviableListInfo.Add(test);
+                // The event sender is the instance, and the argument carries the ID of the
+                // downloader process.
+                OnYouTubeInfoListAdd(new ListEventArgs(((Process)sender).Id));
+            }
+            catch (Exception err)
+            {
+            }
+        }
+
+        #region Youtube Videó és Audió letöltés
+        
+        public void YoutubeDownload(string URL, string OutPath, bool registered)
+        {
+            // Anything from "&list=" onward is cut off, so a single video is handled, not the
+            // playlist. Example: "...watch?v=abc&list=PL1" becomes "...watch?v=abc".
+            if (URL.Contains("&list="))
+            {
+                int index = URL.IndexOf("&list=");
+                string NURL = URL.Substring(0, index);
+                URL = NURL;
+            }
+
+            TempFolderCreate();
+            string userpass = "";
+            string videoformat = "";
+            string audioextension = "";
+            string audiobitrate = "";
+            // OutPath is joined directly to the title template, so it has to end with a path
+            // separator.
+            string outfolder = "--output " + macska + OutPath 
+                + @"%(title)s.%(ext)s" + macska + " ";
+            string newline = "--newline ";
+            string ffmpeg = "--ffmpeg-location " + macska + FFMpegPath 
+                + macska + " ";
+
+            if (registered == true)
+            {
+                userpass = "-u " + macska + UserName + macska 
+                    + " -p " + macska + PassWord + macska + " ";
+            }
+
+            // Audio mode extracts the audio with -x. When AudioCover is set, the thumbnail is
+            // embedded and FFmpeg is told to write ID3v2.3 tags.
+            if (OnlyAudio == true)
+            {
+                // In audio-only mode the static VideoFormat is cleared, so the video format has to
+                // be set again before a later video download.
+                VideoFormat = "";
+                videoformat = "";
+                string art = "--embed-thumbnail " 
+                    + "--postprocessor-args "+ macska +"-id3v2_version 3"+ macska +" ";
+
+                if (AudioCover == true)
+                {
+                    audioextension = "-x --audio-format " + AudioFormat + " " + art;
+                    audiobitrate = "--audio-quality " + AudioBitrate + " ";
+                }
+                else
+                {
+                    audioextension = "-x --audio-format " + AudioFormat + " ";
+                    audiobitrate = "--audio-quality " + AudioBitrate + " ";
+                }
+            }
+            else
+            {
+                if (OnlyVideo == false)
+                {
+                    string mkvmerge = "";
+                    // A WEBM container is merged into MKV, as set by the merge-output-format
+                    // option.
+                    if (VideoExt == "webm" || VideoExt == "WEBM")
+                    {
+                        mkvmerge = "--merge-output-format mkv ";
+                    }
+
+                    // A format code that contains 'p' is passed as is, without adding
+                    // "+bestaudio".
+                    if (VideoFormat.Contains('p'))
+                    {
+                        videoformat = "-f " + VideoFormat + " " + mkvmerge;
+                    }
+                    else
+                    {
+                        videoformat = "-f " + VideoFormat + "+bestaudio " + mkvmerge;
+                    }
+                }
+                else
+                {
+                    videoformat = "-f " + VideoFormat + " ";
+                }
+
+                // "best" asks for a single combined file, so no audio extraction or bitrate is
+                // passed.
+                if (VideoFormat == VideoFormats.BEST)
+                {
+                    videoformat = "-f best ";
+                    audioextension = "";
+                    audiobitrate = "";
+                }
+
+                // For MP4, AVI or MKV, this setting replaces the format and audio options chosen
+                // above and recodes the result instead. It runs after the BEST check, so it takes
+                // precedence.
+                if(VideoFormat == VideoFormats.MP4 || VideoFormat == VideoFormats.AVI || VideoFormat == VideoFormats.MKV){
+                    videoformat = "--recode-video " + VideoFormat + " ";
+                    audioextension = "--audio-format " + AudioFormat + " ";
+                    audiobitrate = "--audio-quality " + AudioBitrate + " ";
+                }
+            }
+
+            // Original mode drops every format and conversion option, so the downloader's own
+            // default format is used.
+            if (IsOriginal == true)
+            {
+                videoformat = "";
+                audioextension = "";
+                audiobitrate = "";
+            }
+
+            try
+            {
+                Process myProcess = new Process();                
+                myProcess.StartInfo.FileName = macska + YoutubePath + macska;
+                myProcess.StartInfo.WorkingDirectory = Path.GetDirectoryName(YoutubePath);
+                // Order of arguments: newline mode, format, audio conversion, bitrate, FFmpeg
+                // path, login, certificate, output template, and finally the URL. Double quotes in
+                // the URL are percent-encoded so they cannot end the quoted argument early.
+                myProcess.StartInfo.Arguments = (newline + videoformat + audioextension + audiobitrate + ffmpeg + userpass + Certificate + outfolder + macska + URL.Replace("\"", "%22") + macska);
+
+                if (HideCMD == true)
+                {
+                    myProcess.StartInfo.CreateNoWindow = true;
+                    myProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                }
+
+                myProcess.StartInfo.UseShellExecute = false;
+                myProcess.EnableRaisingEvents = true;
+                myProcess.StartInfo.RedirectStandardOutput = true;
+                myProcess.StartInfo.RedirectStandardError = true;
+
+                myProcess.OutputDataReceived += new DataReceivedEventHandler(
+                    this.myProcess_DataReceived);
+
+                myProcess.ErrorDataReceived += new DataReceivedEventHandler(
+                    this.myProcess_DataReceived);
+
+                myProcess.Exited += new EventHandler(
+                    this.myProcess_Exited);
+
+                myProcess.Start();
+                myProcess.BeginOutputReadLine();
+                myProcess.BeginErrorReadLine();
+
+                // All per-download dictionaries are keyed by the process ID and filled only after
+                // Start has succeeded. Output callbacks can arrive before these Add calls. In that
+                // case the indexer in YTInfo throws, because no key exists yet.
+                YoutubeDict.Add(myProcess.Id, "");
+                YoutubeConvertMSG.Add(myProcess.Id, WaitString);
+                YTDownID = myProcess.Id;
+                YTProgress.Add(myProcess.Id, 0);
+                YoutubeConvertInfo.Add(myProcess.Id, "");
+                YoutubeDownSpeed.Add(myProcess.Id, "");
+                YoutubeFilesize.Add(myProcess.Id, "");
+                YoutubeRemain.Add(myProcess.Id, "");
+                YTIsNoData.Add(myProcess.Id, false);
+                DownloadEnd.Add(myProcess.Id, false);
+
+                // Keeps a copy of the command line without the credentials and certificate
+                // options, wrapped in its own quotes.
+                SWCommands = newline + videoformat + audioextension + audiobitrate + ffmpeg + outfolder + URL;
+            }
+            catch
+            {
+            }
+        }
+
+        public static int YTDownID;
+        #endregion
+
+        #region Letöltés állapotának és kimenetének figyelése
+        public event EventHandler YouTubeData;
+        /// <summary>
+        /// The event sender is the process ID as a boxed int, not this instance.
+        /// </summary>
+        void OnYouTubeDataTransfer(int ID)
+        {
+            EventHandler handler = YouTubeData;
+            if (null != handler) handler(ID, EventArgs.Empty);
+        }
+
+        public event EventHandler YouTubeEnd;
+        void OnYouTubeEnding(int ID)
+        {
+            EventHandler handler = YouTubeEnd;
+            if (null != handler) handler(ID, EventArgs.Empty);
+        }
+
+        private void myProcess_Exited(object sender, EventArgs e)
+        {
+            Process PP = (Process)sender;
+            // Subscribers are notified before DownloadEnd and the final message are updated, so a
+            // handler that reads them at this point still sees the old values.
+            OnYouTubeEnding(PP.Id);
+            
+            DownloadEnd[PP.Id] = true;
+            // The "already downloaded" message is kept on exit. Every other status, including
+            // errors, is replaced with the finished text.
+            if(YoutubeConvertMSG[PP.Id] != AlreadyString)
+            {
+                YoutubeConvertMSG[PP.Id] = EndString;
+            }
+        }
+
+        public void myProcess_DataReceived(object sender, DataReceivedEventArgs e)
+        {
+            string test = e.Data;
+            Process call = (Process)sender;
+
+            if (!String.IsNullOrEmpty(e.Data))
+            {
+                // Each line replaces the previous one for this process ID, so YoutubeDict holds
+                // only the most recent output line. Empty lines are skipped so that the last real
+                // status is kept.
+                YoutubeDict[call.Id] = test;
+                YTInfo(call.Id);
+                OnYouTubeDataTransfer(call.Id);
+            }
+        }
+
+        /// <summary>
+        /// Band with, proccess status
+        /// </summary>
+        private static void YTInfo(int ID)
+        {
+            // The status is parsed only while the temp work folder exists. The download methods
+            // create it through TempFolderCreate before they start the process.
+            if (Directory.Exists(temp + @"\rensalix"))
+            {
+                string test = "";
+                // Only the latest line is stored per ID, so each call sees a single line.
+                // Splitting on CRLF has no effect on it and the parts are not used.
+                if (YoutubeDict[ID].Length > 0)
+                {
+                    string[] spliter = new string[] { "\r\n" };
+                    string[] values = YoutubeDict[ID].Split(spliter, StringSplitOptions.None);
+                    test = YoutubeDict[ID];
+
+                    if (test.Contains("Warning:"))
+                    {
+                        test = YoutubeDict[ID];
+                        YoutubeConvertMSG[ID] = ErrorString;
+                    }
+                    YoutubeConvertInfo[ID] = test;
+                }
+
+                if (test.Contains("[download]"))
+                {
+                    // Takes the first two-digit "mm:ss" pair on the download line, so "ETA 01:23"
+                    // gives "01:23". For longer times only the first pair is kept.
+                    string durationPattern = @"\d{2}:\d{2}";
+                    Regex re = new Regex(durationPattern, RegexOptions.IgnoreCase);
+                    Match m = re.Match(test);
+                    string duration = m.ToString();
+                    YoutubeRemain[ID] = duration;
+
+                    // Matches a decimal number followed by an optional single character and
+                    // "iB/s", for example "1.50MiB/s".
+                    string downSpeedPattern = @"\d{1,5}\.\d+.?iB\/s";
+                    Regex re2 = new Regex(downSpeedPattern, RegexOptions.IgnoreCase);
+                    Match m2 = re2.Match(test);
+                    string duration2 = m2.ToString();
+                    YoutubeDownSpeed[ID] = duration2;
+
+                    // Takes the first size-like token on the line. Because the speed token also
+                    // ends in "iB", this can pick up the speed when no size appears before it.
+                    string fileSize = @"\d{1,8}\.\d+.?iB";
+                    Regex re3 = new Regex(fileSize, RegexOptions.IgnoreCase);
+                    Match m3 = re3.Match(test);
+                    string duration3 = m3.ToString();
+                    if (duration3 != "")
+                    {
+                        // Splits the size on whitespace, commas, question marks and the letters i
+                        // and B, so "12.34MiB" yields "12.34". The unit letter stays on the number
+                        // and is lost only when the value is shown.
+                        string[] duration4 = Regex.Split(duration3, @"[\s,?iB]+");
+                        YoutubeFilesize[ID] = duration4[0];
+                    }
+
+                    // Matches one or two digits, a dot and one digit before a percent sign, so
+                    // "45.3%" is captured, while a three-digit value such as "100.0%" is not
+                    // captured as a whole.
+                    string yzaplet = @"\d{1,2}\.\d%";
+                    Regex re4 = new Regex(yzaplet, RegexOptions.IgnoreCase);
+                    Match m4 = re4.Match(test);
+                    
+                    if(m4.ToString() != "")
+                    {
+                        YTIsNoData[ID] = false;
+                        string duration5 = m4.ToString().TrimEnd(new char[] { '%' });
+                        // The percent text is parsed with the invariant culture, so "45.3%"
+                        // becomes 45.3 even where the system decimal separator is a comma.
+                        YTProgress[ID] = double.Parse(duration5, System.Globalization.CultureInfo.InvariantCulture);                        
+                    }
+
+                    // A download line without a percent match leaves the previous progress in
+                    // place, and a progress still at zero marks the item as having no data stream
+                    // yet.
+                    if (YTProgress[ID] == 0)
+                    {
+                        YTIsNoData[ID] = true;
+                    }
+
+                    YoutubeConvertMSG[ID] = DownloadString;
+                }
+
+                // Lines that start with "[https" are shown as a data stream, without a progress
+                // value.
+                if (test.StartsWith("[https"))
+                {
+                    YTIsNoData[ID] = true;
+                    YoutubeConvertMSG[ID] = DataString;
+                }
+
+                // While FFmpeg post-processes the file, the size is cleared and the convert status
+                // is shown.
+                if (test.Contains("[ffmpeg]"))
+                {
+                    YoutubeFilesize[ID] = "";
+                    YoutubeConvertMSG[ID] = ConvertString;
+                }
+
+                if (test.Contains("has already been downloaded and merged"))
+                {
+                    YoutubeConvertMSG[ID] = AlreadyString;
+                }
+
+                if (test.Contains("ERROR: This video is only available for registered users."))
+                {
+                    test = YoutubeDict[ID];
+                    YoutubeConvertMSG[ID] = ErrorString;
+                }
+
+                if (test.Contains("HTTP Error 404: Not Found"))
+                {
+                    test = YoutubeDict[ID];
+                    YoutubeConvertMSG[ID] = ErrorString;
+                }
+
+                // Any line with this text, spelled exactly as the tool reports it here, sets the
+                // global CertError flag for the whole application.
+                if (test.Contains("certificate verify falied"))
+                {
+                    CertError = true;
+                    YoutubeConvertMSG[ID] = ErrorString;
+                }                
+            }
+        }
+        #endregion
+        #region Események
+        public event EventHandler<ListEventArgs> YouTubeInfoListAdd;
+        void OnYouTubeInfoListAdd(ListEventArgs e)
+        {
+            EventHandler<ListEventArgs> handler = YouTubeInfoListAdd;
+            if (null != handler) handler(this, e);
+        }
+
+        public event EventHandler<ListEventArgs> YouTubeInfoEnd;
+        void OnYouTubeInfoEnding()
+        {
+        }
+        #endregion
+
+        #region Infó blokk elkészítése és kiírása
+        void Information(int ID)
+        {
+            string videoFilenames = "";
+            List<string> NEWVAL = new List<string>();
+            Error = false;
+
+            if (InfoOut.Count > 0)
+            {
+                // The first entry of InfoOut is always the URL added at start-up. Output lines
+                // from the downloader follow in the order they arrived, first from stdout and then
+                // from stderr.
+                videoFilenames = InfoOut[ID][0];
+                NEWVAL.Add(videoFilenames);
+
+                Infodata.Add(ID, NEWVAL);
+
+                // An unsupported URL shows up at index 2, with its error copied into Infodata
+                // before the end event is raised.
+                if (InfoOut[ID].Count > 2)
+                {
+                    if (InfoOut[ID][2].Contains("ERROR: Unsupported URL:"))
+                    {
+                        Infodata[ID].Add(InfoOut[ID][2]);
+                        Error = true;
+                        YouTubeInfoEnd(this, new ListEventArgs(ID));
+                        return;
+                    }
+                }
+
+                // With a leading warning, WARNING lines are removed and the fixed positions then
+                // shift: index 2 holds the title and index 3 the thumbnail or an error. Removing
+                // while moving forward skips the element right after each removed one.
+                if (InfoOut[ID][1].Contains("WARNING:") && InfoOut[ID][1] != null)
+                {
+                    for (int i = 0; i < InfoOut[ID].Count; i++)
+                    {
+                        if (InfoOut[ID][i].Contains("WARNING:")) InfoOut[ID].RemoveAt(i);
+                    }
+
+                    if (InfoOut[ID][3].Contains("ERROR:") && InfoOut[ID][1] != null)
+                    {
+                        if (InfoOut[ID][3].Contains("certificate verify falied"))
+                        {
+                            CertError = true;
+                        }
+                        Infodata[ID].Add(InfoOut[ID][3]);
+                        Error = true;
+                        YouTubeInfoEnd(this, new ListEventArgs(ID));
+                        return;
+                    }
+
+                    VideoName = InfoOut[ID][2];
+
+                    if (IsThumbnail == true)
+                    {
+                        VideoName = InfoOut[ID][2];
+                        ThumbnailUrl = InfoOut[ID][3];
+                        if(InfoOut[ID].Count > 4)
+                        {
+                            VideoDuration = InfoOut[ID][4];
+                        }
+
+                        // WEBP thumbnail links are turned into JPG links by renaming the extension
+                        // and the "vi_webp" path segment.
+                        if (ThumbnailUrl.Contains(".webp"))
+                        {
+                            if (ThumbnailUrl.Contains("vi_webp"))
+                            {
+                                ThumbnailUrl = ThumbnailUrl.Replace(".webp", ".jpg").Replace("vi_webp", "vi");
+                            }
+                            else
+                            {
+                                ThumbnailUrl = ThumbnailUrl.Replace(".webp", ".jpg");
+                            }
+                        }
+                    }
+                }
+                else
+                {
+                    // Without a warning, index 1 is the title line ("-e"), or the first error
+                    // line.
+                    if (InfoOut[ID][1].Contains("ERROR:") && InfoOut[ID][1] != null)
+                    {
+                        Infodata[ID].Add(InfoOut[ID][1]);
+                        Error = true;
+                        YouTubeInfoEnd(this, new ListEventArgs(ID));
+                        return;
+                    }
+
+                    VideoName = InfoOut[ID][1];
+
+                    if (IsThumbnail == true)
+                    {
+                        VideoName = InfoOut[ID][1];
+
+                        if (InfoOut[ID].Count >= 3)
+                        {
+                            if(InfoOut[ID][2].StartsWith("http://") || InfoOut[ID][2].StartsWith("https://"))
+                            {
+                                // For a WEBP thumbnail the available thumbnails are listed with
+                                // WaitForExit. The chosen JPG URL is appended to InfoOut[ID] and
+                                // read at index 4 when five entries exist.
+                                if (InfoOut[ID][2].Contains(".webp"))
+                                {
+                                    thumbID = ID;
+                                    YoutubeVideoThumbInfo(videoFilenames);
+                                    if (InfoOut[ID].Count == 5)
+                                    {
+                                        ThumbnailUrl = InfoOut[ID][4];
+                                    }
+                                }
+                                else if(InfoOut[ID][2].Contains(".jpg"))
+                                {
+                                    ThumbnailUrl = InfoOut[ID][2];
+                                }
+                                else
+                                {
+                                    ThumbnailUrl = InfoOut[ID][2];
+                                }
+                            }
+                        }
+
+                        if (InfoOut[ID].Count >= 4)
+                        {
+                            VideoDuration = InfoOut[ID][3];
+                        }
+                    }
+                }
+
+                // When an extractor reports a failure, the last three lines are read back to front
+                // as duration, thumbnail and title.
+                for (int i = 0; i < InfoOut[ID].Count; i++)
+                {
+                    if (InfoOut[ID][i].Contains("extraction failed:"))
+                    {
+
+                        try
+                        {
+                            int szam = InfoOut[ID].Count - 1;
+                            int szam2 = InfoOut[ID].Count - 2;
+                            int szam3 = InfoOut[ID].Count - 3;
+                            VideoDuration = InfoOut[ID][szam];
+                            ThumbnailUrl = InfoOut[ID][szam2];
+                            VideoName = InfoOut[ID][szam3];
+                            if (ThumbnailUrl.Contains(".webp"))
+                            {
+                                if (ThumbnailUrl.Contains("vi_webp"))
+                                {
+                                    ThumbnailUrl = ThumbnailUrl.Replace(".webp", ".jpg").Replace("vi_webp", "vi");
+                                }
+                                else
+                                {
+                                    ThumbnailUrl = ThumbnailUrl.Replace(".webp", ".jpg");
+                                }
+                            }
+                        }
+                        catch(Exception err) { }
+                        break;
+                    }
+                }
+
+                // Infodata gets the URL and then the title. The duration is added only with at
+                // least four entries, and the thumbnail URL only with at least three.
+                Infodata[ID].Add(VideoName);
+                if (InfoOut[ID].Count >= 4)
+                {
+                    Infodata[ID].Add(VideoDuration);
+                }
+
+                if (InfoOut[ID].Count >= 3)
+                {
+                    Infodata[ID].Add(ThumbnailUrl);
+                }
+            }
+            // Error is reset before the event fires on the normal path, so an error is reported
+            // only from the early returns above.
+            Error = false;
+            YouTubeInfoEnd(this, new ListEventArgs(ID));
+        }
+
+        /// <summary>
+        /// Carries the process ID of the downloader run that the event refers to.
+        /// </summary>
+        public class ListEventArgs : EventArgs
+        {
+            int i;
+            public int Data
+            {
+                get { return i; }
+                set { i = value; }
+            }
+
+            public ListEventArgs(int data)
+            {
+                this.Data = data;
+            }
+        }
+        #endregion
+
+        #region Döntögetők
+        private void decoder_DownloadCompleted(object sender, EventArgs e)
+        {
+            
+        }
+
+        private void youTubeInfo_Exited(object sender, EventArgs e)
+        {
+            try
+            {
+                Information(((Process)sender).Id);
+            }
+            catch (Exception err)
+            {
+            }
+        }
+
+        private void youTubeInfoList_Exited(object sender, EventArgs e)
+        {
+            try
+            {
+                YouTubeInfoEnd(this, new ListEventArgs(((Process)sender).Id));
+            }
+            catch (Exception err)
+            {
+            }
+        }
+
+        public event EventHandler VideoResData;
+        void VideoresData(int ID)
+        {
+            EventHandler handler = VideoResData;
+            if (null != handler) handler(ID, EventArgs.Empty);
+        }
+
+        private void youTubeResInfo_Exited(object sender, EventArgs e)
+        {
+            int num = 0;
+            try
+            {
+                num = ((Process)sender).Id;
+            }
+            catch (Exception err)
+            {
+            }
+
+            for (int i = 0; i < AviableFormatList.Count; i++)
+            {
+                try
+                {
+                    if (AviableFormatList[i] != null)
+                    {
+                        // Every non-null line after the first "[info]" line is taken as a format
+                        // row. The event then fires once with the process ID, or with 0 if the ID
+                        // could not be read.
+                        if (AviableFormatList[i].Contains("[info]"))
+                        {
+                            // AviableFormatList and AviableFormats are never cleared here, so rows
+                            // from earlier calls stay in them.
+                            for (int j = i; j < AviableFormatList.Count; j++)
+                            {
+                                if (i < j)
+                                {
+                                    if (AviableFormatList[j] != null)
+                                    {
+                                        if (!AviableFormatList[j].Contains("[info]"))
+                                        {
+                                            AviableFormats.Add(AviableFormatList[j]);
+                                        }
+                                    }
+                                }
+                            }
+                            VideoresData(num);
+                            return;
+                        }
+                    }
+                }
+                catch (Exception err)
+                {
+                }
+            }
+        }
+        #endregion
+
+        #region Formatok Enum
+        /// <summary>
+        /// String constants passed straight to the audio format option.
+        /// </summary>
+        public sealed class AudioFormats
+        {
+            public static readonly string MP3 = "mp3";
+            public static readonly string M4A = "m4a";
+            public static readonly string FLAC = "flac";
+            public static readonly string VORBIS = "vorbis";
+            public static readonly string AAC = "aac";
+        }
+
+        /// <summary>
+        /// String constants compared with VideoFormat. "best" and mp4/avi/mkv select special
+        /// argument sets.
+        /// </summary>
+        public sealed class VideoFormats
+        {
+            public static readonly string MP4 = "mp4";
+            public static readonly string FLV = "flv";
+            public static readonly string OGG = "ogg";
+            public static readonly string WEBM = "webm";
+            public static readonly string MKV = "mkv";
+            public static readonly string AVI = "avi";
+            public static readonly string BEST = "best";
+        }
+        #endregion
+
+        #region Letöltő A-Z
+
+        /// <summary>
+        /// YouTube letöltés szüneteltetése
+        /// </summary>
+        /// <param name="IsPaused"></param>
+        public static void PauseAllDownloads(bool IsPaused)
+        {
+            // Every running youtube-dl or yt-dlp process on the machine is paused or resumed, not
+            // only the ones started by this class.
+            Process[] processes = Process.GetProcesses();
+            foreach (Process p in processes)
+            {
+                if (p.ProcessName == "youtube-dl" || p.ProcessName == "yt-dlp")
+                {
+                    if (IsPaused)
+                    {
+                        PelmeLix_suspend.SuspendExitProcess.SuspendProcess(p.Id);
+                    }
+                    else
+                    {
+                        PelmeLix_suspend.SuspendExitProcess.ResumeProcess(p.Id);
+                    }
+                }
+            }
+        }
+        #endregion
+    }
+}
