@@ -5,7 +5,7 @@ using System.Windows.Controls;
 using Ini;
 using System.Reflection;
 
-namespace JalsaNia
+namespace RensaLix
 {
     public partial class CustomPreset : Window
     {

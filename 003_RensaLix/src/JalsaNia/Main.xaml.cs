@@ -29,7 +29,7 @@ using MouseButtonEventArgs = System.Windows.Input.MouseButtonEventArgs;
 using Path = System.IO.Path;
 using RensaLixYoutube;
 using System.Windows.Media.Animation;
-using Microsoft.Windows.Controls.Ribbon;
+using System.Windows.Controls.Ribbon;
 using ViennaConv;
 using System.Windows.Interop;
 using MediaInfoLib;

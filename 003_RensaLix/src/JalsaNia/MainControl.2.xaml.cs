@@ -1,7 +1,7 @@
 using Ini;
 using Microsoft.Win32;
 using Microsoft.Windows.Controls;
-using Microsoft.Windows.Controls.Ribbon;
+using System.Windows.Controls.Ribbon;
 using NAudio.Wave;
 using SharpCompress.Archive.Rar;
 using System;

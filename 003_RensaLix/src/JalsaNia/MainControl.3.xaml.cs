@@ -18,7 +18,7 @@ using Hardcodet.Wpf.TaskbarNotification;
 using JalsaNia.ListCheckboxes;
 using RensaLixYoutube;
 using Microsoft.Win32;
-using Microsoft.Windows.Controls.Ribbon;
+using System.Windows.Controls.Ribbon;
 using JalsaNia.Download;
 using ViennaConv;
 
@@ -369,7 +369,7 @@ namespace JalsaNia
         /// </summary>
         private void DVDPathDelButton()
         {
-            Microsoft.Windows.Controls.Ribbon.RibbonButton ClearButton = new Microsoft.Windows.Controls.Ribbon.RibbonButton();
+            System.Windows.Controls.Ribbon.RibbonButton ClearButton = new System.Windows.Controls.Ribbon.RibbonButton();
             if (DVDPathStackPanel.Children.Count > 2)
             {
                 DVDPathStackPanel.Children.RemoveAt(DVDPathStackPanel.Children.Count - 1);

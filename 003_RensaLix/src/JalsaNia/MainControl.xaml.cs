@@ -16,7 +16,7 @@ using System.Windows.Threading;
 using System.Windows.Interop;
 using System.Windows.Shell;
 using System.Text.RegularExpressions;
-using Microsoft.Windows.Controls.Ribbon;
+using System.Windows.Controls.Ribbon;
 using System.Runtime.InteropServices;
 using Ini;
 using Updater;
@@ -159,7 +159,7 @@ namespace JalsaNia
                                 YoutubeURLBt.IsEnabled = true;
                                 BitmapImage bb = new BitmapImage();
                                 bb.BeginInit();
-                                bb.UriSource = new Uri("pack://application:,,,/GalmeviaResources;Component/Images/URLPaste.png");
+                                bb.UriSource = new Uri("pack://application:,,,/ViennaResources;Component/Images/URLPaste.png");
                                 bb.EndInit();
                                 YoutubeURLBt.LargeImageSource = bb;
                                 YoutubeURLBt.Tag = Clipboard.GetText().ToString();
@@ -167,7 +167,7 @@ namespace JalsaNia
                                 watcher.Header = Clipboard.GetText();
                                 BitmapImage urlIcon = new BitmapImage();
                                 urlIcon.BeginInit();
-                                urlIcon.UriSource = new Uri("pack://application:,,,/GalmeviaResources;Component/Images/url_link-icon.png");
+                                urlIcon.UriSource = new Uri("pack://application:,,,/ViennaResources;Component/Images/url_link-icon.png");
                                 urlIcon.EndInit();
                                 watcher.ImageSource = urlIcon;
                                 watcher.Tag = Clipboard.GetText().ToString();
@@ -190,7 +190,7 @@ namespace JalsaNia
                                         YoutubeURLBt.IsEnabled = true;
                                         BitmapImage multipart = new BitmapImage();
                                         multipart.BeginInit();
-                                        multipart.UriSource = new Uri("pack://application:,,,/GalmeviaResources;Component/Images/URLPaste.png");
+                                        multipart.UriSource = new Uri("pack://application:,,,/ViennaResources;Component/Images/URLPaste.png");
                                         multipart.EndInit();
                                         YoutubeURLBt.LargeImageSource = multipart;
                                         string ClipText = Clipboard.GetText().ToString();
@@ -207,7 +207,7 @@ namespace JalsaNia
                                                 watcher.Header = strlList[p];
                                                 BitmapImage urlIcon = new BitmapImage();
                                                 urlIcon.BeginInit();
-                                                urlIcon.UriSource = new Uri("pack://application:,,,/GalmeviaResources;Component/Images/url_link-icon.png");
+                                                urlIcon.UriSource = new Uri("pack://application:,,,/ViennaResources;Component/Images/url_link-icon.png");
                                                 urlIcon.EndInit();
                                                 watcher.ImageSource = urlIcon;
                                                 watcher.Tag = strlList[p];
@@ -221,7 +221,7 @@ namespace JalsaNia
                                         YoutubeURLBt.IsEnabled = true;
                                         BitmapImage youtube = new BitmapImage();
                                         youtube.BeginInit();
-                                        youtube.UriSource = new Uri("pack://application:,,,/GalmeviaResources;Component/Images/URLPaste.png");
+                                        youtube.UriSource = new Uri("pack://application:,,,/ViennaResources;Component/Images/URLPaste.png");
                                         youtube.EndInit();
                                         YoutubeURLBt.LargeImageSource = youtube;
                                         YoutubeURLBt.Tag = Clipboard.GetText().ToString();
@@ -229,7 +229,7 @@ namespace JalsaNia
                                         watcher.Header = Clipboard.GetText();
                                         BitmapImage urlIcon = new BitmapImage();
                                         urlIcon.BeginInit();
-                                        urlIcon.UriSource = new Uri("pack://application:,,,/GalmeviaResources;Component/Images/url_link-icon.png");
+                                        urlIcon.UriSource = new Uri("pack://application:,,,/ViennaResources;Component/Images/url_link-icon.png");
                                         urlIcon.EndInit();
                                         watcher.ImageSource = urlIcon;
                                         watcher.Tag = Clipboard.GetText().ToString();
@@ -241,7 +241,7 @@ namespace JalsaNia
                                 {
                                     BitmapImage notfound = new BitmapImage();
                                     notfound.BeginInit();
-                                    notfound.UriSource = new Uri("pack://application:,,,/GalmeviaResources;Component/Images/URLPasteInactive.png");
+                                    notfound.UriSource = new Uri("pack://application:,,,/ViennaResources;Component/Images/URLPasteInactive.png");
                                     notfound.EndInit();
                                     YoutubeURLBt.LargeImageSource = notfound;
                                     YoutubeURLBt.Tag = "";
@@ -344,7 +344,7 @@ namespace JalsaNia
                 driveItem.Header = cdDrives[i].ToString();
                 BitmapImage driveIcon = new BitmapImage();
                 driveIcon.BeginInit();
-                driveIcon.UriSource = new Uri("pack://application:,,,/GalmeviaResources;Component/Images/cdDrive16.png");
+                driveIcon.UriSource = new Uri("pack://application:,,,/ViennaResources;Component/Images/cdDrive16.png");
                 driveIcon.EndInit();
                 driveItem.ImageSource = driveIcon;
                 driveItem.Tag = i.ToString();

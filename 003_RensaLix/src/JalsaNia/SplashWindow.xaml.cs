@@ -13,11 +13,11 @@ using System.Windows.Threading;
 
 using System.Reflection;
 
-using JalsaNia.Control;
+using RensaLix.Control;
 using ViennaConv;
 using Ini;
 
-namespace JalsaNia
+namespace RensaLix
 {
     public partial class SplashWindow : Window
     {

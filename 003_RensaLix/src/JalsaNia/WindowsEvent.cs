@@ -2,7 +2,7 @@ using System;
 using System.Threading;
 using System.Windows;
 
-namespace JalsaNia
+namespace RensaLix
 {
     class WindowsEvent
     {

@@ -19,7 +19,7 @@ using RensaLix.Control;
 using System.Threading;
 using System.Xml.Linq;
 using System.Windows.Ink;
-using Microsoft.Windows.Controls.Ribbon;
+using System.Windows.Controls.Ribbon;
 using System.Windows.Controls.Primitives;
 using System.Windows.Markup;
 using RensaLix.Forms;
