@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using System.Runtime.CompilerServices;
 using System.IO; // For path methods
 using NAudio.Wave;
-using NAudio.Lame;
 using System.Media;
 using System.Windows.Resources;
 using System.Windows.Media.Animation;

@@ -22,7 +22,7 @@ namespace RensaLix.Forms
 	/// <summary>
 	/// Interaction logic for CaptureInfo.xaml
 	/// </summary>
-	public class CaptureInfo : Window, IComponentConnector
+	public partial class CaptureInfo : Window
 	{
 		public string filename = "";
 
@@ -39,38 +39,6 @@ namespace RensaLix.Forms
 		private DoubleAnimation flash;
 
 		public Storyboard myStoryboard;
-
-		internal CaptureInfo capinfoMain;
-
-		internal Border ControlPanel;
-
-		internal StackPanel ControlPanel1;
-
-		internal Label RecordingSizeText;
-
-		internal Label RecordingLenghtText;
-
-		internal Button stopBt;
-
-		internal Button pauseBt;
-
-		internal Image PauseBtI;
-
-		internal Button delRec;
-
-		internal Button snapshot;
-
-		internal Grid selection;
-
-		internal Path p1;
-
-		internal Path p2;
-
-		internal Path p3;
-
-		internal Path p4;
-
-		private bool _contentLoaded;
 
 		public event ThisFormEventHandler ThisFormEvent;
 
@@ -96,7 +64,7 @@ namespace RensaLix.Forms
 		private void stopBt_Click(object sender, RoutedEventArgs e)
 		{
 			FFMPEG fFMPEG = new FFMPEG();
-			fFMPEG.VideoRecPause(status: false);
+			fFMPEG.VideoRecPause(resume: false);
 			fFMPEG.VideoRecStop();
 			RecordingTimer.Stop();
 			this.ThisFormEvent();
@@ -126,7 +94,7 @@ namespace RensaLix.Forms
 			FFMPEG fFMPEG = new FFMPEG();
 			if (pauseBt.Tag.ToString() == "pause")
 			{
-				fFMPEG.VideoRecPause(status: false);
+				fFMPEG.VideoRecPause(resume: false);
 				pauseBt.Tag = "remuse";
 				BitmapImage bitmapImage = new BitmapImage();
 				bitmapImage.BeginInit();
@@ -136,7 +104,7 @@ namespace RensaLix.Forms
 			}
 			else if (pauseBt.Tag.ToString() == "remuse")
 			{
-				fFMPEG.VideoRecPause(status: true);
+				fFMPEG.VideoRecPause(resume: true);
 				pauseBt.Tag = "pause";
 				BitmapImage bitmapImage2 = new BitmapImage();
 				bitmapImage2.BeginInit();
@@ -171,7 +139,7 @@ namespace RensaLix.Forms
 		private void delRec_Click(object sender, RoutedEventArgs e)
 		{
 			FFMPEG fFMPEG = new FFMPEG();
-			fFMPEG.VideoRecPause(status: false);
+			fFMPEG.VideoRecPause(resume: false);
 			fFMPEG.VideoRecStop();
 			File.Delete(filename);
 			this.ThisFormEvent();
@@ -180,80 +148,6 @@ namespace RensaLix.Forms
 			myStoryboard.Stop(p3);
 			myStoryboard.Stop(p4);
 			Close();
-		}
-
-		[DebuggerNonUserCode]
-		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-		public void InitializeComponent()
-		{
-			if (!_contentLoaded)
-			{
-				_contentLoaded = true;
-				Application.LoadComponent(this, new Uri("/RensaLix;component/forms/captureinfo.xaml", UriKind.Relative));
-			}
-		}
-
-		[DebuggerNonUserCode]
-		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-		[EditorBrowsable(EditorBrowsableState.Never)]
-		void IComponentConnector.Connect(int connectionId, object target)
-		{
-			switch (connectionId)
-			{
-			case 1:
-				capinfoMain = (CaptureInfo)target;
-				capinfoMain.Loaded += capinfoMain_Loaded;
-				break;
-			case 2:
-				ControlPanel = (Border)target;
-				break;
-			case 3:
-				ControlPanel1 = (StackPanel)target;
-				break;
-			case 4:
-				RecordingSizeText = (Label)target;
-				break;
-			case 5:
-				RecordingLenghtText = (Label)target;
-				break;
-			case 6:
-				stopBt = (Button)target;
-				stopBt.Click += stopBt_Click;
-				break;
-			case 7:
-				pauseBt = (Button)target;
-				pauseBt.Click += pauseBt_Click;
-				break;
-			case 8:
-				PauseBtI = (Image)target;
-				break;
-			case 9:
-				delRec = (Button)target;
-				delRec.Click += delRec_Click;
-				break;
-			case 10:
-				snapshot = (Button)target;
-				snapshot.Click += snapshot_Click;
-				break;
-			case 11:
-				selection = (Grid)target;
-				break;
-			case 12:
-				p1 = (Path)target;
-				break;
-			case 13:
-				p2 = (Path)target;
-				break;
-			case 14:
-				p3 = (Path)target;
-				break;
-			case 15:
-				p4 = (Path)target;
-				break;
-			default:
-				_contentLoaded = true;
-				break;
-			}
 		}
 
 		public delegate void ThisFormEventHandler();

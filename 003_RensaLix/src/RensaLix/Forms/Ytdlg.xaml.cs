@@ -9,7 +9,6 @@ using System.Windows.Media;
 using System.Collections.Generic;
 using PelmeLix;
 using System.Text.RegularExpressions;
-using Vienna_Conv.Translation;
 using System.Windows.Threading;
 using System.Linq;
 
@@ -398,6 +397,20 @@ namespace RensaLix.Forms
         }
         private void ResInfoEvent(Object s, EventArgs e)
         {
+            ReadFormats(_items, _items2);
+            // A plain List as ItemsSource needs an explicit Refresh. The first entry is then
+            // selected so the Selected* fields get filled.
+            this.Dispatcher.BeginInvoke(new ThreadStart(() => this.resselCb.IsEnabled = true));
+            this.Dispatcher.BeginInvoke(new ThreadStart(() => resselCb.Items.Refresh()));
+            this.Dispatcher.BeginInvoke(new ThreadStart(() => resselCb.SelectedIndex = 0));
+        }
+
+        /// <summary>
+        /// Fills the video and audio format lists from Youtube.AviableFormats (VideoDownloadAdd
+        /// reads them the same way).
+        /// </summary>
+        internal static void ReadFormats(List<InfoDataClass> _items, List<InfoDataClass> _items2)
+        {
             // The two MP3 entries are added before any parsed audio rows, so index 0 of the audio
             // list is always MP3 128k. Their VID of "0" does not come from the format table.
             _items2.Add(new InfoDataClass
@@ -439,8 +452,8 @@ namespace RensaLix.Forms
 
             for (int i = defNum; i < Youtube.AviableFormats.Count; i++)
             {
-                // The ID is everything before the extension column, including any padding spaces.
-                string VID = Youtube.AviableFormats[i].Substring(0, vitag);
+                // The ID is everything before the extension column, without the padding spaces.
+                string VID = Youtube.AviableFormats[i].Substring(0, vitag).Trim();
                 string VType = Youtube.AviableFormats[i].Substring(vitag, res - vitag);
                 string vRes = "";
                 // Takes 11 characters from the codec column. Every row must reach vcodec + 11
@@ -511,12 +524,6 @@ namespace RensaLix.Forms
                 }
 
             }
-            // A plain List as ItemsSource needs an explicit Refresh. The first entry is then
-            // selected so the Selected* fields get filled.
-            this.Dispatcher.BeginInvoke(new ThreadStart(() => this.resselCb.IsEnabled = true));
-            this.Dispatcher.BeginInvoke(new ThreadStart(() => resselCb.Items.Refresh()));
-            this.Dispatcher.BeginInvoke(new ThreadStart(() => resselCb.SelectedIndex = 0));
-
         }
         #endregion
 

@@ -164,7 +164,7 @@ namespace RensaLix.Forms
             ImageFactory.SetValue(Image.UseLayoutRoundingProperty, true);
             ct.VisualTree = ImageFactory;
             ct.Triggers.Add(t);
-            _TransparentStyle.Setters.Add(new Setter(Control.TemplateProperty, ct));
+            _TransparentStyle.Setters.Add(new Setter(System.Windows.Controls.Control.TemplateProperty, ct));
             var dictionary = this.Resources;
             // The Thumb style is added to the window's resources only once, so a second call does
             // not throw on a duplicate key.
