@@ -108,15 +108,13 @@ namespace RensaLix
             // End calc and declare file size
             outputName = Path.GetFileNameWithoutExtension(file);
             FilePath = Path.GetFullPath(file);
-            // Receives the duration left by the previous file, since durationinfo is only read
-            // from MediaInfo further down.
-            VideoThumb.ThumbnailCreate(FilePath, durationinfo);
-            VidThumb = VideoThumb.ThumbPath;
-            System.Threading.Thread.Sleep(100);
             MediaInfo MI = new MediaInfo();
             MI.Open(Path.GetFullPath(file));
             durationinfo = MI.Get(StreamKind.General, 0, "Duration/String3");
             if (durationinfo == "") { durationinfo = "N/A"; }
+            VideoThumb.ThumbnailCreate(FilePath, durationinfo);
+            VidThumb = VideoThumb.ThumbPath;
+            System.Threading.Thread.Sleep(100);
             VcodinfoL = MI.Get(StreamKind.Video, 0, "Codec");
             VResolutionL = MI.Get(StreamKind.Video, 0, "Width") + "X" + MI.Get(StreamKind.Video, 0, "Height");
             // With no video stream the "X" alone would remain, so the resolution is cleared.
@@ -134,7 +132,6 @@ namespace RensaLix
             // empty.
             if (MI.Get(StreamKind.Video, 0, "BitRate/String") == "" && MI.Get(StreamKind.Video, 0, "Codec") == "") { VidIcon = "Hidden"; }
             if (MI.Get(StreamKind.Audio, 0, "BitRate/String") == "" && MI.Get(StreamKind.Audio, 0, "Format") == "") { AudIcon = "Hidden"; }
-            VidThumb = "";
 
             // Case of no available thumbnail
             if (!File.Exists(VideoThumb.ThumbPath))
