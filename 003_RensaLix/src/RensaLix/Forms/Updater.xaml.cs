@@ -9,7 +9,6 @@ using System.Windows.Media;
 using System.Windows.Resources;
 using System.Xml;
 using Ini;
-using RensaLix.Toolkit;
 
 namespace RensaLix.Forms {
     public partial class Updater : Window {
