@@ -815,11 +815,18 @@ namespace ViennaConv
         {
             try
             {
-               
+                // The MCI CD audio device opens any optical drive by its letter, e.g. "E:".
+                string drive = DVDDrive.TrimEnd('\\');
+                mciSendString("open " + drive + " type CDAudio alias drive", null, 0, IntPtr.Zero);
+                mciSendString("set drive door open", null, 0, IntPtr.Zero);
+                mciSendString("close drive", null, 0, IntPtr.Zero);
             }
             catch (Exception)
             {
             }
         }
+
+        [System.Runtime.InteropServices.DllImport("winmm.dll", CharSet = System.Runtime.InteropServices.CharSet.Auto)]
+        private static extern int mciSendString(string command, System.Text.StringBuilder returnValue, int returnLength, IntPtr winHandle);
     }
 }

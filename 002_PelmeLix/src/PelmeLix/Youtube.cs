@@ -1221,11 +1221,11 @@ namespace PelmeLix
                 {
                     if (IsPaused)
                     {
-                        PelmeLix_suspend.SuspendExitProcess.SuspendProcess(p.Id);
+                        ViennaConv.SuspendExitProcess.SuspendProcess(p.Id);
                     }
                     else
                     {
-                        PelmeLix_suspend.SuspendExitProcess.ResumeProcess(p.Id);
+                        ViennaConv.SuspendExitProcess.ResumeProcess(p.Id);
                     }
                 }
             }
