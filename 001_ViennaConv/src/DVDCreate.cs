@@ -391,7 +391,7 @@ namespace ViennaConv
                                 else
                                 {
                                     LenghtSecCount = CalcCutSec;
-                                    FFMPEG.RT.TargetValue = int.Parse(EndCut);
+                                    FFMPEG.RT.TargetValue = CalcCutSec;
                                 }
 
                                 EnableProcess = true;
@@ -430,7 +430,7 @@ namespace ViennaConv
                 processVideoDVD.StartInfo.WorkingDirectory = Path.GetDirectoryName(FFMPEG.ffmpegPath);
                 // -target combines the standard into "pal-dvd" or "ntsc-dvd". A null VideoBitrate
                 // concatenates as nothing, so ffmpeg then uses the target's default bitrate.
-                processVideoDVD.StartInfo.Arguments = "-y -i \"" + inputFile + "\"  -target " + DvdStandard + "-dvd " + AspectRatio + VideoBitrate + "\"" + DVDVOBOutput + "\"";
+                processVideoDVD.StartInfo.Arguments = "-y " + StartVideos + "-i \"" + inputFile + "\"  " + EndVideos + "-target " + DvdStandard + "-dvd " + AspectRatio + VideoBitrate + "\"" + DVDVOBOutput + "\"";
                 if (HideCMD == true)
                 {
                     processVideoDVD.StartInfo.CreateNoWindow = true;

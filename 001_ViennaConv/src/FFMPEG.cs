@@ -1173,9 +1173,10 @@ namespace ViennaConv
                     FFActualPosition[ID] = position;
                     Regex bitrateRegex = new Regex("\\d{2,5}\\.\\dkbits\\/s", RegexOptions.IgnoreCase);
                     FFBitrate[ID] = bitrateRegex.Match(lastLine).ToString();
-                    // This matches only the first run of up to 8 digits followed by "KiB" on the
-                    // progress line. If no size is present yet, the match is empty.
-                    Regex sizeRegex = new Regex("\\d{1,8}KiB", RegexOptions.IgnoreCase);
+                    // This matches only the first run of up to 8 digits followed by "KiB" (ffmpeg
+                    // 6.1 and later) or "kB" (earlier ffmpeg) on the progress line. If no size is
+                    // present yet, the match is empty.
+                    Regex sizeRegex = new Regex("\\d{1,8}(?=KiB|kB)", RegexOptions.IgnoreCase);
                     string size = sizeRegex.Match(lastLine).ToString();
                     // The split treats spaces, commas and the letters K, i and B as separators, so
                     // only the digits are left in the first element.
@@ -1687,7 +1688,7 @@ namespace ViennaConv
                     {
                         Regex timeRegex = new Regex("\\d{2}:\\d{2}:\\d{2}", RegexOptions.IgnoreCase);
                         AudioRecordLenght = timeRegex.Match(lastLine).ToString();
-                        Regex sizeRegex = new Regex("\\d{1,8}KiB", RegexOptions.IgnoreCase);
+                        Regex sizeRegex = new Regex("\\d{1,8}(?=KiB|kB)", RegexOptions.IgnoreCase);
                         string size = sizeRegex.Match(lastLine).ToString();
                         string[] sizeParts = Regex.Split(size, "[\\s,KiB]+");
                         double sizeMB = double.Parse(sizeParts[0].ToString()) / 1024d;
@@ -1716,8 +1717,8 @@ namespace ViennaConv
                 {
                     Regex timeRegex = new Regex("\\d{2}:\\d{2}:\\d{2}", RegexOptions.IgnoreCase);
                     AudioRecordLenght = timeRegex.Match(lastLine).ToString();
-                    // This parser expects "kB" units, while the stderr parser in RecInfo expects
-                    // "KiB".
+                    // This parser expects "kB" units, while the stderr parser in RecInfo takes
+                    // "KiB" and "kB".
                     Regex sizeRegex = new Regex("\\d{1,8}kB", RegexOptions.IgnoreCase);
                     string size = sizeRegex.Match(lastLine).ToString();
                     string[] sizeParts = Regex.Split(size, "[\\s,kB]+");

@@ -807,10 +807,10 @@ namespace PelmeLix
                         YoutubeFilesize[ID] = duration4[0];
                     }
 
-                    // Matches one or two digits, a dot and one digit before a percent sign, so
-                    // "45.3%" is captured, while a three-digit value such as "100.0%" is not
-                    // captured as a whole.
-                    string yzaplet = @"\d{1,2}\.\d%";
+                    // Matches up to three digits, a dot and one digit before a percent sign, so
+                    // "45.3%" and "100.0%" are captured whole. (With two digits, "100.0%" gave
+                    // "00.0%", and a finished download read 0.)
+                    string yzaplet = @"\d{1,3}\.\d%";
                     Regex re4 = new Regex(yzaplet, RegexOptions.IgnoreCase);
                     Match m4 = re4.Match(test);
                     

@@ -556,9 +556,9 @@ namespace RensaLixYoutube
 			        }
 					
 			        
-					// Only one or two integer digits are accepted, so 100.0% never matches and
-					// progress stays at the last value below 100.
-					string pattern = @"\d{1,2}\.\d%";
+					// Up to three integer digits are accepted, so 100.0% is read whole (with two,
+					// it matched as 00.0% and a finished download read 0).
+					string pattern = @"\d{1,3}\.\d%";
 			        Regex rRegEx = new Regex(pattern, RegexOptions.IgnoreCase);
 			        Match rMatch = rRegEx.Match(convert);
 			        if(rMatch.ToString() != "")

@@ -1,0 +1,202 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading;
+using ViennaConv;
+using Xunit;
+
+namespace RensaLix.Tests
+{
+    public class ConvertTests
+    {
+        public ConvertTests()
+        {
+            Media.NewDir(".");
+            // The settings a preset leaves in FFMPEG's statics (the program sets them before each job).
+            FFMPEG.VCodec = "libx264";
+            FFMPEG.ACodec = "aac";
+            FFMPEG.VBitrate = "300k";
+            FFMPEG.ABitrate = "96k";
+            FFMPEG.Extension = ".mp4";
+            FFMPEG.OutfileAccess = 1;
+            FFMPEG.CommandFFMpeg = "-hide_banner ";
+            FFMPEG.disable_video = false;
+            FFMPEG.EffectFadeIn = FFMPEG.EffectBW = "";
+            FFMPEG.Brightness = 0d;
+        }
+
+        /// <summary>Starts one conversion and waits for ConvertingEnd (and, if asked, the final progress line).</summary>
+        static int Convert(FFMPEG ff, Action start, Action<int, string> onData = null)
+        {
+            int ended = 0;
+            bool last = onData == null;
+            ff.ConvertingData += (s, e) =>
+            {
+                string line = FFMPEG.FFconvertInfo[(int)s];
+                onData?.Invoke((int)s, line);
+                if (line.Contains("Lsize=")) last = true;
+            };
+            ff.ConvertingEnd += (s, e) => ended = (int)s;
+            start();
+            int id = FFMPEG.ConvertID;
+            Media.Wait(() => ended == id && last, "conversion end");
+            return id;
+        }
+
+        [Fact]
+        public void StartEncode_ConvertsWithPresetSettings_AndReportsProgress()
+        {
+            string dir = Media.NewDir("encode");
+            string input = Media.Clip(dir, "in.mp4", 3);
+            var ff = new FFMPEG();
+            var seen = new List<string>();
+            int id = Convert(ff, () => ff.StartEncode(input, Path.Combine(dir, "out"), "00:00:03.000"), (i, line) =>
+            {
+                if (line.Contains("time="))
+                    seen.Add(FFMPEG.FFPercent[i] + "|" + FFMPEG.FFRemain[i] + "|" + FFMPEG.FFFilesize[i] + "|" + FFMPEG.FFActualPosition[i]);
+            });
+
+            string output = Path.Combine(dir, "out.mp4");
+            Assert.Equal("h264 aac", Media.Codecs(output));
+            Assert.InRange(Media.Duration(output), 2.7, 3.3);
+            Assert.Contains("-vcodec libx264 ", FFMPEG.FFMpegCommands[id]);
+            Assert.Contains("-b:v 300k ", FFMPEG.FFMpegCommands[id]);
+            Assert.Contains("-acodec aac -b:a 96k ", FFMPEG.FFMpegCommands[id]);
+            Assert.Equal("00:00:03", FFMPEG.FFConvertLenght2[id]);
+            Assert.Equal(3d, FFMPEG.FFProgressMax[id]);
+            Assert.True(FFMPEG.EncodeFinished[id]);
+            Assert.False(FFMPEG.FFConverting[id]);
+            Assert.NotEmpty(seen);
+            Assert.Matches(@"^\d{1,3}%\|(\d{2}:\d{2}:\d{2}|--:--:--)\|\d+\.\d{3} MB\|00:00:0\d$", seen.Last());
+        }
+
+        [Fact]
+        public void StartEncode_WithCut_KeepsOnlyThePart()
+        {
+            string dir = Media.NewDir("cut");
+            string input = Media.Clip(dir, "in.mp4", 4);
+            var ff = new FFMPEG();
+            // No length given: StartEncode reads it with ffprobe, and the cut span is the target.
+            int id = Convert(ff, () => ff.StartEncode(input, Path.Combine(dir, "out"), "", "00:00:01", "00:00:03"));
+
+            Assert.InRange(Media.Duration(Path.Combine(dir, "out.mp4")), 1.8, 2.3);
+            Assert.Equal(2d, FFMPEG.FFProgressMax[id]);
+            Assert.Contains("-ss 00:00:01 -i", FFMPEG.FFMpegCommands[id]);
+        }
+
+        [Fact]
+        public void MediaJoin_JoinsTheListIntoOneFile()
+        {
+            string dir = Media.NewDir("join");
+            FFMPEG.MediaJoinList = new List<string> { Media.Clip(dir, "a.mp4", 2), Media.Clip(dir, "b.mp4", 3) };
+            var ff = new FFMPEG();
+            string output = Path.Combine(dir, "joined.mp4");
+            int id = Convert(ff, () => ff.MediaJoin(output, false));
+
+            Assert.InRange(Media.Duration(output), 4.7, 5.3);
+            Assert.Equal(5d, FFMPEG.FFProgressMax[id]);
+            Assert.Empty(FFMPEG.MediaJoinList);
+        }
+
+        [Fact]
+        public void FfprobeInfo_ReadsTheLength()
+        {
+            string input = Media.Clip(Media.NewDir("probe"), "in.mp4", 3);
+            new FFMPEG().ffprobeInfo(input);
+
+            Assert.True(FFMPEG.InfoKnow);
+            Assert.Equal("00:00:03", FFMPEG.InfoLenght);
+            Assert.Equal(3d, FFMPEG.RT.TargetValue);
+        }
+
+        [Fact]
+        public void GPU_HWAcc_FindsNoHardwareEncoderHere()
+        {
+            var ff = new FFMPEG();
+            bool ended = false;
+            ff.HWCheckEnd += (s, e) => ended = true;
+            ff.GPU_HWAcc();
+
+            Assert.True(ended);
+            Assert.False(FFMPEG.HWAMDvce || FFMPEG.HWAMDvceHEVC || FFMPEG.HWNvenc || FFMPEG.HWNvencHEVC || FFMPEG.HWIntelQSync || FFMPEG.HWIntelQSyncHEVC);
+        }
+
+        [Fact]
+        public void ThumbnailCreate_MakesVideoFrameOrCoverArt()
+        {
+            string dir = Media.NewDir("thumb");
+            string video = Media.Clip(dir, "video.mp4", 3);
+            string song = Path.Combine(dir, "song.mp3");
+            Media.Run("/usr/bin/ffmpeg", "-loglevel error -f lavfi -i sine=d=2 -f lavfi -i testsrc=d=1:s=64x64 -map 0:a -map 1:v -frames:v 1 -c:v mjpeg -disposition:v attached_pic -id3v2_version 3 -y \"" + song + "\"");
+
+            VideoThumb.Audio = false;
+            VideoThumb.Cut = 0;
+            VideoThumb.ThumbnailCreate(video, "00:00:03.000");
+            string first = VideoThumb.ThumbPath;
+            Assert.Equal(new byte[] { 0xFF, 0xD8 }, File.ReadAllBytes(first).Take(2));
+            VideoThumb.Cut = 1;
+            VideoThumb.ThumbnailCreate(video, "00:00:02");
+            Assert.NotEqual(first, VideoThumb.ThumbPath);
+            Assert.True(File.Exists(VideoThumb.ThumbPath));
+
+            VideoThumb.Audio = true;
+            VideoThumb.Cover = true;
+            VideoThumb.ThumbnailCreate(song, "00:00:02.000");
+            Assert.True(File.Exists(VideoThumb.ThumbPath));
+            VideoThumb.Cover = false;
+            VideoThumb.ThumbnailCreate(song, "00:00:02.000");
+            Assert.False(File.Exists(VideoThumb.ThumbPath));
+            VideoThumb.Audio = false;
+        }
+
+        /// <summary>How the static settings turn into the ffmpeg command line (the input does not exist, so ffmpeg stops at once).</summary>
+        [Theory]
+        [InlineData("vbr", "-acodec aac -q:a 2 -b:a 190k ", "-b:a 2")]
+        [InlineData("vbr-out-of-range", "-acodec aac -vol", "-b:a")]
+        [InlineData("effects", " -vf fade=t=in:st=0:d=1,hue=s=0,eq=brightness=0.5:contrast=1:saturation=1 ", "-vf fade=t=in:st=0:d=1 ")]
+        [InlineData("no-video", "-vn ", "-vcodec")]
+        [InlineData("numbered", "out(1).mp4\"", "out.mp4\"")]
+        public void CommandLine_FollowsStaticSettings(string setting, string expected, string unexpected)
+        {
+            string dir = Media.NewDir("args-" + setting);
+            FFMPEG.Avol = "256";
+            switch (setting)
+            {
+                case "vbr": FFMPEG.ABitrate = "2"; break;
+                case "vbr-out-of-range": FFMPEG.ABitrate = "12"; break;
+                case "effects": FFMPEG.EffectFadeIn = "st=0:d=1"; FFMPEG.EffectBW = "hue=s=0"; FFMPEG.Brightness = 0.5; break;
+                case "no-video": FFMPEG.disable_video = true; break;
+                case "numbered": FFMPEG.OutfileAccess = 2; File.WriteAllText(Path.Combine(dir, "out.mp4"), ""); break;
+            }
+            try
+            {
+                new FFMPEG().StartEncode(Path.Combine(dir, "missing.mp4"), Path.Combine(dir, "out"), "00:00:01");
+                string command = FFMPEG.FFMpegCommands[FFMPEG.ConvertID];
+                Assert.Contains(expected, command);
+                Assert.DoesNotContain(unexpected, command);
+                Assert.Equal(1, Regex.Matches(command, "-vf ").Count + (setting == "effects" ? 0 : 1));
+            }
+            finally
+            {
+                FFMPEG.Avol = "";
+            }
+        }
+
+        [Fact]
+        public void RemainingTimer_EstimatesFromTheRateSoFar()
+        {
+            var timer = new RemeiningTimerProject.RemainingTimer { TargetValue = 100 };
+            timer.Start();
+            Assert.Equal("--:--:--", timer.ToString());
+            Thread.Sleep(1000);
+            timer.Mark(50);
+            Assert.Equal("00:00:01", timer.ToString());
+            timer.Mark(100);
+            Assert.Equal("00:00:00", timer.ToString());
+            timer.StopAndReset();
+            Assert.Equal("--:--:--", timer.ToString());
+        }
+    }
+}
