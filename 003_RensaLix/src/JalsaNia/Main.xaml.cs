@@ -27,7 +27,7 @@ using TextBox = System.Windows.Controls.TextBox;
 using MouseEventArgs = System.Windows.Input.MouseEventArgs;
 using MouseButtonEventArgs = System.Windows.Input.MouseButtonEventArgs;
 using Path = System.IO.Path;
-using RensaLixYoutube;
+using PelmeLix;
 using System.Windows.Media.Animation;
 using System.Windows.Controls.Ribbon;
 using ViennaConv;
@@ -35,11 +35,11 @@ using System.Windows.Interop;
 using MediaInfoLib;
 using ViennaDown;
 using System.ComponentModel.Design;
-using JalsaNia.Control;
+using RensaLix.Control;
 using NAudio.CoreAudioApi;
 using WinForm = System.Windows.Forms;
 
-namespace JalsaNia
+namespace RensaLix
 {
     public partial class MainControl : UserControl
     {
@@ -253,142 +253,11 @@ namespace JalsaNia
             FFMPEG.HWAMDvce = SettingsPreload.amdvceSet;
         }
         #endregion
-
         #region "Felvételek"
-
-        private void ARecCodecSel_SelectionChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
-        {
-        }
-
-        private void ARecBitrateSel_SelectionChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
-        {
-        }
-
         #endregion
-
         #region "Video és zene lista megjelenités és indítása"
-
-        /// <summary>
-        /// Opens the player for the list row under the click. The row is found by walking up the
-        /// visual tree from the clicked element; a click outside any ListViewItem is ignored.
-        /// </summary>
-        private void ListImageThumbnail_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
-        {
-            DependencyObject itemSource = (DependencyObject)e.OriginalSource;
-            while (itemSource != null && !(itemSource is ListViewItem))
-            {
-                itemSource = VisualTreeHelper.GetParent(itemSource);
-            }
-            if (itemSource == null)
-            {
-                return;
-            }
-
-            int itemIndex = listView1.ItemContainerGenerator.IndexFromContainer(itemSource);
-            ListviewObject = (ListViewItemsData)listView1.Items[itemIndex];
-            VideoPlayer player = new VideoPlayer();
-
-            if (ListviewObject != null)
-            {
-                player.FileNameText = ListviewObject.SourceFilePath;
-                // Cut points are passed to the player only if either a start or an end cut label
-                // is set, so an uncut file plays in full.
-                if (ListviewObject.ListEndCutLbl != "" || ListviewObject.ListStartCutLbl != "")
-                {
-                    player.ExistCutTotal = ListviewObject.FullDurationTime;
-                    player.ExistCutStart = ListviewObject.ListStartCutLbl;
-                    player.ExistCutEnd = ListviewObject.ListEndCutLbl;
-                }
-                player.Show();
-            }
-        }
         #endregion
-
         #region "Video egyesítése és vágása"
-
-        /// <summary>
-        /// Joins every list item, checked or not, in list order into one file through FFMPEG.
-        /// </summary>
-        private void VideoJoinBt_Click(object sender, RoutedEventArgs e)
-        {
-            if (listView1.Items.Count > 0)
-            {
-                FFMPEG.MediaJoinList = new List<string>(listView1.Items.Count);
-                String[] firstItemFile = new String[listView1.Items.Count];
-                String ext = "";
-                MediaInfo medInfo = new MediaInfo();
-                Boolean AmvCheck = false;
-
-                for (int i = 0; i < listView1.Items.Count; i++)
-                {
-                    ListviewObject = (ListViewItemsData)listView1.Items[i];
-                    FFMPEG.MediaJoinList.Add(ListviewObject.SourceFilePath.ToString());
-
-                    firstItemFile[i] = ListviewObject.SourceFilePath;
-
-                    // The save filter uses the extension of the last item in the list. For
-                    // example, if the last item is "b.mkv", the filter reads "MKV Fájl|*.mkv".
-                    ext = Path.GetExtension(ListviewObject.SourceFilePath);
-
-                    medInfo.Open(Path.GetFullPath(ListviewObject.SourceFilePath));
-                    String mediaInfolist = medInfo.Get(StreamKind.General, 0, MedInfoDur);
-
-                    // If any single file reports no video bitrate and no video codec, the whole
-                    // join is run in AMV mode.
-                    if (medInfo.Get(StreamKind.Video, 0, MedInfoVBitr) == "" && medInfo.Get(StreamKind.Video, 0, MedInfoVCod) == "")
-                    {
-                        AmvCheck = true;
-                    }
-                }
-
-                SaveFileDialog saveFileDialog1 = new SaveFileDialog();
-                saveFileDialog1.FileName = "";
-                saveFileDialog1.Filter = ext.TrimStart('.').ToUpper() + " Fájl|*" + ext + "|Minden fájl (*.*)|*.*";
-
-                if (saveFileDialog1.ShowDialog() == true)
-                {
-                    FFMPEG.ffmpegPath = RootPath + "\\Codecs\\FFMpeg\\ffmpeg.exe";
-                    FFMPEG ffmpeg = new FFMPEG();
-                    ffmpeg.MediaJoin(saveFileDialog1.FileName, AmvCheck);
-                    // ConvertingEnd is subscribed after MediaJoin returns. This ordering is only
-                    // sound if MediaJoin starts the work asynchronously; otherwise the end event
-                    // could fire before the handler exists.
-                    ffmpeg.ConvertingEnd += new EventHandler(JoinFinish);
-
-                    VideoJoinButton = true;
-
-                    // The progress maximum is read for the ConvertID current right after
-                    // MediaJoin, so it must already have been set by that call.
-                    progressBar1.Maximum = FFMPEG.FFProgressMax[FFMPEG.ConvertID];
-                    // IsEnabled doubles as a guard: the Tick handler is attached only when the
-                    // timer is not running, which stops the same handler from being added twice
-                    // during one join. Each later join after a stop does add it again.
-                    if (JoinTimer.IsEnabled == false)
-                    {
-                        JoinTimer.IsEnabled = true;
-                        JoinTimer.Tick += new EventHandler(JoinTimer_Tick);
-                        JoinTimer.Interval = new TimeSpan(0, 0, 0, 0, 100);
-                        JoinTimer.Start();
-                    }
-
-                    if (!elapsedTime.IsRunning)
-                    {
-                        elapsedTime.Start();
-                    }
-                }
-            }
-
-        }
-
-        /// <summary>
-        /// ConvertingEnd may be raised off the UI thread, so the UI work is marshalled to the
-        /// dispatcher.
-        /// </summary>
-        private void JoinFinish(object s, EventArgs e)
-        {
-
-            this.Dispatcher.BeginInvoke((ThreadStart)(() => JoinAllFinish()));
-        }
 
         private void JoinAllFinish()
         {
@@ -447,75 +316,10 @@ namespace JalsaNia
 
             UserAbort = false;
         }
-
-        private void JoinTimer_Tick(object sender, EventArgs e)
-        {
-            // Progress is updated only after FFMPEG has posted an entry for the current ConvertID,
-            // which avoids a KeyNotFoundException on early ticks.
-            if (FFMPEG.FFProgress.ContainsKey(FFMPEG.ConvertID))
-            {
-                MainProgressbar(FFMPEG.FFProgress[FFMPEG.ConvertID], 1);
-            }
-            alltimes = elapsedTime.Elapsed;
-            TimerLabel.Content = alltimes.ToString(@"hh\:mm\:ss");
-        }
         #endregion
-
         #region "Hang listára analizálás"
-
-        private void MusicFiles(Boolean IsMusic)
-        {
-            if (IsMusic)
-            {
-                onlyaudioCb.IsChecked = true;
-                FFMPEG.disable_video = true;
-            }
-            else
-            {
-                onlyaudioCb.IsChecked = false;
-                FFMPEG.disable_video = false;
-            }
-        }
         #endregion
-
         #region "Checkbox ellenőrzése stb."
-
-        void ListCheckName_Checked(object sender, RoutedEventArgs e)
-        {
-            CheckedCounter();
-        }
-
-        void ListCheckName_Unchecked(object sender, RoutedEventArgs e)
-        {
-            CheckedCounter();
-        }
-
-        /// <summary>
-        /// Counts rows whose ListCheck is the string "True", shows "total/checked" in the status
-        /// bar, and caches both counts in listcount and checkedcounter. An empty list shows the
-        /// waiting text instead.
-        /// </summary>
-        int CheckedCounter()
-        {
-            int checkCounter = 0;
-            for (int i = 0; i < listView1.Items.Count; i++)
-            {
-                ListviewObject = (ListViewItemsData)listView1.Items[i];
-                if (ListviewObject.ListCheck == "True")
-                {
-                    checkCounter++;
-                }
-            }
-
-            StatusLabel.Content = "Lista: " + listView1.Items.Count + "/" + checkCounter;
-            listcount = listView1.Items.Count;
-            checkedcounter = checkCounter;
-            if (listView1.Items.Count == 0)
-            {
-                StatusLabel.Content = "Várakozik...";
-            }
-            return checkCounter;
-        }
         #endregion 
 
         #region "Rögzítés"
@@ -620,11 +424,6 @@ namespace JalsaNia
             VolumeL.Value = 0;
             VolumeR.Value = 0;
 
-        }
-
-        private void convertInfoLabelMenuitem_Click(object sender, RoutedEventArgs e)
-        {
-            System.Windows.Clipboard.SetText(convertInfoLabel.Text);
         }
 
 
@@ -749,64 +548,8 @@ namespace JalsaNia
         }
         #endregion
         #region "Átviteli beállítások"
-
-        private void originalcodecsCb_Checked(object sender, RoutedEventArgs e)
-        {
-            FFMPEG.copyvideocodecs = true;
-        }
-
-        private void originalcodecsCb_Unchecked(object sender, RoutedEventArgs e)
-        {
-            FFMPEG.copyvideocodecs = false;
-        }
         #endregion
-
         #region "Youtube"
-
-        private void YoutubeRibbonClick(object sender, RoutedEventArgs e)
-        {
-            string ytURL = ((sender as RibbonMenuItem).Tag.ToString());
-            FirstURLADD(ytURL);
-        }
-
-        /// <summary>
-        /// Adds a download link. Any URL that is already in the list is rejected. Empty or
-        /// bare-scheme inputs, and anything of 9 characters or fewer, are silently ignored.
-        /// </summary>
-        private void FirstURLADD(String url)
-        {
-            Youtube.IsThumbnail = true;
-            Youtube yt = new Youtube();
-            
-            //Ellenőrzés hogy volt e már link hozzáadva
-            for (int i = 0; i < listView1.Items.Count; i++)
-            {
-                ListviewObject = (ListViewItemsData)listView1.Items[i];
-                if (ListviewObject != null)
-                {
-                    if (url == ListviewObject.SourceFilePath)
-                    {
-                        ErrorMessages(url, "A link már hozzá van adva", MessageType.MessageBox);
-                        return;
-                    }
-                }
-            }
-            // YTURL is stored before the add form opens. The form's callback reads it later, so
-            // opening a second form before the first one finishes makes both use the newer URL.
-            YTURL = url;
-            if (url != "" && url != "http:// " && url != "https:// ")
-            {
-                if (url.Length > 9)
-                {
-                    Forms.VideoDownloadAdd yt_Add = new Forms.VideoDownloadAdd();
-                    yt_Add.URL = url;
-                    yt_Add.Owner = Window.GetWindow(this);
-                    yt_Add.TextAvailable += new Forms.VideoDownloadAdd.TextAvailableEventHandler(ResForm_TextAvailable);
-                    yt_Add.Show();
-                }
-            }
-
-        }
 
         private void ResForm_TextAvailable(string ID, string name,
                                           string time, string Thumb, bool OnlyAudio, string UserName,
@@ -822,142 +565,6 @@ namespace JalsaNia
                     YoutubeURLAdd(YTURL, ID, name, time, Thumb, SelectedExt, ExtTag, Resolution, UserName, PassWord, OnlyAudio, ASize);
                 }));
             }
-
-        }
-
-        private void YoutubeURLBt_Click(object sender, RoutedEventArgs e)
-        {
-            // Only clicks raised by the button itself act; events bubbling from child elements are
-            // ignored.
-            if (sender == e.Source)
-            {
-
-                FirstURLADD(YoutubeURLBt.Tag.ToString());
-
-            }
-        }
-
-
-        private void YoutubeURLAdd(string URL, string FormatID, string videoName, string videoDuration, string videoThumb,
-                                   string SelectedExt, string ExtTag, string Resolution, string UserN, string PassW, 
-                                   Boolean OnlyA, string ASize)
-        {
-            String status_image = "pack://application:,,,/ViennaResources;Component/Images/status_wait.png";
-            String URLThumb = "pack://application:,,,/ViennaResources;Component/Images/URLThumb.png";
-            if (videoThumb != "")
-            {
-                URLThumb = videoThumb;
-            }
-
-            string DownID = FormatID;
-
-            // An empty format ID is stored as "Eredeti", which is also the value MediaDownload
-            // passes on as VideoFormat.
-            if (FormatID == "")
-            {
-                DownID = "Eredeti";
-            }
-
-            String onlyAudioInfo = "";
-            if (OnlyA)
-            {
-                onlyAudioInfo = ASize;
-            }
-
-            listView1.Items.Add(new ListViewItemsData()
-            {
-                ItemsName = videoName,
-                SourceFilePath = URL,
-                ListImage_Thumbnail = URLThumb,
-                ListTimeLbl = videoDuration,
-                FullDurationTime = videoDuration,
-                ElapsedTime = "00:00:00",
-                RemainTime = "00:00:00",
-                Percent = "0%",
-                IsEncoding = false,
-                IsPaused = false,
-                listCutButtonVis = "Hidden",
-                listStartIcovis = "Hidden",
-                listEndIcovis = "Hidden",
-                listVidIcovis = "Hidden",
-                listAudIcovis = "Hidden",
-                listFileIcovis = "Visible",
-                listOuttimeIcovis = "Hidden",
-                ListOutFileSizeLbl = SelectedExt + "  " + Resolution + "  " + onlyAudioInfo,
-                DownExt = ExtTag,
-                ListFileSizeLbl = "Várj!",
-                StatusIcon = status_image,
-                ListCheck = "True",
-                DownID = DownID,
-                Username = UserN,
-                Password = PassW,
-                OnlyAudio = OnlyA,
-                AudBitrInfoLbl = ASize
-            });
-
-            CheckedCounter();
-            ListViewItemsCounter();
-        }
-
-        /// <summary>
-        /// Queues a download for every checked row. The static Youtube settings are overwritten for
-        /// each row just before that row's YoutubeDownload call, so they must be read before the
-        /// next iteration.
-        /// </summary>
-        private void MediaDownload()
-        {
-            YDstartCheck = 0;
-            Youtube.IsThumbnail = true;
-            Youtube yt = new Youtube();
-            Youtube.AudioCover = (bool)YTAudioCoverCb.IsChecked;
-            Youtube.OnlyVideo = (bool)YTOnlyVidCb.IsChecked;
-
-            for (int i = 0; i < listView1.Items.Count; i++)
-            {
-
-                ListviewObject = (ListViewItemsData)listView1.Items[i];
-                if (ListviewObject.ListCheck == "True")
-                {
-                    Youtube.VideoFormat = ListviewObject.DownID;
-                    Youtube.VideoExt = ListviewObject.DownExt;
-                    Youtube.OnlyAudio = ListviewObject.OnlyAudio;
-                    Youtube.AudioBitrate = ListviewObject.AudBitrInfoLbl;
-
-                    // Credentials are used only when both the user name and the password are
-                    // non-empty.
-                    if (ListviewObject.Username != "" && ListviewObject.Password != "")
-                    {
-                        yt.UserName = (ListviewObject.Username);
-                        yt.PassWord = (ListviewObject.Password);
-
-                        yt.YoutubeDownload(ListviewObject.SourceFilePath, TargetTb.Text, true);
-                    }
-                    else
-                    {
-                        yt.YoutubeDownload(ListviewObject.SourceFilePath, TargetTb.Text, false);
-                    }
-                    // The row takes the YTDownID set by the last YoutubeDownload call, which ties
-                    // it to progress reported under that ID.
-                    ListviewObject.ID = Youtube.YTDownID;
-
-                    ListviewObject.ProgressbarMaximumValue = "100";
-
-                    ListviewObject.StatusIcon = "pack://application:,,,/ViennaResources;Component/Images/down.png";
-
-                    ListviewObject.listCutButtonVis = "Visible";
-                    ListviewObject.CutButtonIcon = "pack://application:,,,/ViennaResources;Component/Images/stopIcon16.png";
-                    ListviewObject.CutButtonText = "Leállítás";
-
-                    YDstartCheck++;
-
-                }
-            }
-
-            // The end and data handlers are attached only after every download has started, and
-            // they are added again on each call.
-            yt.YouTubeEnd += new EventHandler(yt_YouTubeEnd);
-            listView1.Items.Refresh();
-            yt.YouTubeData += new EventHandler(yt_DownCheck);
 
         }
 

@@ -27,16 +27,16 @@ using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
 using System.Windows.Threading;
 using System.Xml.Linq;
-using JalsaNia.Forms;
+using RensaLix.Forms;
 using JalsaNia.UI.Forms;
-using RensaLixYoutube;
+using PelmeLix;
 using ViennaSql;
 using ListBox = System.Windows.Controls.ListBox;
 using MouseEventArgs = System.Windows.Input.MouseEventArgs;
 
 
 
-namespace JalsaNia
+namespace RensaLix
 {
     /// <summary>
     /// Interaction logic for MainControl.xaml
@@ -233,7 +233,7 @@ namespace JalsaNia
 
         private void listnameLB_MouseDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            ListviewObject = new JalsaNia.MainControl.ListViewItemsData();
+            ListviewObject = new MainControl.ListViewItemsData();
             ListviewObject = (ListViewItemsData)listView1.SelectedItem;
             FileRename frmx = new FileRename(ListviewObject.ItemsName);
             frmx.Owner = Window.GetWindow(this);
@@ -564,7 +564,7 @@ namespace JalsaNia
         {
             if (listView1.SelectedItem != null)
             {
-                ListviewObject = new JalsaNia.MainControl.ListViewItemsData();
+                ListviewObject = new MainControl.ListViewItemsData();
                 ListviewObject = (ListViewItemsData)listView1.SelectedItem;
                 FilePropertiesForm frmx = new FilePropertiesForm()
                 {
@@ -876,158 +876,6 @@ namespace JalsaNia
                     SelectedPresetIcon.Source = custsettingsbitmap;
                     SelectedPresetIcon.Tag = SettingsPreload.PresetIcon;
                 }
-            }
-        }
-
-        /// <summary>
-        /// Recent File Items  write to "FileHistory.txt" or remove from "FileHistory.txt".
-        /// </summary>
-        /// <param name="text">Filename with path</param>
-        private void RecentItemWrite(string text)
-        {
-            bool isfilewrite = false;
-            List<string> linesList = new List<string>();
-            //Read all lines in "FileHistory.txt" and add to linesList list.
-            try
-            {
-                if (File.Exists(RootPath + "\\Configs\\FileHistory.txt"))
-                {
-                    //Read all files from "filehistory.txt"
-                    linesList = File.ReadLines(RootPath + "\\Configs\\FileHistory.txt").ToList();
-                    // The history is capped: while 17 or more lines remain, the oldest line is
-                    // dropped during the scan. For example, 20 stored lines shrink to 16 over the
-                    // first four passes, so the new entry makes 17.
-                    for (int i = 0; i < linesList.Count; i++)
-                    {
-                        if (linesList.Count >= 17)
-                        {
-                            linesList.RemoveAt(0);
-                        }
-                        // A path already in the history is not added again.
-                        if (text == linesList[i])
-                        {
-                            //Exist, dont write again!
-                            isfilewrite = true;
-                        }
-                    }
-                }
-                // Empty text is never written. The file is rewritten only when a new entry is
-                // added.
-                if (isfilewrite == false && text != "")
-                {
-                    //Add item to the list
-                    linesList.Add(text);
-                    //Overwrite file with new list.
-                    File.WriteAllLines(RootPath + "\\Configs\\FileHistory.txt", linesList);
-                }
-                //Calling the RecentFilesAdding void for  show the last 15 Files! 
-                this.RecentFilesAdding();
-            }
-            catch (Exception ex)
-            {
-                // The error log is named to the minute, so errors within the same minute overwrite
-                // one another. It is written only if the log folder already exists.
-                string temppath = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-                if (Directory.Exists(ErrorLOGpath))
-                {
-                    string sPathName = ErrorLOGpath + "\\Error_RensaLix_" + DateTime.Now.ToString("yyyy-MM-dd-HH-mm") + ".txt";
-                    File.WriteAllText(sPathName, "Message :" + ex.Message + Environment.NewLine + "StackTrace :" + ex.StackTrace
-                   + Environment.NewLine + "Date :" + DateTime.Now.ToString());
-
-                    string text2 = Environment.NewLine + "-----------------------------------------------------------------------------" + Environment.NewLine;
-                    File.AppendAllText(sPathName, text2);
-                }
-                if (!File.Exists(RootPath + "\\Configs\\FileHistory.txt"))
-                {
-                    // If the history file is missing, it is created with this entry as its only
-                    // content.
-                    File.Create(RootPath + "\\Configs\\FileHistory.txt").Dispose();
-                    File.AppendAllText(RootPath + "\\Configs\\FileHistory.txt", text);
-                }
-            }
-        }
-
-        private void RecentItemRemove(string text)
-        {
-            if (File.Exists(RootPath + "\\Configs\\FileHistory.txt"))
-            {
-                // StreamWriter opened without append replaces the whole file, so afterwards the
-                // history holds only the given text.
-                StreamWriter file = new StreamWriter(RootPath + "\\Configs\\FileHistory.txt");
-                file.WriteLine(text);
-
-                file.Close();
-            }
-        }
-
-        private void WarnImage_MouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
-        {
-            // The warning details toggle between collapsed (height 0) and open (height 48). The
-            // arrow image is mirrored horizontally or vertically to match.
-            if (WarnDetails.Height > 0)
-            {
-                WarnDetails.Height = 0;
-                DetailsImage.RenderTransformOrigin = new System.Windows.Point(0.5, 0.5);
-                ScaleTransform flipTrans = new ScaleTransform();
-                flipTrans.ScaleX = -1;
-                DetailsImage.RenderTransform = flipTrans;
-            }
-            else
-            {
-                WarnDetails.Height = 48;
-                DetailsImage.RenderTransformOrigin = new System.Windows.Point(0.5, 0.5);
-                ScaleTransform flipTrans = new ScaleTransform();
-                flipTrans.ScaleY = -1;
-                DetailsImage.RenderTransform = flipTrans;
-            }
-        }
-
-        /// <summary>
-        /// Open presets window for choose presets
-        /// </summary>
-        private void presetsButton_Click(object sender, RoutedEventArgs e)
-        {
-            // This marks the preset as chosen from the list, so CodecsLabels does not relabel it
-            // as a custom setting.
-            presetButtonChanged = true;
-            // The presets window is placed from the button's position inside the window. Its top
-            // is 32 units below the button, and its left is set so its right edge sits 100 units
-            // past the button's left. For example, a button at x 500 with a 300-wide window gives
-            // a left of window.Left + 300.
-            System.Windows.Point p = presetsButton.TransformToAncestor(Window.GetWindow(this)).Transform(new System.Windows.Point(0, 0));
-            PresetsWindow frm = new PresetsWindow(Window.GetWindow(this));
-            double frmWidth = frm.Width;
-            frm.Top = Window.GetWindow(this).Top + p.Y + 32;
-            frm.Left = Window.GetWindow(this).Left + p.X - frmWidth + 100;
-            frm.TextAvailable += new PresetsWindow.TextAvailableEventHandler(FrmPreset_TextAvailable);
-            frm.Show();
-        }
-
-        //Selected preset from the presets window
-        void FrmPreset_TextAvailable(string NAME, string EXT, string CATEGORY)
-        {
-            presetsText.Content = NAME;
-            presetsAdd(EXT, CATEGORY);
-        }
-
-        /// <summary>
-        /// Read x264/x265 settings from the ini file
-        /// </summary>
-        private void X264_X265_Read()
-        {
-            // An ini value overrides the ffmpeg setting only when it is present. For the profile
-            // and crf, "none" and "Nincs" also mean unset, so the current value is kept.
-            if (ini.IniReadValue("x264_x265", "x264Presets") != "" && ini.IniReadValue("x264_x265", "x264Presets") != null)
-            {
-                ViennaConv.FFMPEG.presets = ini.IniReadValue("x264_x265", "x264Presets");
-            }
-            if (ini.IniReadValue("x264_x265", "x264ProfileLevel") != "" && ini.IniReadValue("x264_x265", "x264ProfileLevel") != "none")
-            {
-                ViennaConv.FFMPEG.x264ProfileLevel = ini.IniReadValue("x264_x265", "x264ProfileLevel");
-            }
-            if (ini.IniReadValue("x264_x265", "x264crf") != "" && ini.IniReadValue("x264_x265", "x264crf") != "none" && ini.IniReadValue("x264_x265", "x264crf") != "Nincs")
-            {
-                ViennaConv.FFMPEG.x264crf = ini.IniReadValue("x264_x265", "x264crf");
             }
         }
     }

@@ -22,7 +22,7 @@ using Ini;
 using Updater;
 using NAudio.Wave;
 using NAudio.CoreAudioApi;
-namespace JalsaNia
+namespace RensaLix
 {
     public partial class MainControl : System.Windows.Controls.UserControl
     {
@@ -355,7 +355,7 @@ namespace JalsaNia
             // the control as loaded; this also makes the LoadedWindow test in the next condition
             // always true.
             LoadedWindow = true;
-            if (GalmeviaConv.FFMPEG.disable_video && LoadedWindow)
+            if (ViennaConv.FFMPEG.disable_video && LoadedWindow)
             {
                 onlyaudioCb.IsChecked = true;
                 MusicFiles(true);
@@ -366,16 +366,16 @@ namespace JalsaNia
                 TaskbarControl();
             }
             LanguageAdd("English", "/Configs/Language/lng-Us.png", "en-US");
-            GalmeviaConv.FFMPEG ffmpeg = new GalmeviaConv.FFMPEG();
+            ViennaConv.FFMPEG ffmpeg = new ViennaConv.FFMPEG();
             ffmpeg.AudioRecDevices();
             // With no recording devices the list stays empty and no gallery item is created.
-            if (GalmeviaConv.FFMPEG.RecDevices.Length != 0)
+            if (ViennaConv.FFMPEG.RecDevices.Length != 0)
             {
-                for (int i = 0; i < GalmeviaConv.FFMPEG.RecDevices.Length; i++)
+                for (int i = 0; i < ViennaConv.FFMPEG.RecDevices.Length; i++)
                 {
                     RibbonGalleryItem deviceItem = new RibbonGalleryItem();
-                    deviceItem.Content = GalmeviaConv.FFMPEG.RecDevices[i];
-                    deviceItem.Tag = GalmeviaConv.FFMPEG.RecDevices[i];
+                    deviceItem.Content = ViennaConv.FFMPEG.RecDevices[i];
+                    deviceItem.Tag = ViennaConv.FFMPEG.RecDevices[i];
                     ARecList.Items.Add(deviceItem);
                 }
             }
@@ -406,7 +406,7 @@ namespace JalsaNia
                 Updates.YTDownloadProgress += YTDownloadProgress;
             }
             SettingsPreload.VideoDownloaderFormats = "";
-            RensaLixYoutube.Youtube.CacheCleanup();
+            PelmeLix.Youtube.CacheCleanup();
         }
         private void YTDownloadEnd(object s, EventArgs e)
         {

@@ -30,7 +30,7 @@ namespace RensaLix
     /// <summary>
     /// Interaction logic for MainControl.xaml
     /// </summary>
-    public partial class MainControl : System.Windows.Window
+    public partial class MainControl : System.Windows.Controls.UserControl
     {
         private void RecentItemWrite(string text)
         {
@@ -206,188 +206,6 @@ namespace RensaLix
 
         }
 
-
-
-        private void presetsAdd(string ext, string category)
-        {
-
-
-            // LoadedWindow guards against re-entry. It is set to false while CodecsLabels runs
-            // below, so any handler that calls back into this method during that time returns at
-            // once.
-            if (LoadedWindow)
-            {
-                if (presetsText.Content != null)
-                {
-                    //<Presets>
-                    String addpresetpath = RootPath + "\\Configs\\presets.xml";
-                    // The presets file is reloaded from disk on every call, so edits made in the
-                    // presets window take effect without a restart.
-                    xdoc = XDocument.Load(addpresetpath);
-
-                    var SelPresetName = presetsText.Content.ToString();
-                    presetButtonChanged = true;
-                    if (SelPresetName != null)
-                    {
-                        //<Presets>
-                        var str = from c in xdoc.Root.Descendants("PresetList")
-                                  where (string)c.Element("Category") == category
-                                  select c;
-                        foreach (var el in str)
-                        {
-
-                            if (el.Element("PresetName").Value == SelPresetName)
-                            {
-                                if (el.Element("Vcodecs") != null)
-                                {
-                                    // Each optional element carries a display name in its text and
-                                    // the value passed to FFMPEG in its first attribute. An
-                                    // element that exists but has no attribute throws a
-                                    // NullReferenceException here.
-                                    SettingsPreload.VcodecsName = el.Element("Vcodecs").Value;
-                                    FFMPEG.VCodec = el.Element("Vcodecs").FirstAttribute.Value;
-                                }
-                                if (el.Element("Acodecs") != null)
-                                {
-                                    SettingsPreload.AcodecsName = el.Element("Acodecs").Value;
-                                    FFMPEG.ACodec = el.Element("Acodecs").FirstAttribute.Value;
-                                }
-                                if (el.Element("Container") != null)
-                                {
-                                    SettingsPreload.ContainerName = el.Element("Container").Value;
-                                    FFMPEG.Extension = el.Element("Container").FirstAttribute.Value;
-                                }
-                                if (el.Element("Resolution") != null)
-                                {
-                                    SettingsPreload.ResolutionName = el.Element("Resolution").Value;
-                                    FFMPEG.Resolution = el.Element("Resolution").FirstAttribute.Value;
-                                }
-                                if (el.Element("VBitrate") != null)
-                                {
-                                    // This gallery item is built but never added anywhere. Only
-                                    // the two assignments below have any effect.
-                                    RibbonGalleryItem item = new RibbonGalleryItem();
-                                    item.Content = el.Element("VBitrate").Value;
-                                    item.Tag = el.Element("VBitrate").FirstAttribute.Value;
-                                    SettingsPreload.VBitrateName = el.Element("VBitrate").Value;
-                                    FFMPEG.VBitrate = el.Element("VBitrate").FirstAttribute.Value;
-                                }
-                                if (el.Element("ABitrate") != null)
-                                {
-                                    SettingsPreload.ABitrateName = el.Element("ABitrate").Value;
-                                    FFMPEG.ABitrate = el.Element("ABitrate").FirstAttribute.Value;
-                                }
-                                if (el.Element("ASample") != null)
-                                {
-                                    SettingsPreload.ASampleName = el.Element("ASample").Value;
-                                    FFMPEG.Asample = el.Element("ASample").FirstAttribute.Value;
-                                }
-                                if (el.Element("AChannel") != null)
-                                {
-                                    SettingsPreload.AChannelName = el.Element("AChannel").Value;
-                                    FFMPEG.AChannels = el.Element("AChannel").FirstAttribute.Value;
-                                }
-                                if (el.Element("Subtitle") != null)
-                                {
-                                }
-
-                                // CopyVCodecs, CopyACodecs, OnlyAudio, DisableAudio and
-                                // AscpetRatio are read without a null check. A preset that lacks
-                                // any one of them throws a NullReferenceException.
-                                if (el.Element("CopyVCodecs").Value == "true")
-                                {
-                                    FFMPEG.copyvideocodecs = true;
-                                }
-                                else
-                                {
-                                    FFMPEG.copyvideocodecs = false;
-                                }
-                                // For CopyACodecs and OnlyAudio, any value other than "true" or
-                                // "false" leaves the previous setting in place. CopyVCodecs and
-                                // DisableAudio instead fall back to false.
-                                if (el.Element("CopyACodecs").Value == "true")
-                                {
-                                    FFMPEG.copyaudiocodecs = true;
-                                }
-                                else if (el.Element("CopyACodecs").Value == "false")
-                                {
-                                    FFMPEG.copyaudiocodecs = false;
-                                }
-                                if (el.Element("OnlyAudio").Value == "true")
-                                {
-                                    FFMPEG.disable_video = true;
-                                }
-                                else if (el.Element("OnlyAudio").Value == "false")
-                                {
-                                    FFMPEG.disable_video = false;
-                                }
-                                if (el.Element("DisableAudio").Value == "true")
-                                {
-                                    FFMPEG.disable_audio = true;
-                                }
-                                else
-                                {
-                                    FFMPEG.disable_audio = false;
-                                }
-
-
-                                if (el.Element("CustomResolution") != null)
-                                { }
-
-                                if (el.Element("AscpetRatio").Value == "16:9")
-                                { }
-                                else
-                                { }
-                                if (el.Element("AscpetRatio").Value == "4:3")
-                                { }
-                                else
-                                { }
-
-
-
-
-
-                            }
-                            // The labels are refreshed once for every preset in the category, not
-                            // only for the matching one, and LoadedWindow is switched off while
-                            // that happens.
-                            LoadedWindow = false;
-                            CodecsLabels();
-                            LoadedWindow = true;
-                        }
-                    }
-                    presetButtonChanged = false;
-                }
-            }
-
-        }
-        private void HWAccel()
-        {
-            // The interlace order and method are read only when deinterlacing is on and
-            // InterlaceType is "2". int.Parse throws if either value is missing or not a number.
-            if (ini.IniReadValue("HWAcc", "HWInterlacedDV") == "true")
-            {
-                FFMPEG.HWInterlacedDV = true;
-                if (ini.IniReadValue("HWAcc", "InterlaceType") == "2")
-                {
-                    FFMPEG.InterlacedScanOrder = int.Parse(ini.IniReadValue("HWAcc", "InterlaceOrder"));
-                    FFMPEG.InterlacedScanMethod = int.Parse(ini.IniReadValue("HWAcc", "InterlaceMethod"));
-                }
-            }
-            // These flags are only ever switched on here. A "false" in the ini does not reset a
-            // value that was true earlier, while DXVA2 is always copied from the preloaded
-            // settings.
-            if (ini.IniReadValue("HWAcc", "Openclx264") == "true")
-            {
-                FFMPEG.HWOpenCLX264 = true;
-            }
-            if (ini.IniReadValue("HWAcc", "Openclx265") == "true")
-            {
-                FFMPEG.HWOpenCLX265 = true;
-            }
-            FFMPEG.HWDxVa2 = SettingsPreload.dxva2Set;
-        }
-
         private void ARecCodecSel_SelectionChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
         }
@@ -529,43 +347,6 @@ namespace RensaLix
             // ConvertingEnd may be raised off the UI thread, so the finishing work is marshalled
             // to the dispatcher.
             this.Dispatcher.BeginInvoke(new ThreadStart(() => JoinAllFinish()));
-        }
-
-        private void JoinAllFinish()
-        {
-            JoinTimer.Stop();
-            JoinTimer.IsEnabled = false;
-            MainProgressbar(0, 0);
-            WindowsEvent.AfterEvents(shutcommand);
-            String Hours = "";
-            String minutes = "";
-            // The summary leaves out zero hours and zero minutes. For example, an elapsed time of
-            // 0:02:05 reads "2 perc 5 másodperc".
-            if (alltimes.Hours > 0)
-            {
-                Hours = alltimes.Hours + " óra ";
-            }
-            if (alltimes.Minutes > 0)
-            {
-                minutes = alltimes.Minutes + " perc ";
-            }
-
-            // Converts share this finish path, so the dialog is shown only when the join button
-            // started the run.
-            if (VideoJoinButton == true)
-            {
-                WPFTaskDialog InfoSave = new WPFTaskDialog("Információ", "Egyesítés Kész!", "Az egyesítés befejeződött " + Hours + minutes + alltimes.Seconds + " másodperc alatt.", WPFTaskDialog.Icons.SecuritySuccess);
-                InfoSave.cancelButton.Content = "OK";
-                InfoSave.Owner = Window.GetWindow(this);
-                InfoSave.TitleImage(WPFTaskDialog.TitleIcons.Info);
-                InfoSave.ShowDialog();
-                VideoJoinButton = false;
-            }
-            // Reset already stops the stopwatch, so the Stop call that follows has no extra
-            // effect.
-            elapsedTime.Reset();
-            elapsedTime.Stop();
-            UserAbort = false;
         }
 
         private void JoinTimer_Tick(Object sender, EventArgs e)
@@ -756,42 +537,6 @@ namespace RensaLix
             DFrm.TextAvailable += new VideoDownloadAdd.TextAvailableEventHandler(ResForm_TextAvailable);
             isListDownload = false;
             DFrm.Show();
-        }
-
-        /// <summary>
-        /// QueueFormból érkező esemény és változó, listbox,  adása a programhoz
-        /// </summary>
-        /// <param name="name">Videó Címe</param>
-        /// <param name="time">Videó Ideje</param>
-        private void ResForm_TextAvailable(string ID, string name, string time, string Thumb, bool OnlyAudio,
-            string UserName, string PassWord, string SelectedExt, string ExtTag, string Resolution, string ASize)
-        {
-            // Töltse be az adatokat a List-be:
-            // Tegye vissza a képet a The QueueFormból, a feldolgozás az értékátadóban van;
-            if (ID != "" && name != "")
-            {
-                // The form may raise its event off the UI thread, and list items have to be added
-                // on the dispatcher. The literal "download" goes into the URL slot for a single
-                // clip.
-                this.Dispatcher.BeginInvoke(new ThreadStart(() =>
-
-                    YoutubeURLAdd(
-                        ID,
-                        "download",     // ID Letöltéshez
-                        name,           // Név
-                        time,           // Idő
-                        Thumb,          // Thumb
-                        SelectedExt,    // Kiterjesztés
-                        ExtTag,         // Kiterjesztés tag alapján legyen az
-                        Resolution,     // Felbontás
-                        UserName,       // Felhasználó név
-                        PassWord,       // Felhasználó jelszó
-                        OnlyAudio,       // Csak Audio letöltés
-                        ASize           // Csak audio file méret
-                        )
-                    )
-                );
-            }
         }
 
         // Lista hozzáadása

@@ -8,7 +8,7 @@ using System.Windows.Markup;
 
 namespace RensaLix
 {
-	public partial class MainControl : Window, IComponentConnector, IStyleConnector
+	public partial class MainControl : System.Windows.Controls.UserControl
 	{
 		public partial class ListViewItemsData : INotifyPropertyChanged
 		{

@@ -6,7 +6,7 @@ using System.Windows.Media.Imaging;
 
 namespace RensaLix
 {
-    public partial class MainControl : Window
+    public partial class MainControl : System.Windows.Controls.UserControl
     {
         /// <summary>
         /// Adds one list entry per cut segment of OriginalFileName; every per-segment array is

@@ -25,7 +25,7 @@ using SharpCompress.Common;
 
 namespace RensaLix
 {
-    public partial class MainControl : Window
+    public partial class MainControl : System.Windows.Controls.UserControl
     {
         void AddFiles(string[] OpenFilename)
         {            

@@ -17,7 +17,7 @@ namespace RensaLix
     /// Logica di interazione per MainControl.xaml
     /// </summary>
 
-    public partial class MainControl : System.Windows.Window, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector
+    public partial class MainControl : System.Windows.Controls.UserControl
     {
         #region variables
         /// <summary>
@@ -151,7 +151,9 @@ namespace RensaLix
             /// Stays null until a binding or handler subscribes, so any code that raises it has to
             /// check for null first.
             /// </summary>
-            public event PropertyChangedEventHandler PropertyChanged;
+            private PropertyChangedEventHandler cf;
+            private string dt;
+            private string du;
         }
         #endregion
     }
