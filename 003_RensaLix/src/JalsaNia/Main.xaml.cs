@@ -33,7 +33,6 @@ using System.Windows.Controls.Ribbon;
 using ViennaConv;
 using System.Windows.Interop;
 using MediaInfoLib;
-using ViennaDown;
 using System.ComponentModel.Design;
 using RensaLix.Control;
 using NAudio.CoreAudioApi;

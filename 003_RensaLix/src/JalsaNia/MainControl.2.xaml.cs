@@ -1,9 +1,7 @@
 using Ini;
 using Microsoft.Win32;
-using Microsoft.Windows.Controls;
 using System.Windows.Controls.Ribbon;
 using NAudio.Wave;
-using SharpCompress.Archive.Rar;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -28,9 +26,7 @@ using System.Windows.Shapes;
 using System.Windows.Threading;
 using System.Xml.Linq;
 using RensaLix.Forms;
-using JalsaNia.UI.Forms;
 using PelmeLix;
-using ViennaSql;
 using ListBox = System.Windows.Controls.ListBox;
 using MouseEventArgs = System.Windows.Input.MouseEventArgs;
 

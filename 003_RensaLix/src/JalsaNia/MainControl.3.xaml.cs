@@ -11,15 +11,11 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
-using JalsaNia.Enums;
 using RensaLix.Control;
 using RensaLix.Forms;
-using Hardcodet.Wpf.TaskbarNotification;
-using JalsaNia.ListCheckboxes;
 using PelmeLix;
 using Microsoft.Win32;
 using System.Windows.Controls.Ribbon;
-using JalsaNia.Download;
 using ViennaConv;
 
 namespace RensaLix

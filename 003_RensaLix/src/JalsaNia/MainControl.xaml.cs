@@ -19,7 +19,6 @@ using System.Text.RegularExpressions;
 using System.Windows.Controls.Ribbon;
 using System.Runtime.InteropServices;
 using Ini;
-using Updater;
 using NAudio.Wave;
 using NAudio.CoreAudioApi;
 namespace RensaLix

@@ -10,7 +10,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Shapes;
-using WindowsFormsApplication5;
 using System.Diagnostics;
 using System.Windows.Threading;
 using ViennaConv;

@@ -10,7 +10,6 @@ using NAudio.Wave;
 using ViennaConv;
 using Microsoft.Win32;
 using PelmeLix;
-using Xceed.Wpf.Toolkit;
 using System.ComponentModel;
 using Ini;
 using System.Text;
@@ -20,7 +19,7 @@ using System.Xml.Linq;
 using Timer2 = System.Windows.Threading.DispatcherTimer;
 using MediaInfoLib;
 using System.Dynamic;
-using SharpCompress.Reader.Rar;
+using SharpCompress.Readers;
 using SharpCompress.Common;
 
 namespace RensaLix

@@ -8,7 +8,6 @@ using System.Runtime.CompilerServices;
 using System.IO; // For path methods
 using System.Reflection;
 using NAudio.Wave;
-using NAudio.Lame;
 using System.Media;
 using System.Windows.Resources;
 namespace RensaLix
