@@ -135,7 +135,7 @@ namespace RensaLix
                 }
             }
             // If the item is read_only and deleted from the list, the size should be changed
-            if (DVDTab.IsSelected)
+            if (DVDCreateTab.IsSelected)
             {
                 // The DVD size is recalculated because the removed item no longer counts toward
                 // the disc.
@@ -161,7 +161,7 @@ namespace RensaLix
             listView1.Items.Remove(listView1.SelectedItem);
             ListViewItemsCounter();
             // If the item is read_only and deleted from the list, the size should be changed
-            if (DVDTab.IsSelected)
+            if (DVDCreateTab.IsSelected)
             {
                 this.DVDSizeCalculate("");
             }
@@ -194,7 +194,7 @@ namespace RensaLix
             listView1.Items.Clear();
             ListViewItemsCounter();
             // If the item is read_only and deleted from the list, the size should be changed
-            if (DVDTab.IsSelected)
+            if (DVDCreateTab.IsSelected)
             {
                 this.DVDSizeCalculate("");
             }

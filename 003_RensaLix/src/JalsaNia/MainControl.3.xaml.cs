@@ -76,7 +76,7 @@ namespace RensaLix
 
             // Runs after the convert branch, so on the DVD tab the main button stays disabled and
             // the size estimate is redone from the current slider value.
-            if (DVDTab.IsSelected)
+            if (DVDCreateTab.IsSelected)
             {
                 ConvertButton.IsEnabled = false;
                 DVDSizeCalculate(DVDSizeSlide.Value.ToString());

@@ -94,6 +94,18 @@ namespace RensaLix
         private DispatcherTimer warnclose;
         private ListViewItemsData ListviewObject;
         private ListViewItemsData ListviewObjectDVD;
+        private bool isNormalWindow = true;
+        private bool isListDownload = false;
+        private bool IsSheduleDown = false;
+        private DateTime SheduledTime;
+        private DispatcherTimer DownScheduleStart = new DispatcherTimer();
+        private bool DownloadIsPaused = false;
+        private bool DownloadBtEnable = false;
+        private int VideoListAddedCount = 0;
+        private bool DVDWriteError = false;
+        private string MedInfoABitrLC = "Format_Profile";
+        private string MedInfoFullBitrate = "OverallBitRate/String";
+        private string convertInfoLabel;
         public void InitCBViewer()
         {
             // Needs the window's handle to exist, so this only works once the control sits in a
@@ -378,6 +390,8 @@ namespace RensaLix
                     ARecList.Items.Add(deviceItem);
                 }
             }
+            DownScheduleStart.Tick += DownSchedule_Tick;
+            DownScheduleStart.Interval = new TimeSpan(0, 0, 1);
             VolumeMeter.Tick += VolumeMeterTimer_Tick;
             // The meter ticks every 10 ms but is only wired here, not started.
             VolumeMeter.Interval = new TimeSpan(0, 0, 0, 0, 10);

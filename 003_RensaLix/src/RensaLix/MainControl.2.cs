@@ -154,16 +154,16 @@ namespace RensaLix
             // presets window so that its bottom edge sits on the button and its right edge lies
             // 200 pixels past the button's left edge.
             Point location =
-                    presetsButton.TransformToAncestor(GetWindow(this)).Transform(new Point(0, 0));
+                    presetsButton.TransformToAncestor(Window.GetWindow(this)).Transform(new Point(0, 0));
 
 
-            PresetsWindow PresetWin = new PresetsWindow(GetWindow(this), false);
+            PresetsWindow PresetWin = new PresetsWindow(Window.GetWindow(this), false);
             double winWidth = PresetWin.Width;
             double winHeight = PresetWin.Height;
             // For example, with the window at Top 100, the button at Y 500 and a preset window 300
             // high, the preset window's Top becomes 100 + 500 - 300 = 300.
-            PresetWin.Top = GetWindow(this).Top + location.Y - winHeight;
-            PresetWin.Left = GetWindow(this).Left + location.X - winWidth + 200;
+            PresetWin.Top = Window.GetWindow(this).Top + location.Y - winHeight;
+            PresetWin.Left = Window.GetWindow(this).Left + location.X - winWidth + 200;
             // Feliratkozás a szöveghez az esemény figyeléséhez
             PresetWin.TextAvailable += new PresetsWindow.TextAvailableEventHandler(FrmPreset_TextAvailable);
             PresetWin.Show();

@@ -612,7 +612,7 @@ namespace RensaLix
                             dialog.CustomButton1.Content = "Újrapróbálás";
                             dialog.CustomButton1.Click += checkButton_Click;
                
-                            dialog.Owner = GetWindow(this);
+                            dialog.Owner = Window.GetWindow(this);
                             dialog.ShowDialog();
                         }));
                     }
@@ -660,7 +660,7 @@ namespace RensaLix
             var dialog = new WPFTaskDialog("Információ", "DVD Videó Kész!", "A Dvd videó ISO vagy Lemezírás elkészült. " + DVDCreate.DvdISOEndSize,
                 WPFTaskDialog.Icons.SecuritySuccess);
             dialog.cancelButton.Content = "OK";
-            dialog.Owner = GetWindow(this);
+            dialog.Owner = Window.GetWindow(this);
             dialog.TitleImage(WPFTaskDialog.TitleIcons.Info);
             dialog.ShowDialog();
         }
@@ -737,7 +737,7 @@ namespace RensaLix
                     frmBit.ABitrateText = aval;
                     frmBit.FSizeText = ListviewObject.ListOutFileSizeLbl;
                     frmBit.DurationText = ListviewObject.FullDurationTime;
-                    frmBit.Owner = GetWindow(this);
+                    frmBit.Owner = Window.GetWindow(this);
                     frmBit.PreferredAvailable += Preferred_TextAvailable;
                     frmBit.ShowDialog();
                 }
@@ -815,18 +815,18 @@ namespace RensaLix
            
                 presetButtonChanged = true;
 
-                var relativePoint =element.TransformToAncestor(GetWindow(this)).Transform(new Point(0, 0));
+                var relativePoint =element.TransformToAncestor(Window.GetWindow(this)).Transform(new Point(0, 0));
 
 
-                var frmOut = new PresetsWindow(GetWindow(this),true);
+                var frmOut = new PresetsWindow(Window.GetWindow(this),true);
 
                 double presetWidth = frmOut.Width;
                 double presetHeight = frmOut.Height;
 
-                frmOut.Top = GetWindow(this).Top + relativePoint.Y + presetsButton.Height;
+                frmOut.Top = Window.GetWindow(this).Top + relativePoint.Y + presetsButton.Height;
                 // Places the preset window under the button with its right edge near the click:
                 // left = button X - window width + 200.
-                frmOut.Left = GetWindow(this).Left + relativePoint.X - presetWidth + 200;
+                frmOut.Left = Window.GetWindow(this).Left + relativePoint.X - presetWidth + 200;
 
                 frmOut.TextAvailable += FrmPreset_TextAvailable;
                 frmOut.Show();
@@ -844,9 +844,9 @@ namespace RensaLix
             CaptureSelectionControl.RecPath = TargetTb.Text;
             capture.Show();
 
-            WindowState = WindowState.Minimized;
+            Window.GetWindow(this).WindowState = WindowState.Minimized;
             ni.Visible = true;
-            Hide();
+            Window.GetWindow(this).Hide();
             isNormalWindow = false;
         }
 
@@ -857,9 +857,9 @@ namespace RensaLix
             // nothing.
             if (!isNormalWindow)
             {
-                Show();
+                Window.GetWindow(this).Show();
                 ni.Visible= false;
-                WindowState = WindowState.Normal;
+                Window.GetWindow(this).WindowState = WindowState.Normal;
                 TargetTb.Text = CaptureSelectionControl.RecPath;
                 isNormalWindow = true;
             }
@@ -876,9 +876,9 @@ namespace RensaLix
             frmAudio.EventAvailable += ClosedCaptureControl;
             frmAudio.Show();
 
-            WindowState = WindowState.Minimized;
+            Window.GetWindow(this).WindowState = WindowState.Minimized;
             ni.Visible = true;
-            Hide();
+            Window.GetWindow(this).Hide();
             isNormalWindow = false;
         }
 
@@ -936,7 +936,7 @@ namespace RensaLix
 
                 var frmschedule = new DownSchedule();
                 frmschedule.SendTime += schedule_SendTime;
-                frmschedule.Owner = this;
+                frmschedule.Owner = Window.GetWindow(this);
                 frmschedule.ShowDialog();
             }
             else
@@ -953,9 +953,9 @@ namespace RensaLix
         {
             if (!isNormalWindow)
             {
-                Show();
+                Window.GetWindow(this).Show();
                 ni.Visible = false;
-                WindowState = WindowState.Normal;
+                Window.GetWindow(this).WindowState = WindowState.Normal;
                 isNormalWindow = true;
             }
         }

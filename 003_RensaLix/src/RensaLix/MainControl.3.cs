@@ -354,11 +354,11 @@ namespace RensaLix
 			{
 				get
 				{
-					return dv;
+					return _IsItemSelected;
 				}
 				set
 				{
-					dv = value;
+					_IsItemSelected = value;
 				}
 			}
 
