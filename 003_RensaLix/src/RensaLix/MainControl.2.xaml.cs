@@ -478,6 +478,7 @@ namespace RensaLix
                     ListviewObjectDVD = (ListViewItemsData)listView1.Items[i];
                     if (ListviewObjectDVD.ListCheck == "True")
                     {
+                        MainProg += DVDCreate.DVDProgress.ContainsKey(ListviewObjectDVD.ID) ? DVDCreate.DVDProgress[ListviewObjectDVD.ID] : 0;
                         if (ID2 == ListviewObjectDVD.ID)
                         {
                             // Progress is read by the row's ID; rows that are not marked or have
