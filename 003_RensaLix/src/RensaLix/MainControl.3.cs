@@ -8,7 +8,7 @@ using System.Windows.Markup;
 
 namespace RensaLix
 {
-	public partial class MainControl : Window, IComponentConnector, IStyleConnector
+	public partial class MainControl : System.Windows.Controls.UserControl
 	{
 		public partial class ListViewItemsData : INotifyPropertyChanged
 		{
@@ -354,11 +354,11 @@ namespace RensaLix
 			{
 				get
 				{
-					return dv;
+					return _IsItemSelected;
 				}
 				set
 				{
-					dv = value;
+					_IsItemSelected = value;
 				}
 			}
 
