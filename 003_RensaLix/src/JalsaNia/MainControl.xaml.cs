@@ -19,10 +19,9 @@ using System.Text.RegularExpressions;
 using System.Windows.Controls.Ribbon;
 using System.Runtime.InteropServices;
 using Ini;
-using Updater;
 using NAudio.Wave;
 using NAudio.CoreAudioApi;
-namespace JalsaNia
+namespace RensaLix
 {
     public partial class MainControl : System.Windows.Controls.UserControl
     {
@@ -95,6 +94,18 @@ namespace JalsaNia
         private DispatcherTimer warnclose;
         private ListViewItemsData ListviewObject;
         private ListViewItemsData ListviewObjectDVD;
+        private bool isNormalWindow = true;
+        private bool isListDownload = false;
+        private bool IsSheduleDown = false;
+        private DateTime SheduledTime;
+        private DispatcherTimer DownScheduleStart = new DispatcherTimer();
+        private bool DownloadIsPaused = false;
+        private bool DownloadBtEnable = false;
+        private int VideoListAddedCount = 0;
+        private bool DVDWriteError = false;
+        private string MedInfoABitrLC = "Format_Profile";
+        private string MedInfoFullBitrate = "OverallBitRate/String";
+        private string convertInfoLabel;
         public void InitCBViewer()
         {
             // Needs the window's handle to exist, so this only works once the control sits in a
@@ -355,7 +366,7 @@ namespace JalsaNia
             // the control as loaded; this also makes the LoadedWindow test in the next condition
             // always true.
             LoadedWindow = true;
-            if (GalmeviaConv.FFMPEG.disable_video && LoadedWindow)
+            if (ViennaConv.FFMPEG.disable_video && LoadedWindow)
             {
                 onlyaudioCb.IsChecked = true;
                 MusicFiles(true);
@@ -366,19 +377,21 @@ namespace JalsaNia
                 TaskbarControl();
             }
             LanguageAdd("English", "/Configs/Language/lng-Us.png", "en-US");
-            GalmeviaConv.FFMPEG ffmpeg = new GalmeviaConv.FFMPEG();
+            ViennaConv.FFMPEG ffmpeg = new ViennaConv.FFMPEG();
             ffmpeg.AudioRecDevices();
             // With no recording devices the list stays empty and no gallery item is created.
-            if (GalmeviaConv.FFMPEG.RecDevices.Length != 0)
+            if (ViennaConv.FFMPEG.RecDevices.Length != 0)
             {
-                for (int i = 0; i < GalmeviaConv.FFMPEG.RecDevices.Length; i++)
+                for (int i = 0; i < ViennaConv.FFMPEG.RecDevices.Length; i++)
                 {
                     RibbonGalleryItem deviceItem = new RibbonGalleryItem();
-                    deviceItem.Content = GalmeviaConv.FFMPEG.RecDevices[i];
-                    deviceItem.Tag = GalmeviaConv.FFMPEG.RecDevices[i];
+                    deviceItem.Content = ViennaConv.FFMPEG.RecDevices[i];
+                    deviceItem.Tag = ViennaConv.FFMPEG.RecDevices[i];
                     ARecList.Items.Add(deviceItem);
                 }
             }
+            DownScheduleStart.Tick += DownSchedule_Tick;
+            DownScheduleStart.Interval = new TimeSpan(0, 0, 1);
             VolumeMeter.Tick += VolumeMeterTimer_Tick;
             // The meter ticks every 10 ms but is only wired here, not started.
             VolumeMeter.Interval = new TimeSpan(0, 0, 0, 0, 10);
@@ -406,7 +419,7 @@ namespace JalsaNia
                 Updates.YTDownloadProgress += YTDownloadProgress;
             }
             SettingsPreload.VideoDownloaderFormats = "";
-            RensaLixYoutube.Youtube.CacheCleanup();
+            PelmeLix.Youtube.CacheCleanup();
         }
         private void YTDownloadEnd(object s, EventArgs e)
         {

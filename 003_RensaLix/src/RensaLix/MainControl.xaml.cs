@@ -10,7 +10,6 @@ using NAudio.Wave;
 using ViennaConv;
 using Microsoft.Win32;
 using PelmeLix;
-using Xceed.Wpf.Toolkit;
 using System.ComponentModel;
 using Ini;
 using System.Text;
@@ -20,12 +19,12 @@ using System.Xml.Linq;
 using Timer2 = System.Windows.Threading.DispatcherTimer;
 using MediaInfoLib;
 using System.Dynamic;
-using SharpCompress.Reader.Rar;
+using SharpCompress.Readers;
 using SharpCompress.Common;
 
 namespace RensaLix
 {
-    public partial class MainControl : Window
+    public partial class MainControl : System.Windows.Controls.UserControl
     {
         void AddFiles(string[] OpenFilename)
         {            

@@ -8,7 +8,6 @@ using System.Runtime.CompilerServices;
 using System.IO; // For path methods
 using System.Reflection;
 using NAudio.Wave;
-using NAudio.Lame;
 using System.Media;
 using System.Windows.Resources;
 namespace RensaLix
@@ -17,7 +16,7 @@ namespace RensaLix
     /// Logica di interazione per MainControl.xaml
     /// </summary>
 
-    public partial class MainControl : System.Windows.Window, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector
+    public partial class MainControl : System.Windows.Controls.UserControl
     {
         #region variables
         /// <summary>
@@ -151,7 +150,9 @@ namespace RensaLix
             /// Stays null until a binding or handler subscribes, so any code that raises it has to
             /// check for null first.
             /// </summary>
-            public event PropertyChangedEventHandler PropertyChanged;
+            private PropertyChangedEventHandler cf;
+            private string dt;
+            private string du;
         }
         #endregion
     }
