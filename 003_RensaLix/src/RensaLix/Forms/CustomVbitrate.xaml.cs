@@ -9,7 +9,7 @@ namespace RensaLix.Forms
     /// <summary>
     /// Sets the video bitrate of the preset Name (opened from the presets window with the preset's
     /// settings). OK writes it into presets.xml, which the main window reads when the preset is
-    /// chosen: the VBitrate element's value ("2500k") and its display text ("2500 Kbps").
+    /// chosen: the VBitrate element's value and its display text ("2500k").
     /// </summary>
     public partial class CustomVbitrate : Window
     {
@@ -49,7 +49,7 @@ namespace RensaLix.Forms
                 foreach (XElement xElement in xdocument.Root.Descendants("PresetList").Where(xNode => xNode.Element("PresetName").Value == Name))
                 {
                     xElement.Element("VBitrate").FirstAttribute.Value = vbitrate + "k";
-                    xElement.Element("VBitrate").Value = vbitrate + " Kbps";
+                    xElement.Element("VBitrate").Value = vbitrate + "k";
                 }
                 xdocument.Save(url);
                 Close();
