@@ -3,8 +3,6 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Windows;
 using Un4seen.Bass;
-using Un4seen.BassAsio;
-using Un4seen.BassWasapi;
 using System.Windows.Interop;
 using System.Timers;
 using System.Windows.Threading;

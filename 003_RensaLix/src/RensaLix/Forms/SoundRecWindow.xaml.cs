@@ -12,7 +12,6 @@ using System.Windows.Threading;
 using Ini;
 using NAudio.Lame;
 using NAudio.CoreAudioApi;
-using Windows;
 using NAudio.Wave;
 using Application = System.Windows.Application;
 using MessageBox = System.Windows.MessageBox;
