@@ -373,87 +373,6 @@ namespace RensaLix
         }
 
 
-        //DVD readyIso cél kiválasztása
-        private void ISOSelectBt_Click(object sender, RoutedEventArgs e)
-        {
-            var isoSelect = new SaveFileDialog();
-            isoSelect.FileName = "";
-            isoSelect.Filter = "ISO Fájl (*.iso)|*.iso|Minden fájl (*.*)|*.*";
-
-            if (isoSelect.ShowDialog() == true)
-            {
-                DVDPath.Content = isoSelect.FileName;
-                DVDPath.ToolTip = isoSelect.FileName;
-                DVDPathDelButton();
-                DVDWrite.IsEnabled = false;
-            }
-        }
-
-        //DVD iso fájl törlése gomb
-        private void DVDPathDelButton()
-        {
-            var del = new Button();
-            del.Style = (Style) Application.Current.Resources["VistaCommandButton"];
-
-            // Index 2 holds the delete button; any earlier one is removed first, so at most one
-            // exists.
-            if (DVDPathStackPanel.Children.Count > 2)
-            {
-                DVDPathStackPanel.Children.RemoveAt(DVDPathStackPanel.Children.Count - 1);
-            }
-
-            //Törlés click
-            var bitmapImg = new BitmapImage();
-            bitmapImg.BeginInit();
-            bitmapImg.UriSource = new Uri
-                ("pack://application:,,,/ViennaResources;Component/Images/remove.png");
-            bitmapImg.EndInit();
-
-            var img = new Image();
-            img.Source = bitmapImg;
-
-            del.Content = img;
-            del.Click += DVDFileRemove_Click;
-            del.Width = 20;
-            del.Height = 16;
-            del.Padding = new Thickness(0);
-            del.ToolTip = "Kiválasztott kimenet törlése";
-
-            DVDPathStackPanel.Children.Add(del);
-        }
-
-        //DVD törlése
-        private void DVDFileRemove_Click(object sender, RoutedEventArgs e)
-        {
-            DVDPath.Content = "";
-            // Assumes the delete button is at index 2; it exists only after DVDPathDelButton has
-            // run.
-            DVDPathStackPanel.Children.RemoveAt(2);
-            DVDWrite.IsEnabled = false;
-            DVDCreate.BurnDVD = false;
-            DVDCreate.DvdDrive = "";
-        }
-
-//DVD írható eszköz kiválasztása
-        private void CDSelectClick2(object sender, RoutedEventArgs e)
-        {
-            if (DVDPathStackPanel.Children.Count > 2)
-            {
-                DVDPath.Content = "";
-                DVDPathStackPanel.Children.RemoveAt(2);
-            }
-
-            DVDPath.Content = (sender as MenuItem).Header;
-            DVDPath.ToolTip = (sender as MenuItem).Header;
-            DVDPathDelButton();
-            DVDWrite.IsEnabled = true;
-            DVDWrite.SelectedIndex = 1;
-            DVDCreate.BurnDVD = true;
-            // The drive path has its trailing backslash trimmed before it is passed to the burner.
-            DVDCreate.DvdDrive = DVDPath.Content.ToString().TrimEnd('\\');
-        }
-
-
         //DVD indítása
         private void StartDVD()
         {
@@ -559,6 +478,7 @@ namespace RensaLix
                     ListviewObjectDVD = (ListViewItemsData)listView1.Items[i];
                     if (ListviewObjectDVD.ListCheck == "True")
                     {
+                        MainProg += DVDCreate.DVDProgress.ContainsKey(ListviewObjectDVD.ID) ? DVDCreate.DVDProgress[ListviewObjectDVD.ID] : 0;
                         if (ID2 == ListviewObjectDVD.ID)
                         {
                             // Progress is read by the row's ID; rows that are not marked or have
@@ -693,7 +613,7 @@ namespace RensaLix
                             dialog.CustomButton1.Content = "Újrapróbálás";
                             dialog.CustomButton1.Click += checkButton_Click;
                
-                            dialog.Owner = GetWindow(this);
+                            dialog.Owner = Window.GetWindow(this);
                             dialog.ShowDialog();
                         }));
                     }
@@ -741,7 +661,7 @@ namespace RensaLix
             var dialog = new WPFTaskDialog("Információ", "DVD Videó Kész!", "A Dvd videó ISO vagy Lemezírás elkészült. " + DVDCreate.DvdISOEndSize,
                 WPFTaskDialog.Icons.SecuritySuccess);
             dialog.cancelButton.Content = "OK";
-            dialog.Owner = GetWindow(this);
+            dialog.Owner = Window.GetWindow(this);
             dialog.TitleImage(WPFTaskDialog.TitleIcons.Info);
             dialog.ShowDialog();
         }
@@ -818,7 +738,7 @@ namespace RensaLix
                     frmBit.ABitrateText = aval;
                     frmBit.FSizeText = ListviewObject.ListOutFileSizeLbl;
                     frmBit.DurationText = ListviewObject.FullDurationTime;
-                    frmBit.Owner = GetWindow(this);
+                    frmBit.Owner = Window.GetWindow(this);
                     frmBit.PreferredAvailable += Preferred_TextAvailable;
                     frmBit.ShowDialog();
                 }
@@ -896,18 +816,18 @@ namespace RensaLix
            
                 presetButtonChanged = true;
 
-                var relativePoint =element.TransformToAncestor(GetWindow(this)).Transform(new Point(0, 0));
+                var relativePoint =element.TransformToAncestor(Window.GetWindow(this)).Transform(new Point(0, 0));
 
 
-                var frmOut = new PresetsWindow(GetWindow(this),true);
+                var frmOut = new PresetsWindow(Window.GetWindow(this),true);
 
                 double presetWidth = frmOut.Width;
                 double presetHeight = frmOut.Height;
 
-                frmOut.Top = GetWindow(this).Top + relativePoint.Y + presetsButton.Height;
+                frmOut.Top = Window.GetWindow(this).Top + relativePoint.Y + presetsButton.Height;
                 // Places the preset window under the button with its right edge near the click:
                 // left = button X - window width + 200.
-                frmOut.Left = GetWindow(this).Left + relativePoint.X - presetWidth + 200;
+                frmOut.Left = Window.GetWindow(this).Left + relativePoint.X - presetWidth + 200;
 
                 frmOut.TextAvailable += FrmPreset_TextAvailable;
                 frmOut.Show();
@@ -925,9 +845,9 @@ namespace RensaLix
             CaptureSelectionControl.RecPath = TargetTb.Text;
             capture.Show();
 
-            WindowState = WindowState.Minimized;
+            Window.GetWindow(this).WindowState = WindowState.Minimized;
             ni.Visible = true;
-            Hide();
+            Window.GetWindow(this).Hide();
             isNormalWindow = false;
         }
 
@@ -938,9 +858,9 @@ namespace RensaLix
             // nothing.
             if (!isNormalWindow)
             {
-                Show();
+                Window.GetWindow(this).Show();
                 ni.Visible= false;
-                WindowState = WindowState.Normal;
+                Window.GetWindow(this).WindowState = WindowState.Normal;
                 TargetTb.Text = CaptureSelectionControl.RecPath;
                 isNormalWindow = true;
             }
@@ -957,9 +877,9 @@ namespace RensaLix
             frmAudio.EventAvailable += ClosedCaptureControl;
             frmAudio.Show();
 
-            WindowState = WindowState.Minimized;
+            Window.GetWindow(this).WindowState = WindowState.Minimized;
             ni.Visible = true;
-            Hide();
+            Window.GetWindow(this).Hide();
             isNormalWindow = false;
         }
 
@@ -1017,7 +937,7 @@ namespace RensaLix
 
                 var frmschedule = new DownSchedule();
                 frmschedule.SendTime += schedule_SendTime;
-                frmschedule.Owner = this;
+                frmschedule.Owner = Window.GetWindow(this);
                 frmschedule.ShowDialog();
             }
             else
@@ -1034,9 +954,9 @@ namespace RensaLix
         {
             if (!isNormalWindow)
             {
-                Show();
+                Window.GetWindow(this).Show();
                 ni.Visible = false;
-                WindowState = WindowState.Normal;
+                Window.GetWindow(this).WindowState = WindowState.Normal;
                 isNormalWindow = true;
             }
         }
