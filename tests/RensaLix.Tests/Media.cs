@@ -23,6 +23,9 @@ namespace RensaLix.Tests
             ViennaConv.DVDCreate.mkisoPath = "/usr/bin/genisoimage";
             PelmeLix.Youtube.YoutubePath = "/usr/bin/yt-dlp";
             PelmeLix.Youtube.FFMpegPath = "/usr/bin/ffmpeg";
+            // Debian's dvdauthor has no default TV standard, and its -T (table of contents) pass
+            // takes it only from here or from its config file.
+            Environment.SetEnvironmentVariable("VIDEO_FORMAT", "PAL");
             Directory.CreateDirectory(Dir);
             // The work folder the libraries parse progress in (the program makes it at start).
             Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "rensalix"));

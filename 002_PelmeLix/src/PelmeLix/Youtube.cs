@@ -135,7 +135,7 @@ namespace PelmeLix
             // Starts the downloader with the option that clears its cache directory, then returns
             // without waiting for it to finish.
             Process proc = new Process();
-            proc.StartInfo.FileName = "\"" + YoutubePath + "\"";
+            proc.StartInfo.FileName = YoutubePath;
             proc.StartInfo.WorkingDirectory = Path.GetDirectoryName(YoutubePath);
             proc.StartInfo.Arguments = "--rm-cache-dir";
 
@@ -185,7 +185,7 @@ namespace PelmeLix
                 try
                 {
                     Process myProcess = new Process();
-                    myProcess.StartInfo.FileName = macska + YoutubePath + macska;
+                    myProcess.StartInfo.FileName = YoutubePath;
                     myProcess.StartInfo.WorkingDirectory = Path.GetDirectoryName(YoutubePath);
                     myProcess.StartInfo.Arguments = par + Certificate + macska + URL.Replace("\"", "%22") + macska;
 
@@ -254,7 +254,7 @@ namespace PelmeLix
             try
             {
                 Process myProcess = new Process();
-                myProcess.StartInfo.FileName = macska + YoutubePath + macska;
+                myProcess.StartInfo.FileName = YoutubePath;
                 myProcess.StartInfo.WorkingDirectory = Path.GetDirectoryName(YoutubePath);
                 myProcess.StartInfo.Arguments = (par2 + durpar + par + Certificate + macska + URL.Replace("\"", "%22") + macska);
 
@@ -308,7 +308,7 @@ namespace PelmeLix
             try
             {
                 Process myProcess = new Process();
-                myProcess.StartInfo.FileName = macska + YoutubePath + macska;
+                myProcess.StartInfo.FileName = YoutubePath;
                 myProcess.StartInfo.WorkingDirectory = Path.GetDirectoryName(YoutubePath);
                 myProcess.StartInfo.Arguments = ("-F " + Certificate + macska + URL.Replace("\"", "%22") + macska);
 
@@ -360,7 +360,7 @@ namespace PelmeLix
             try
             {
                 Process myProcess = new Process();
-                myProcess.StartInfo.FileName = macska + YoutubePath + macska;
+                myProcess.StartInfo.FileName = YoutubePath;
                 myProcess.StartInfo.WorkingDirectory = Path.GetDirectoryName(YoutubePath);
                 myProcess.StartInfo.Arguments = ("--list-thumbnail " + Certificate + macska + URL.Replace("\"", "%22") + macska);
 
@@ -641,7 +641,7 @@ namespace PelmeLix
             try
             {
                 Process myProcess = new Process();                
-                myProcess.StartInfo.FileName = macska + YoutubePath + macska;
+                myProcess.StartInfo.FileName = YoutubePath;
                 myProcess.StartInfo.WorkingDirectory = Path.GetDirectoryName(YoutubePath);
                 // Order of arguments: newline mode, format, audio conversion, bitrate, FFmpeg
                 // path, login, certificate, output template, and finally the URL. Double quotes in
