@@ -55,7 +55,7 @@ namespace RensaLix.Tests
             int id = Convert(ff, () => ff.StartEncode(input, Path.Combine(dir, "out"), "00:00:03.000"), (i, line) =>
             {
                 if (line.Contains("time="))
-                    seen.Add(FFMPEG.FFPercent[i] + "|" + FFMPEG.FFRemain[i] + "|" + FFMPEG.FFFilesize[i] + "|" + FFMPEG.FFActualPosition[i]);
+                    seen.Add(FFMPEG.FFPercent[i] + "|" + FFMPEG.FFRemain[i] + "|" + FFMPEG.FFFilesize[i] + "|" + FFMPEG.FFActualPosition[i] + "|" + FFMPEG.FFProgress[i]);
             });
 
             string output = Path.Combine(dir, "out.mp4");
@@ -69,7 +69,7 @@ namespace RensaLix.Tests
             Assert.True(FFMPEG.EncodeFinished[id]);
             Assert.False(FFMPEG.FFConverting[id]);
             Assert.NotEmpty(seen);
-            Assert.Matches(@"^\d{1,3}%\|(\d{2}:\d{2}:\d{2}|--:--:--)\|\d+\.\d{3} MB\|00:00:0\d$", seen.Last());
+            Assert.Matches(@"^\d{1,3}%\|(?:\d{2}:\d{2}:\d{2}|--:--:--)\|\d+\.\d{3} MB\|00:00:0(\d)\|\1$", seen.Last());
         }
 
         [Fact]
