@@ -29,6 +29,10 @@ namespace RensaLix
         {
             BitmapImage bitmap = new BitmapImage();
             BitmapImage bitmap2 = new BitmapImage();
+            foreach (RibbonTab tab in new[] { ConvertTab, DVDCreateTab, DownloadTab })
+            {
+                if (tab.IsSelected) { MenuRecove(); SelectedMainMenu(tab); }
+            }
             // The download tab turns the main button into a download starter and disables presets;
             // every other tab, the DVD tab included, first takes the convert branch.
             if (DownloadTab.IsSelected)

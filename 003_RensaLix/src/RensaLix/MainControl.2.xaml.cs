@@ -396,6 +396,7 @@ namespace RensaLix
             }
 
             var dvd = new DVDCreate();
+            dvd.ConvertingEnd += EncodeFinish;
             string input = "";
             string timersec = "";
             string outfile = "";
@@ -433,9 +434,6 @@ namespace RensaLix
 
                         if (DVDCreate.DVDConverting[ListviewObjectDVD.ID])
                         {
-                            // The end handler is added for each started item on the same object,
-                            // so it is attached once per encoded video.
-                            dvd.ConvertingEnd += EncodeFinish;
                             ListviewObjectDVD.IsEncoding = true;
                             ListviewObjectDVD.CutButtonIcon = "pack://application:,,,/ViennaResources;Component/Images/Pause-Normal.png";
                             ListviewObjectDVD.CutButtonText = "Szünet";

@@ -264,12 +264,14 @@ namespace RensaLix
                         .Where(x => x.item.ListCheck == "True")
                         .Select(x => temp + @"rensalix\DVD\video_" + x.i + ".vob").ToArray();
                     isDVD = false;
-                    StartDVDAuthor(vobs, DVDPath.Content.ToString());
+                    StartDVDAuthor(vobs, temp + @"rensalix\DVD\dvds");
                 }
                 return;
             }
             if (listView1.Items.Cast<ListViewItemsData>().Any(x => x.ListCheck == "True" && !x.IsEncoding) && !UserAbort)
             {
+                // Each Converting call makes a new FFMPEG, whose end and progress events are hooked while StartedEncode is false.
+                StartedEncode = false;
                 Converting();
             }
             else if (!encoding)
