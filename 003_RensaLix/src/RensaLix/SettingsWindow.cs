@@ -147,7 +147,7 @@ namespace RensaLix
                     }
                 }
                 System.IO.StreamWriter linkfile = new System.IO.StreamWriter(RootPath + "\\Configs\\videoURL.txt");
-                linkfile.WriteLine((object)sb);
+                linkfile.Write((object)sb);
                 linkfile.Close();
             }
 

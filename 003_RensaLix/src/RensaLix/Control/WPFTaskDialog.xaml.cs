@@ -79,7 +79,7 @@ namespace RensaLix.Control
             CustomButton2.Click += button3_Click;
 
             ContentExpandedInfo.Visibility = Visibility.Hidden;
-            this.Height = this.ActualHeight - ContentExpandedInfo.Height;
+            this.Height = this.Height - ContentExpandedInfo.Height;
 
             // Constructors set the text only after Init, so it is always empty here and the toggle
             // starts hidden. Only the expandedInfo constructor shows it again.
@@ -90,7 +90,7 @@ namespace RensaLix.Control
 
             if (ProgressBar.Visibility == Visibility.Hidden)
             {
-                this.Height = this.ActualHeight - ProgressBar.ActualHeight;
+                this.Height = this.Height - ProgressBar.Height;
             }
             // Keeps the 60 set in the XAML. This must run before the height is zeroed, or showing
             // details would expand by 0.
@@ -99,7 +99,7 @@ namespace RensaLix.Control
             ProgressBar.Height = 0;
             ContentExpandedInfo.Height = 0;
             ContentExpandedInfo.Visibility = System.Windows.Visibility.Hidden;
-            this.Height = this.ActualHeight - ContentExpandedInfo.ActualHeight;
+            this.Height = this.Height - ContentExpandedInfo.ActualHeight;
             CustomButton1.Visibility = Visibility.Hidden;
             CustomButton2.Visibility = Visibility.Hidden;
             percentLabel.Visibility = Visibility.Hidden;
