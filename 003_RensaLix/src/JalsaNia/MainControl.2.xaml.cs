@@ -642,6 +642,7 @@ namespace RensaLix
         {
             CustomPreset frm = new CustomPreset();     // instantiate form
             frm.Owner = Window.GetWindow(this);
+            frm.button1.Click += (s, a) => SettingsPreload.CustomPresetSave(SelectedPresetIcon, frm.textBox1.Text);
             frm.Show();
         }
 

@@ -873,6 +873,7 @@ namespace RensaLix
         {
             var frmAudio = new SoundRecWindow();
             frmAudio.EventAvailable += ClosedCaptureControl;
+            CaptureSelectionControl.RecPath = TargetTb.Text;
             frmAudio.Show();
 
             Window.GetWindow(this).WindowState = WindowState.Minimized;

@@ -24,7 +24,7 @@ namespace RensaLix
             {
                 TargetTb.Text = desktop + "\\";
             }
-            UpdateNotify = ini.IniReadValue("Updates", "UpdateNotify") == "true";
+            UpdateNotify = ini.IniReadValue("Updates", "UpdateNotify") == "0";
         }
 
         // Win7 and NormalWindow call this when they close.
@@ -128,6 +128,12 @@ namespace RensaLix
             if (Updates.AviableNewVersionVienna)
             {
                 this.Dispatcher.BeginInvoke(new ThreadStart(() => ErrorMessages("Új verzió érhető el: " + Updates.AviableVersion, "Frissítés", 20)));
+                // The updater opens once, for the check made at start ("0": the Settings window's "Értesítés").
+                if (UpdateNotify && !Updates.UpdateNoCheck)
+                {
+                    UpdateNotify = false;
+                    this.Dispatcher.BeginInvoke(new ThreadStart(() => Updates.UpdateMessange(Window.GetWindow(this))));
+                }
             }
         }
 

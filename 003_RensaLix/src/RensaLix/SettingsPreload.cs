@@ -25,7 +25,7 @@ namespace RensaLix
 
         private static IniFile ini;
 
-        public static bool dxva2, qsv, qsvHEVC, cuda, nvenc, amdvce, nvencHEVC, amdvceHEVC, dxva2Set, qsvSet, cudaSet, nvencSet, amdvceSet;
+        public static bool dxva2, qsv, qsvHEVC, cuda, nvenc, amdvce, nvencHEVC, amdvceHEVC, dxva2Set, amdvceSet;
 
         static string RootPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), ErrorLOGpath = Path.GetTempPath();
 
