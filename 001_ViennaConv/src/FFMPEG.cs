@@ -1167,10 +1167,11 @@ namespace ViennaConv
                 if (lastLine.Contains("time="))
                 {
                     // This takes the first hh:mm:ss group on the line, which is the "time="
-                    // position.
+                    // position. A "time=N/A" line (ffmpeg 6.1 and later, before the first packet)
+                    // has none, and the position is left as it was.
                     Regex timeRegex = new Regex("\\d{2}:\\d{2}:\\d{2}", RegexOptions.IgnoreCase);
                     string position = timeRegex.Match(lastLine).ToString();
-                    FFActualPosition[ID] = position;
+                    if (position != "") FFActualPosition[ID] = position;
                     Regex bitrateRegex = new Regex("\\d{2,5}\\.\\dkbits\\/s", RegexOptions.IgnoreCase);
                     FFBitrate[ID] = bitrateRegex.Match(lastLine).ToString();
                     // This matches only the first run of up to 8 digits followed by "KiB" (ffmpeg
@@ -1186,8 +1187,9 @@ namespace ViennaConv
                     double sizeMB = double.Parse(sizeParts[0].ToString()) / 1024d;
                     FFFilesize[ID] = string.Format("{0:0.000}", sizeMB) + " MB";
                     // Without a known duration there is nothing to divide by, so only the size and
-                    // bitrate are updated and the percentage reads "N/A".
-                    if (FFProgressKnow[ID])
+                    // bitrate are updated and the percentage reads "N/A". A line without a time
+                    // updates only the size and bitrate too.
+                    if (FFProgressKnow[ID] && position != "")
                     {
                         position = position.TrimStart(':', ' ');
                         string[] timeParts = Regex.Split(position, "[\\s,:]+");
@@ -1215,7 +1217,7 @@ namespace ViennaConv
                         TimeSpan elapsed = elapsedTime[ID].Elapsed;
                         FFElapsedTime[ID] = string.Format("{0:00}:{1:00}:{2:00}", elapsed.Hours, elapsed.Minutes, elapsed.Seconds);
                     }
-                    else
+                    else if (!FFProgressKnow[ID])
                     {
                         FFPercent[ID] = "N/A";
                     }

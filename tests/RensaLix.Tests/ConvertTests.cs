@@ -86,6 +86,34 @@ namespace RensaLix.Tests
             Assert.Contains("-ss 00:00:01 -i", FFMPEG.FFMpegCommands[id]);
         }
 
+        /// <summary>A stand-in ffmpeg (a shell script) that prints the lines to stderr.</summary>
+        static string FakeFfmpeg(string dir, params string[] lines)
+        {
+            string script = Path.Combine(dir, "ffmpeg.sh");
+            File.WriteAllText(script, "#!/bin/sh\n" + string.Concat(lines.Select(l => "echo '" + l + "' >&2\n")));
+            Media.Run("/bin/chmod", "+x \"" + script + "\"");
+            return script;
+        }
+
+        [Fact]
+        public void StartEncode_ReadsAProgressLineWithoutTime()
+        {
+            // ffmpeg 6.1's first progress line has time=N/A; the final one follows.
+            string dir = Media.NewDir("notime");
+            FFMPEG.ffmpegPath = FakeFfmpeg(dir, "frame=    0 fps=0.0 q=0.0 size=       0KiB time=N/A bitrate=N/A speed=N/A",
+                "frame=   75 fps=0.0 q=-1.0 Lsize=      12KiB time=00:00:03.00 bitrate=  32.8kbits/s speed=30x");
+            try
+            {
+                var ff = new FFMPEG();
+                int id = Convert(ff, () => ff.StartEncode(Path.Combine(dir, "in.mp4"), Path.Combine(dir, "out"), "00:00:03.000"), (i, line) => { });
+                Assert.Equal("00:00:03", FFMPEG.FFActualPosition[id]);
+            }
+            finally
+            {
+                FFMPEG.ffmpegPath = "/usr/bin/ffmpeg";
+            }
+        }
+
         [Fact]
         public void MediaJoin_JoinsTheListIntoOneFile()
         {
