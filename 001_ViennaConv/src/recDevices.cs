@@ -1,48 +1,43 @@
-using System;
 using System.Collections.Generic;
-using System.Runtime.InteropServices;
+using System.Diagnostics;
+using System.IO;
+using System.Text.RegularExpressions;
 
 namespace ViennaConv
 {
     /// <summary>
-    /// recDevices lists the names of the audio capture devices, as the winmm wave-in API reports
-    /// them.
+    /// recDevices lists the names of the audio capture devices as ffmpeg's "-f dshow" takes them,
+    /// from ffmpeg's own device list.
     /// </summary>
     public class recDevices
     {
-        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
-        private struct WAVEINCAPS
-        {
-            public short wMid;
-            public short wPid;
-            public int vDriverVersion;
-            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 32)]
-            public string szPname;
-            public uint dwFormats;
-            public short wChannels;
-            public short wReserved1;
-        }
-
-        [DllImport("winmm.dll")]
-        private static extern int waveInGetNumDevs();
-
-        [DllImport("winmm.dll", CharSet = CharSet.Auto)]
-        private static extern int waveInGetDevCaps(IntPtr uDeviceID, ref WAVEINCAPS pwic, int cbwic);
-
         private readonly List<string> names = new List<string>();
 
         public recDevices()
         {
-            int count = waveInGetNumDevs();
-            for (int index = 0; index < count; index++)
+            Process process = new Process();
+            process.StartInfo.FileName = FFMPEG.ffmpegPath;
+            process.StartInfo.WorkingDirectory = Path.GetDirectoryName(FFMPEG.ffmpegPath);
+            process.StartInfo.Arguments = "-hide_banner -list_devices true -f dshow -i dummy";
+            process.StartInfo.CreateNoWindow = true;
+            process.StartInfo.UseShellExecute = false;
+            process.StartInfo.RedirectStandardError = true;
+            process.Start();
+            // Newer ffmpeg marks each device: [dshow @ 0x...] "Microphone (Realtek Audio)" (audio).
+            // Older ffmpeg lists the audio devices under a "DirectShow audio devices" header. The
+            // "Alternative name" lines do not start with a quote and are left out.
+            bool audioSection = false;
+            string line;
+            while ((line = process.StandardError.ReadLine()) != null)
             {
-                WAVEINCAPS caps = new WAVEINCAPS();
-                // 0 is MMSYSERR_NOERROR. A device that does not answer is left out.
-                if (waveInGetDevCaps((IntPtr)index, ref caps, Marshal.SizeOf(typeof(WAVEINCAPS))) == 0)
+                audioSection |= line.Contains("DirectShow audio devices");
+                Match match = Regex.Match(line, "\\]\\s+\"(.*)\"(.*audio)?");
+                if (match.Success && (audioSection || match.Groups[2].Success))
                 {
-                    names.Add(caps.szPname);
+                    names.Add(match.Groups[1].Value);
                 }
             }
+            process.WaitForExit();
         }
 
         public int Count

@@ -115,6 +115,24 @@ namespace RensaLix.Tests
         }
 
         [Fact]
+        public void AudioRecDevices_TakesTheDshowNames()
+        {
+            // The newer list marks each device, the older one lists the audio devices under a header.
+            FFMPEG.ffmpegPath = FakeFfmpeg(Media.NewDir("dshow"), "[dshow @ 0000] \"Integrated Camera\" (video)",
+                "[dshow @ 0000] \"Microphone (High Definition Audio Device)\" (audio)", "[dshow @ 0000]   Alternative name \"@device_cm_1\"",
+                "[dshow @ 0000] DirectShow audio devices", "[dshow @ 0000]  \"Stereo Mix (Realtek High Definition Audio)\"");
+            try
+            {
+                new FFMPEG().AudioRecDevices();
+                Assert.Equal(new[] { "Microphone (High Definition Audio Device)", "Stereo Mix (Realtek High Definition Audio)" }, FFMPEG.RecDevices);
+            }
+            finally
+            {
+                FFMPEG.ffmpegPath = "/usr/bin/ffmpeg";
+            }
+        }
+
+        [Fact]
         public void MediaJoin_JoinsTheListIntoOneFile()
         {
             string dir = Media.NewDir("join");
