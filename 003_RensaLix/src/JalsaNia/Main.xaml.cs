@@ -449,7 +449,7 @@ namespace RensaLix
             {
                 saveFileDialog1.FilterIndex = 1;
             }
-            if (VRecCodecSel.SelectedValue.ToString() == "h265")
+            if (VRecCodecSel.SelectedValue.ToString() == "hevc")
             {
                 saveFileDialog1.FilterIndex = 2;
             }
