@@ -478,6 +478,7 @@ namespace RensaLix
         {
             ScreenResolution frmx = new ScreenResolution();
             frmx.Owner = Window.GetWindow(this);
+            frmx.Capture = true;
             frmx.ShowDialog();
         }
 

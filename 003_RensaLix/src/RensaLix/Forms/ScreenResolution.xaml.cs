@@ -5,10 +5,13 @@ namespace RensaLix.Forms
 {
     /// <summary>
     /// The custom aspect ratio: width x height, handed to ffmpeg as -aspect (FFMPEG.videoaspect;
-    /// "0x0" means none).
+    /// "0x0" means none). With Capture set it is the screen recording's area instead
+    /// (FFMPEG.CaptureSize_Width and CaptureSize_Height).
     /// </summary>
     public partial class ScreenResolution : Window
     {
+        public bool Capture;
+
         public ScreenResolution()
         {
             InitializeComponent();
@@ -16,7 +19,15 @@ namespace RensaLix.Forms
 
         private void OkBt_Click(object sender, RoutedEventArgs e)
         {
-            FFMPEG.videoaspect = WidthTb.Text.Trim() + "x" + HeightTb.Text.Trim();
+            if (Capture)
+            {
+                int.TryParse(WidthTb.Text.Trim(), out FFMPEG.CaptureSize_Width);
+                int.TryParse(HeightTb.Text.Trim(), out FFMPEG.CaptureSize_Height);
+            }
+            else
+            {
+                FFMPEG.videoaspect = WidthTb.Text.Trim() + "x" + HeightTb.Text.Trim();
+            }
             Close();
         }
     }
