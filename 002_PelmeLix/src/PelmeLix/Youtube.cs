@@ -808,8 +808,7 @@ namespace PelmeLix
                     }
 
                     // Matches up to three digits, a dot and one digit before a percent sign, so
-                    // "45.3%" and "100.0%" are captured whole. (With two digits, "100.0%" gave
-                    // "00.0%", and a finished download read 0.)
+                    // "45.3%" and "100.0%" are captured whole.
                     string yzaplet = @"\d{1,3}\.\d%";
                     Regex re4 = new Regex(yzaplet, RegexOptions.IgnoreCase);
                     Match m4 = re4.Match(test);

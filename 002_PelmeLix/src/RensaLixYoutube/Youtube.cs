@@ -556,8 +556,7 @@ namespace RensaLixYoutube
 			        }
 					
 			        
-					// Up to three integer digits are accepted, so 100.0% is read whole (with two,
-					// it matched as 00.0% and a finished download read 0).
+					// Up to three integer digits are accepted, so 100.0% is read whole.
 					string pattern = @"\d{1,3}\.\d%";
 			        Regex rRegEx = new Regex(pattern, RegexOptions.IgnoreCase);
 			        Match rMatch = rRegEx.Match(convert);

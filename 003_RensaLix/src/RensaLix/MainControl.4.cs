@@ -128,7 +128,8 @@ namespace RensaLix
             if (Updates.AviableNewVersionVienna)
             {
                 this.Dispatcher.BeginInvoke(new ThreadStart(() => ErrorMessages("Új verzió érhető el: " + Updates.AviableVersion, "Frissítés", 20)));
-                // The updater opens once, for the check made at start ("0": the Settings window's "Értesítés").
+                // The updater opens once, for the check made at start ("0" is the Settings
+                // window's "Értesítés").
                 if (UpdateNotify && !Updates.UpdateNoCheck)
                 {
                     UpdateNotify = false;
@@ -276,7 +277,8 @@ namespace RensaLix
             }
             if (listView1.Items.Cast<ListViewItemsData>().Any(x => x.ListCheck == "True" && !x.IsEncoding) && !UserAbort)
             {
-                // Each Converting call makes a new FFMPEG, whose end and progress events are hooked while StartedEncode is false.
+                // Each Converting call makes a new FFMPEG, whose end and progress events are hooked
+                // only while StartedEncode is false.
                 StartedEncode = false;
                 Converting();
             }
