@@ -187,6 +187,8 @@ namespace RensaLix
                 Bass.BASS_GetInfo(info);
                 Debug.WriteLine(info.ToString());
                 BASS_PLUGININFO plugInfo = Bass.BASS_PluginGetInfo(enclame);
+                // With the plugin not loaded there is no plugin info to list.
+                if (plugInfo != null)
                 foreach (var item in plugInfo.formats)
                 {
                     Debug.WriteLine("Type={0}, Name={1}, Exts={2}", item.ctype, item.name, item.exts);
@@ -346,8 +348,9 @@ namespace RensaLix
                 // The file opens lazily on the first block after recording is switched on.
                 if (_fs == null)
                 {
-                    // create recording file
-                    _fs = File.OpenWrite(RecordFileName);
+                    // create recording file, or go on at the end of one of the same name, so an
+                    // earlier recording is neither overwritten nor left with stale bytes
+                    _fs = new FileStream(RecordFileName, FileMode.Append);
                 }
                 // When the download ends the file is closed, and a later block would open it
                 // again.

@@ -43,7 +43,9 @@ namespace RensaLix
         void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             // Subscribers read the static fields here, before the next file's run overwrites them.
-            FileAddEvent();
+            // A file that could not be read is skipped: its fields would be partly the previous file's.
+            if (e.Error == null)
+                FileAddEvent();
             worker.Dispose();
             // The next run starts only after this one has completed, so the shared static fields
             // are never written by two runs at once.

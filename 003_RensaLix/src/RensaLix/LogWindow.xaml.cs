@@ -51,6 +51,8 @@ namespace RensaLix
         DispatcherTimer timer = new DispatcherTimer();
         public int ID = 0;
         public string Switch = ""; 
+        // How many of the job's log lines are already shown.
+        private int shown = 0;
 
         public LogWindow()
         {
@@ -71,9 +73,9 @@ namespace RensaLix
                 // window never updates.
                 if (FFMPEG.FFMpegDict.Count > 0)
                 {
-                    for (int i = 0; i < FFMPEG.FFMpegDict[ID].Count(); i++)
+                    for (; shown < FFMPEG.FFMpegDict[ID].Count(); shown++)
                     {
-                        LogText.Inlines.Add(FFMPEG.FFMpegDict[ID][i] + "\n");
+                        LogText.Inlines.Add(FFMPEG.FFMpegDict[ID][shown] + "\n");
                     }
                     timer.Start();
                 }
@@ -81,9 +83,9 @@ namespace RensaLix
 
         void timer_Tick(object sender, EventArgs e)
         {
-            // Appends whichever entry is last at this moment, with no record of what was already
-            // shown, so the same line can appear on several ticks.
-            LogText.Inlines.Add(FFMPEG.FFMpegDict[ID].Last() + "\n");
+            // Appends the lines that arrived since the last tick, each once.
+            for (; shown < FFMPEG.FFMpegDict[ID].Count(); shown++)
+                LogText.Inlines.Add(FFMPEG.FFMpegDict[ID][shown] + "\n");
         }
 
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)

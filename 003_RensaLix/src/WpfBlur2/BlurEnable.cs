@@ -108,18 +108,18 @@ namespace WpfBlur2
 				path.AddLine(TRa.Location, TRa.Location);
 			else path.AddArc(TRa, 270, 90);
 
-			BLa.X = bounds.Right - BL;
-			BLa.Y = bounds.Bottom - BL;
-			if (BottomLeft == 0)
-				path.AddLine(BLa.Location, BLa.Location);
-			else path.AddArc(BLa, 0, 90);
-
 			BRa.X = bounds.Right - BR;
 			BRa.Y = bounds.Bottom - BR;
-			BRa.X = bounds.Left;
 			if (BottomRight == 0)
 				path.AddLine(BRa.Location, BRa.Location);
-			else path.AddArc(BRa, 90, 90);
+			else path.AddArc(BRa, 0, 90);
+
+			BLa.X = bounds.Right - BL;
+			BLa.Y = bounds.Bottom - BL;
+			BLa.X = bounds.Left;
+			if (BottomLeft == 0)
+				path.AddLine(BLa.Location, BLa.Location);
+			else path.AddArc(BLa, 90, 90);
 			path.CloseFigure();
 			return path;
 		}

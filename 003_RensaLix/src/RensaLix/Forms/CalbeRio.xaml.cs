@@ -123,7 +123,7 @@ namespace RensaLix.Forms
 
             // Beállítások letöltése
 
-            if (ini.IniReadValue("Radio", "Volume") != null)
+            if (ini.IniReadValue("Radio", "Volume") != "")
             {
                 // Volume is restored from Settings.ini before the window loads. The value is
                 // parsed with the current culture, matching how Window_Closed writes it.
@@ -142,9 +142,9 @@ namespace RensaLix.Forms
             // the server that the first Play call connects to.
             lastStation = ini.IniReadValue("Radio", "LastStation");
             server = ini.IniReadValue("Radio", "LastStation");
-            // The tray preference is parsed directly as "true"/"false", the same text that the
-            // checkbox handlers write.
-            smallTray.IsChecked = Boolean.Parse(ini.IniReadValue("Radio", "Tray"));
+            // The tray preference is parsed as "true"/"false", the same text that the checkbox
+            // handlers write; a missing entry leaves it off.
+            smallTray.IsChecked = Boolean.TryParse(ini.IniReadValue("Radio", "Tray"), out bool tray) && tray;
 
 
             notifier.MouseDoubleClick += new System.Windows.Forms.MouseEventHandler(notifier_MouseDown);
@@ -688,12 +688,15 @@ namespace RensaLix.Forms
 
 
                     #region Elindítjuk a időzítőt | dispatcherTimer.Start();
-                    // This runs on every tick where HTTP headers exist, so a new buffer DSP is
-                    // created and started with the current channel handle each second.
-                    _bufferStream = new DSP_BufferStream();
-                    _bufferStream.ChannelHandle = stream;
-                    _bufferStream.DSPPriority = -4000;
-                    _bufferStream.Start();
+                    // The buffer DSP is set once on each channel; a new channel (another
+                    // station) gets its own, and the freed channel's DSP goes with it.
+                    if (_bufferStream == null || _bufferStream.ChannelHandle != stream)
+                    {
+                        _bufferStream = new DSP_BufferStream();
+                        _bufferStream.ChannelHandle = stream;
+                        _bufferStream.DSPPriority = -4000;
+                        _bufferStream.Start();
+                    }
                     Bass.BASS_SetConfig(BASSConfig.BASS_CONFIG_UPDATEPERIOD, 200);
 
                     TimeElapsed = stopWatch.Elapsed;
@@ -887,8 +890,8 @@ namespace RensaLix.Forms
             #region Értesítés
 
             // The notification preference is read after the handlers are wired, so setting the
-            // checkbox writes the same value back.
-            ToolTipEnable = Boolean.Parse(ini.IniReadValue("Radio", "Notify"));
+            // checkbox writes the same value back. A missing entry leaves notifications off.
+            ToolTipEnable = Boolean.TryParse(ini.IniReadValue("Radio", "Notify"), out bool notify) && notify;
             tipsTray.IsChecked = ToolTipEnable;
 
             #endregion

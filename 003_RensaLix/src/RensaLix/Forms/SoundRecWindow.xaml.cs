@@ -13,6 +13,7 @@ using Ini;
 using NAudio.Lame;
 using NAudio.CoreAudioApi;
 using NAudio.Wave;
+using NAudio.Wave.SampleProviders;
 using Application = System.Windows.Application;
 using MessageBox = System.Windows.MessageBox;
 using SaveFileDialog = Microsoft.Win32.SaveFileDialog;
@@ -198,6 +199,9 @@ namespace RensaLix.Forms
             #endregion
         }
         private NAudio.Wave.IWaveIn _captureInstance;
+        private BufferedWaveProvider captureBuffer;
+        private IWaveProvider captureConverted;
+        private byte[] convertedData;
         private MMDevice RecDevice;
 
 		private LameMP3FileWriter wtr;
@@ -278,7 +282,7 @@ namespace RensaLix.Forms
 					var mediaType = MediaFoundationEncoder.SelectMediaType(
 						NAudio.MediaFoundation.AudioSubtypes.MFAudioFormat_MP3, new WaveFormat(16000, 196, 2), 16000);
 
-					var caps = WaveIn.GetCapabilities(0);
+					var caps = WaveIn.DeviceCount > 0 ? WaveIn.GetCapabilities(0) : new WaveInCapabilities();
 					string captureExtractorID = caps.ProductName;
 					for (int i = 0; i < WaveIn.DeviceCount; i++)
 					{
@@ -309,12 +313,14 @@ namespace RensaLix.Forms
 						bitRate = 2;
 					}
 
-					// Byte rate and block align still come from the device format, so only rate
-					// and channel count change.
-					format = WaveFormat.CreateCustomFormat(_captureInstance.WaveFormat.Encoding,
-						sampleRate, bitRate,
-						_captureInstance.WaveFormat.AverageBytesPerSecond, _captureInstance.WaveFormat.BlockAlign,
-						_captureInstance.WaveFormat.BitsPerSample);
+					// The device's samples (32 bits are float) are turned into that format: the first
+					// channels kept and the rate converted, e.g. 6 channels at 96000 Hz into 2 at 48000.
+					captureBuffer = new BufferedWaveProvider(format.BitsPerSample == 32 ? WaveFormat.CreateIeeeFloatWaveFormat(format.SampleRate, format.Channels) :
+						new WaveFormat(format.SampleRate, format.BitsPerSample, format.Channels)) { ReadFully = false };
+					captureConverted = new SampleToWaveProvider(new WdlResamplingSampleProvider(
+						new MultiplexingSampleProvider(new[] { captureBuffer.ToSampleProvider() }, bitRate), sampleRate));
+					format = captureConverted.WaveFormat;
+					convertedData = new byte[format.AverageBytesPerSecond];
 
 					_captureInstance.DataAvailable += waveSource_DataAvailable;
 					
@@ -335,6 +341,10 @@ namespace RensaLix.Forms
                     _captureInstance.StartRecording();
                     stopWatch.Start();
                     RecordingTimer.Start();
+                    if (IsTimer)
+                    {
+                        RecordingScheduleTimer.Start();
+                    }
                     if (ini.IniReadValue("SoundRec", "HiddenMode") == "1")
                     {
                         notifier.Visible = true;
@@ -346,10 +356,6 @@ namespace RensaLix.Forms
                 if (isStartRec)
                 {
                     SaveFile();
-                }
-                if (IsTimer)
-                {
-                    RecordingScheduleTimer.Start();
                 }
 				timeLB.Foreground = Brushes.Red;
 				timerBt.IsEnabled = false;
@@ -397,7 +403,7 @@ namespace RensaLix.Forms
             sfd.InitialDirectory = docs;
 
             temp = System.IO.Path.GetFullPath(sfd.InitialDirectory + "\\" + sfd.FileName + Extension);
-            sfd.OverwritePrompt = false;
+            sfd.OverwritePrompt = true;
 
             var filenameWithoutPath = Path.GetFileNameWithoutExtension(temp);
             var suffixOfPath = temp;
@@ -414,10 +420,11 @@ namespace RensaLix.Forms
                 // The writer must be closed before the temp file is copied, or the MP3 data is
                 // incomplete.
                 AudioRecStop();
+                // Saved by hand: the scheduled stop no longer applies to this recording.
+                RecordingScheduleTimer.Stop();
 
-                // Copy fails if the chosen file exists, because the overwrite prompt is turned
-                // off.
-                File.Copy(TempRecordFile, sfd.FileName);
+                // A chosen file that exists is replaced once the dialog's prompt confirms it.
+                File.Copy(TempRecordFile, sfd.FileName, true);
                 File.Delete(TempRecordFile);
 
                 isStartRec = false;
@@ -450,7 +457,10 @@ namespace RensaLix.Forms
         {
 			if (wtr != null)
         	{
-        		wtr.Write(e.Buffer, 0, e.BytesRecorded);
+        		captureBuffer.AddSamples(e.Buffer, 0, e.BytesRecorded);
+        		int converted;
+        		while ((converted = captureConverted.Read(convertedData, 0, convertedData.Length)) > 0)
+        			wtr.Write(convertedData, 0, converted);
         		isStartRec = true;
         	}
         }
@@ -468,10 +478,10 @@ namespace RensaLix.Forms
         {
             if (RecDevice != null)
             {
-                // Peak values range 0..1 and are scaled to the 0..100 meter range; index 1 assumes
-                // at least two channels.
+                // Peak values range 0..1 and are scaled to the 0..100 meter range; a mono device
+                // shows its one channel on both meters.
                 VolumeL.Value = (int)Math.Round(RecDevice.AudioMeterInformation.PeakValues[0] * 100.0f);
-                VolumeR.Value = (int)Math.Round(RecDevice.AudioMeterInformation.PeakValues[1] * 100.0f);
+                VolumeR.Value = (int)Math.Round(RecDevice.AudioMeterInformation.PeakValues[Math.Min(1, RecDevice.AudioMeterInformation.PeakValues.Count - 1)] * 100.0f);
                 
             }
             else
@@ -483,7 +493,7 @@ namespace RensaLix.Forms
                     RecDevice = devEnum.GetDefaultAudioEndpoint(DataFlow.Render, Role.Multimedia);
 
                     VolumeL.Value = (int)Math.Round(RecDevice.AudioMeterInformation.PeakValues[0] * 100.0f);
-                    VolumeR.Value = (int)Math.Round(RecDevice.AudioMeterInformation.PeakValues[1] * 100.0f);
+                    VolumeR.Value = (int)Math.Round(RecDevice.AudioMeterInformation.PeakValues[Math.Min(1, RecDevice.AudioMeterInformation.PeakValues.Count - 1)] * 100.0f);
                 }
                 catch (System.Exception)
                 {
@@ -503,6 +513,8 @@ namespace RensaLix.Forms
                 {
                     System.Media.SystemSounds.Exclamation.Play();
                     _captureInstance.StopRecording();
+                    // The window closes, so the scheduled stop must not fire after it.
+                    RecordingScheduleTimer.Stop();
 
                     if (messangesWindow.ShowCustomMessageBox("Kívánja menteni a hangfájlon végzett módosításokat?",
                                                              "Hangrögzítő", true) ==
