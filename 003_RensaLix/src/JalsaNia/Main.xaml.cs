@@ -246,10 +246,10 @@ namespace RensaLix
             // These come from SettingsPreload rather than the ini, so they are overwritten on
             // every call, whether true or false.
             FFMPEG.HWDxVa2 = SettingsPreload.dxva2Set;
-            FFMPEG.HWIntelQSync = SettingsPreload.qsv;
-            FFMPEG.HWCuda = SettingsPreload.cuda;
-            FFMPEG.HWNvenc = SettingsPreload.nvenc;
-            FFMPEG.HWAMDvce = SettingsPreload.amdvce;
+            FFMPEG.HWIntelQSync = SettingsPreload.qsvSet;
+            FFMPEG.HWCuda = SettingsPreload.cudaSet;
+            FFMPEG.HWNvenc = SettingsPreload.nvencSet;
+            FFMPEG.HWAMDvce = SettingsPreload.amdvceSet;
         }
         #endregion
         #region "Felvételek"

@@ -226,11 +226,19 @@ namespace RensaLix
 
                                 void Download()
                                 {
-                                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
-                                    WebClient client = new WebClient();
-                                    client.DownloadProgressChanged += new DownloadProgressChangedEventHandler(client_DownloadProgressChanged1);
-                                    client.DownloadFileCompleted += new AsyncCompletedEventHandler(client_DownloadFileCompleted1);
-                                    client.DownloadFileAsync(new Uri(downloadUrl), RootPath + "\\Codecs\\Youtube\\youtube-dl.exe");
+                                    try
+                                    {
+                                        ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
+                                        WebClient client = new WebClient();
+                                        client.DownloadProgressChanged += new DownloadProgressChangedEventHandler(client_DownloadProgressChanged1);
+                                        client.DownloadFileCompleted += new AsyncCompletedEventHandler(client_DownloadFileCompleted1);
+                                        client.DownloadFileAsync(new Uri(downloadUrl), RootPath + "\\Codecs\\Youtube\\youtube-dl.exe");
+                                    }
+                                    catch (Exception ex)
+                                    {
+                                        // A bad address ends the start like a failed download.
+                                        client_DownloadFileCompleted1(null, new AsyncCompletedEventArgs(ex, false, null));
+                                    }
                                 }
 
                                 try

@@ -62,8 +62,8 @@ namespace RensaLix
                     ni.Visible = true;
                     this.Hide();
                 }
-                base.OnStateChanged(e);
             }
+            base.OnStateChanged(e);
         }
 
         private void NormalWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)

@@ -25,7 +25,7 @@ namespace RensaLix
 
         private static IniFile ini;
 
-        public static bool dxva2, qsv, qsvHEVC, cuda, nvenc, amdvce, nvencHEVC, amdvceHEVC, dxva2Set, amdvceSet;
+        public static bool dxva2, qsv, qsvHEVC, cuda, nvenc, amdvce, nvencHEVC, amdvceHEVC, dxva2Set, qsvSet, cudaSet, nvencSet, amdvceSet;
 
         static string RootPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), ErrorLOGpath = Path.GetTempPath();
 
@@ -132,7 +132,7 @@ namespace RensaLix
 
                 if (PresetIconList != null)
                 {
-                    PresetIcon = PresetIconList.Item(0).InnerText;
+                    PresetIcon = PresetIconList.Item(0)?.InnerText;
                 }
 
                 VcodecsName = VcodecsList.Item(0).InnerText;
@@ -211,9 +211,11 @@ namespace RensaLix
 
                 if (OnlyAudioList.Item(0).InnerText != "false")
                 {
+                    FFMPEG.disable_video = bool.Parse(OnlyAudioList.Item(0).InnerText);
                 }
                 else if (OnlyAudioList.Item(0).InnerText != "true")
                 {
+                    FFMPEG.disable_video = bool.Parse(OnlyAudioList.Item(0).InnerText);
                 }
 
                 if (DisableAudioList.Item(0).InnerText != "false")
@@ -333,7 +335,7 @@ namespace RensaLix
 
                     if (PresetIconList != null)
                     {
-                        PresetIcon = PresetIconList.Item(0).InnerText;
+                        PresetIcon = PresetIconList.Item(0)?.InnerText;
                     }
 
                     // When no codec value was stored, any named codec other than "Auto" or an
@@ -436,8 +438,7 @@ namespace RensaLix
                         FFMPEG.copyaudiocodecs = bool.Parse(CopyACodecsList.Item(0).InnerText);
                     }
 
-                    // OnlyAudio is applied here as disable_video, while the import method reads
-                    // the element but assigns nothing from it.
+                    // OnlyAudio is applied as disable_video, here and in the import method.
                     if (OnlyAudioList.Item(0).InnerText != "false")
                     {
                         FFMPEG.disable_video = bool.Parse(OnlyAudioList.Item(0).InnerText);
@@ -547,11 +548,13 @@ namespace RensaLix
         private static void HWCheckEnd(object sender, EventArgs e)
         {
 
-            amdvce = FFMPEG.HWAMDvce;
-            nvenc = FFMPEG.HWNvenc;
+            // The choices (the Set fields, which the Settings window changes) start as what was
+            // found.
+            amdvceSet = amdvce = FFMPEG.HWAMDvce;
+            nvencSet = nvenc = FFMPEG.HWNvenc;
             // cuda is copied from the NVENC result and not from any separate CUDA flag.
-            cuda = FFMPEG.HWNvenc;
-            qsv = FFMPEG.HWIntelQSync;
+            cudaSet = cuda = FFMPEG.HWNvenc;
+            qsvSet = qsv = FFMPEG.HWIntelQSync;
             amdvceHEVC = FFMPEG.HWAMDvceHEVC;
             nvencHEVC = FFMPEG.HWNvencHEVC;
             qsvHEVC = FFMPEG.HWIntelQSyncHEVC;
@@ -745,9 +748,8 @@ namespace RensaLix
                 need.Add(new XElement("Vcodecs", new XAttribute("Value", FFMPEG.VCodec), VcodecsName));
                 need.Add(new XElement("Acodecs", new XAttribute("Value", FFMPEG.ACodec), AcodecsName));
                 need.Add(new XElement("Container", new XAttribute("Value", FFMPEG.Extension), ContainerName));
-                // Unlike LastPresetSave, there is no null guard here, so a null Resolution throws
-                // and the preset is silently not saved.
-                need.Add(new XElement("Resolution", new XAttribute("Value", FFMPEG.Resolution), ResolutionName));
+                // A null Resolution is written as an empty attribute, as LastPresetSave does.
+                need.Add(new XElement("Resolution", new XAttribute("Value", FFMPEG.Resolution ?? ""), ResolutionName));
                 need.Add(new XElement("VBitrate", new XAttribute("Value", FFMPEG.VBitrate), VBitrateName));
                 need.Add(new XElement("ABitrate", new XAttribute("Value", FFMPEG.ABitrate), ABitrateName));
                 need.Add(new XElement("AscpetRatio", FFMPEG.videoaspect));

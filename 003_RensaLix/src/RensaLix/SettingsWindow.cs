@@ -386,7 +386,7 @@ namespace RensaLix
         {
             this.Dispatcher.Invoke((Action)(() =>
             {
-                label2.Content = "Letöltés Kész!";
+                label2.Content = e.Error == null ? "Letöltés Kész!" : "Letöltési Hiba";
                 DownloadButton.IsEnabled = true;
                 DownloadUpdateButton.IsEnabled = true;
             }));
@@ -504,6 +504,8 @@ namespace RensaLix
 
         private void DownloadUpdateButton_Click(object sender, RoutedEventArgs e)
         {
+            DownloadButton.IsEnabled = false;
+            DownloadUpdateButton.IsEnabled = false;
             Thread thread = new Thread(() =>
             {
                 Downclient.DownloadProgressChanged += new System.Net.DownloadProgressChangedEventHandler(client_DownloadProgressChanged1);
@@ -529,12 +531,17 @@ namespace RensaLix
         private void client_DownloadFileCompleted1(object sender, System.ComponentModel.AsyncCompletedEventArgs e)
         {
 
-            if (e.Cancelled)
+            if (e.Cancelled || e.Error != null)
             {
                 if (File.Exists(temp + "\\rensalix\\Update\\RensaLix.exe"))
                 {
                     File.Delete(temp + "\\rensalix\\Update\\RensaLix.exe");
                 }
+                this.Dispatcher.Invoke((Action)(() =>
+                {
+                    DownloadButton.IsEnabled = true;
+                    DownloadUpdateButton.IsEnabled = true;
+                }));
             }
             else
                 Application.Current.Dispatcher.Invoke((Action)(() =>
@@ -595,6 +602,10 @@ namespace RensaLix
 
         private void okButton_Click(object sender, RoutedEventArgs e)
         {
+            if (!CondecsLoaded)
+            {
+                CodecsPageLoad();
+            }
             ini.IniWriteValue("Settings", "FileOverWrite", FileExtCB.SelectedIndex.ToString());
             ini.IniWriteValue("Updates", "UpdateInterval", UpdateTimeCb.SelectedIndex.ToString());
             ini.IniWriteValue("Updates", "UpdateNotify", UpdateNotifyCb.SelectedIndex.ToString());
@@ -643,7 +654,7 @@ namespace RensaLix
 
             if (threadsCb.SelectedItem != null)
             {
-                ini.IniWriteValue("Settings", "Threads", threadsCb.SelectedValue.ToString());
+                ini.IniWriteValue("Settings", "Threads", threadsCb.Text);
             }
 
 
@@ -764,16 +775,16 @@ namespace RensaLix
             SettingsPreload.dxva2Set = value;
 
             value = (bool)qsvCb.IsChecked;
-            SettingsPreload.qsv = value;
+            SettingsPreload.qsvSet = value;
 
             value = (bool)cudaCb.IsChecked;
-            SettingsPreload.cuda = value;
+            SettingsPreload.cudaSet = value;
 
             value = (bool)nvencCb.IsChecked;
-            SettingsPreload.nvenc = value;
+            SettingsPreload.nvencSet = value;
 
             value = (bool)AmdAppCb.IsChecked;
-            SettingsPreload.amdvce = value;
+            SettingsPreload.amdvceSet = value;
 
 
 
@@ -1273,7 +1284,7 @@ namespace RensaLix
 
             if (SettingsPreload.qsv == true)
             {
-                qsvCb.IsChecked = true;
+                qsvCb.IsChecked = SettingsPreload.qsvSet;
             }
             else if (SettingsPreload.qsv == false)
             {
@@ -1283,7 +1294,7 @@ namespace RensaLix
 
             if (SettingsPreload.cuda == true)
             {
-                cudaCb.IsChecked = true;
+                cudaCb.IsChecked = SettingsPreload.cudaSet;
             }
             else if (SettingsPreload.cuda == false)
             {
@@ -1292,7 +1303,7 @@ namespace RensaLix
             }
             if (SettingsPreload.nvenc == true)
             {
-                nvencCb.IsChecked = true;
+                nvencCb.IsChecked = SettingsPreload.nvencSet;
             }
             else if (SettingsPreload.nvenc == false)
             {
@@ -1302,7 +1313,7 @@ namespace RensaLix
 
             if (SettingsPreload.amdvce == true)
             {
-                AmdAppCb.IsChecked = true;
+                AmdAppCb.IsChecked = SettingsPreload.amdvceSet;
             }
             else if (SettingsPreload.amdvce == false)
             {
@@ -1454,7 +1465,7 @@ namespace RensaLix
                 LogScrollCb.IsChecked = false;
             }
 
-            if (ini.IniReadValue("Settings", "FileOverWrite") != null)
+            if (ini.IniReadValue("Settings", "FileOverWrite") != "")
             {
                 FileExtCB.SelectedIndex = int.Parse(ini.IniReadValue("Settings", "FileOverWrite"));
 

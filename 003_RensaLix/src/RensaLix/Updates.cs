@@ -375,7 +375,7 @@ namespace RensaLix
 
         private static void client_DownloadFileCompleted1(object sender, AsyncCompletedEventArgs e)
         {
-            if (e.Cancelled)
+            if (e.Cancelled || e.Error != null)
             {
                 if (File.Exists(temp + "\\rensalix\\Update\\RensaLix.exe"))
                 {
@@ -910,7 +910,7 @@ namespace RensaLix
 
             if (YoutubeDownloadProgressString.Contains("ERROR: can't find the current version"))
             {
-                Certificate = " --no-check-certificate";
+                YoutubeAddonsUpdateError = true;
             }
         }
 

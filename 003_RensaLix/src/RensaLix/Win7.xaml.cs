@@ -79,8 +79,8 @@ namespace RensaLix
                     
                     this.Hide();
                 }
-                base.OnStateChanged(e);
             }
+            base.OnStateChanged(e);
         }
 
         /// <summary>
