@@ -229,11 +229,12 @@ namespace ViennaConv
             int CalcCutSec = 0;
 
             Boolean EnableProcess = false;
+            // Until this job's process starts, ConvertID is 0, so a failure is not flagged on an
+            // earlier job.
+            ConvertID = 0;
 
-            if (StartCut != "" && EndCut != "" )
-            {
-                this.EnableCut = true;
-            }
+            // The cut is set for each job, only when both cut points are given.
+            this.EnableCut = StartCut != "" && EndCut != "";
 
             try
             {
@@ -409,6 +410,7 @@ namespace ViennaConv
                 }
 
                 //Set Cut Variables
+                StartVideos = EndVideos = "";
                 if (StartCut != "")
                 {
                     StartVideos = "-ss " + StartCut + " ";
@@ -449,7 +451,7 @@ namespace ViennaConv
                 // shared dictionaries.
                 Thread.Sleep(60);
                 // Every per-run dictionary is keyed by the ffmpeg process id. Add throws if that
-                // id is already present, and the catch below would then swallow it.
+                // id is already present, and the catch below then reports the job as ended.
                 DVDProgress.Add(processVideoDVD.Id, 0);
                 DVDPercent.Add(processVideoDVD.Id, "");
                 DVDConverting.Add(processVideoDVD.Id, true);
@@ -463,9 +465,10 @@ namespace ViennaConv
             }
             catch
             {
-                // Parse errors from the cut times or the length end up here. They mark the last
-                // recorded ConvertID as no longer converting.
+                // Parse errors from the cut times or the length, or an ffmpeg that cannot start, end
+                // up here. The job is marked as no longer converting and its end is reported.
                 DVDConverting[ConvertID] = false;
+                ConvertingEnding(ConvertID);
             }
         }
 
@@ -514,20 +517,23 @@ namespace ViennaConv
                         // This takes the first hh:mm:ss in the line, which on ffmpeg progress
                         // lines is the time= value.
                         string hourinput = hourmatch.ToString();
+                        // A "time=N/A" line (ffmpeg 6.1 and later, before the first packet) has no
+                        // position, and nothing is read from it.
+                        if (hourinput == "") return;
                         dvdLenght = hourinput;
 
-                        // Only sizes of up to eight digits followed by "kB" are matched.
-                        string filesizepattern = @"\d{1,8}kB";
+                        // Only sizes of up to eight digits followed by "KiB" (ffmpeg 6.1 and later) or
+                        // "kB" are matched.
+                        string filesizepattern = @"\d{1,8}(?=KiB|kB)";
                         Regex filesizeregx = new Regex(filesizepattern, RegexOptions.IgnoreCase);
                         Match filesizematch = filesizeregx.Match(input);
                         string filesize = filesizematch.ToString();
 
-                        // The split set contains the letters k and B as well, so "2048kB" splits
-                        // into "2048" and an empty string.
                         string[] filesizeTracks = System.Text.RegularExpressions.Regex.Split(filesize, @"[\s,kB]+");
 
-                        // kB to MB is a division by 1024. Example: 2048kB gives 2.000 MB.
-                        double FileMB = double.Parse(filesizeTracks[0].ToString()) / 1024;
+                        // kB to MB is a division by 1024. Example: 2048kB gives 2.000 MB. A line
+                        // without a size ("size=N/A") reads as 0.
+                        double FileMB = filesize == "" ? 0 : double.Parse(filesizeTracks[0].ToString()) / 1024;
                         DvdFileSize = string.Format("{0:0.000}", FileMB) + " MB";
 
                         hourinput = hourinput.TrimStart(':', ' ');

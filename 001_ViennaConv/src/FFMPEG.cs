@@ -225,14 +225,14 @@ namespace ViennaConv
                 if (InterlacedScanMethod == 2)
                 {
                     Flagsx264 = "";
-                    interlace = "-vf yadif=0 ";
+                    yadif1 = "-vf yadif=0 ";
                 }
                 // With AMD VCE, interlaced input is always deinterlaced with yadif, even if the
                 // scan method asked for interlaced flags.
                 if (HWAMDvce)
                 {
                     Flagsx264 = "";
-                    interlace = "-vf yadif=0 ";
+                    yadif1 = "-vf yadif=0 ";
                 }
                 // Scan order 1 maps to "-top 0" and 2 maps to "-top 1". Any other value adds
                 // nothing.
@@ -264,11 +264,13 @@ namespace ViennaConv
                         VCodec1 = "-c:v h264_nvenc ";
                     }
                 }
-                // Unlike the other hardware encoders, NVENC H.264 replaces the video codec without
-                // checking which codec was requested.
+                // NVENC H.264 replaces the video codec only when libx264 was requested.
                 if (HWNvenc)
                 {
-                    VCodec1 = "-c:v h264_nvenc ";
+                    if (VCodec == "libx264")
+                    {
+                        VCodec1 = "-c:v h264_nvenc ";
+                    }
                 }
                 if (HWNvencHEVC)
                 {
@@ -307,12 +309,19 @@ namespace ViennaConv
         {
             if (cover != "" && cover != null)
             {
-                cover1 = "-i " + cover + " -map 0:0 -map 1:0 -id3v2_version 3 -c copy ";
+                cover1 = "-i " + macska + cover + macska + " -map 0:0 -map 1:0 -id3v2_version 3 -c copy ";
             }
         }
 
         private void SwitchAdd()
         {
+            // The fragments are built anew for each job, so nothing of an earlier job on this
+            // instance (its subtitles, cover, effects, resolution, ...) stays in the command.
+            VCodec1 = Resolution1 = vidminrate1 = vidmaxrate1 = VBitrate1 = ACodec1 = ABitrate1 = Asample1 = AChannels1 =
+                Avol1 = atempo1 = composer1 = title1 = author1 = comment1 = album1 = tuning1 = Flagsx264 = Threads1 =
+                x264Profile1 = x264ProfileLevel1 = x264crf1 = presets1 = fps1 = subtitle1 = cover1 = idv31 = aDelay1 =
+                vDelay1 = vidRotate1 = EffectFadeIn1 = EffectFadeOut1 = EffectFadeAudio1 = EffectBW1 = EffectSepia1 =
+                Brightness1 = AudioPath1 = yadif1 = interlace = hwacc = openclx264 = openclx265 = "";
             if (VCodec != "") VCodec1 = "-vcodec " + VCodec + " ";
             if (Resolution != "" && Resolution != "original" && Resolution != null) Resolution1 = "-s " + Resolution + " ";
             if (vidminrate != "") vidminrate1 = "-minrate " + vidminrate + " ";
@@ -399,7 +408,7 @@ namespace ViennaConv
             if (cover != "" && cover != null)
             {
                 disableVid = "";
-                cover1 = "-i " + cover + " -map 0:0 -map 1:0 -id3v2_version 3 ";
+                cover1 = "-i " + macska + cover + macska + " -map 0:0 -map 1:0 -id3v2_version 3 ";
             }
             else if (idv3)
             {
@@ -561,6 +570,14 @@ namespace ViennaConv
             // HWAcc runs after the codec strings are set so that it can replace VCodec1 with a
             // hardware encoder.
             HWAcc();
+            // With several -vf options ffmpeg keeps only the last one, so the deinterlacing, the
+            // rotation, the effects and the subtitles are joined into a single chain.
+            string[] videoFilters = new[] { yadif1, vidRotate1, EffectFadeIn1, EffectFadeOut1, EffectBW1, Brightness1, subtitle1 }.Where(f => f != "").ToArray();
+            if (videoFilters.Length > 1)
+            {
+                vidRotate1 = "-vf \"" + string.Join(",", videoFilters.Select(f => f.Substring(4).Trim().Trim('"'))) + "\" ";
+                yadif1 = EffectFadeIn1 = EffectFadeOut1 = EffectBW1 = Brightness1 = subtitle1 = "";
+            }
             // Commands is assembled in a fixed order. Every fragment ends with a space, so any
             // empty fragment drops out without leaving a gap. ErrorRepair comes first so that a
             // repair option from the error table precedes all other options.
@@ -571,15 +588,15 @@ namespace ViennaConv
                 Avol1 + atempo1 + disableVid + disable_sub + MetaData + composer1 + title1 + author1 +
                 comment1 + album1 + idv31 + subtitle1 + x264crf1 + openclx264 + openclx265 + presets1 +
                 tuning1 + Flagsx264 + Threads1 + x264Profile1 + x264ProfileLevel1 + stereoscopicInput +
-                stereoscopic + interlace;
+                stereoscopic + yadif1 + interlace;
             // PublicCommands exposes the last built command line to other classes.
             PublicCommands = Commands;
         }
 
         /// <summary>
         /// Delay remuxes the finished file with an offset on one stream, using the input twice
-        /// through "-itsoffset". The result is named "&lt;name&gt;_delay&lt;ext&gt;", given without
-        /// a directory, so it is resolved against the ffmpeg working directory.
+        /// through "-itsoffset". The result is named "&lt;name&gt;_delay&lt;ext&gt;", beside the
+        /// finished file.
         /// </summary>
         private void Delay(string Inputfile)
         {
@@ -591,7 +608,7 @@ namespace ViennaConv
             {
                 vDelay1 = "-itsoffset " + vDelay + " -i \"" + Inputfile + "\" -map 1:v -map 0:a ";
             }
-            string name = Path.GetFileNameWithoutExtension(Inputfile);
+            string name = Path.ChangeExtension(Inputfile, null);
             string delayedFile = name + "_delay" + Path.GetExtension(Inputfile);
             Process process = new Process();
             process.StartInfo.FileName = ffmpegPath;
@@ -637,12 +654,11 @@ namespace ViennaConv
             int cutEnd = 0;
             int processId = 0;
             bool progressKnown = false;
-            // EnableCut is set only when both cut points are given. Nothing in this class resets
-            // it afterwards.
-            if (StartCut != "" && EndCut != "")
-            {
-                EnableCut = true;
-            }
+            // The first pass clears this job's own copy of the quote wrapper, and later jobs keep
+            // theirs.
+            string macska = this.macska;
+            // EnableCut is set for each job, only when both cut points are given.
+            EnableCut = StartCut != "" && EndCut != "";
             try
             {
                 string inputPath = Inputfile;
@@ -789,6 +805,7 @@ namespace ViennaConv
                     }
                     FFmpegProcessOut.Clear();
                 }
+                StartVideos = EndVideos = "";
                 if (StartCut != "")
                 {
                     StartVideos = "-ss " + StartCut + " ";
@@ -829,8 +846,8 @@ namespace ViennaConv
                     string timestamp = DateTime.Now.ToString("yyyy-MM-dd_hh-mm-ss");
                     outputPath = Path.Combine(Path.GetDirectoryName(outputWithExtension), outputBaseName + "_" + timestamp + Extension);
                 }
-                // On the first pass, no output path is appended and the quote wrapper is cleared.
-                // The output target then has to come from the pass or custom arguments.
+                // On the first pass, no output path is appended and this job's quote wrapper is
+                // cleared. The output target then has to come from the pass or custom arguments.
                 if (pass == 1)
                 {
                     outputPath = "";
@@ -886,7 +903,7 @@ namespace ViennaConv
                 FFMpegDict.Add(process.Id, new List<string>() { "Elinditva: " + process.Id.ToString() + " Fájlnév: " + outputName });
                 FFConvertLenght2[process.Id] = lengthText;
                 FFProgressMax[process.Id] = progressMax;
-                FFMpegOutFilename[process.Id] = outputName;
+                FFMpegOutFilename[process.Id] = outputPath;
                 FFProgressKnow[process.Id] = progressKnown;
                 FFConverting[process.Id] = true;
                 EncodeFinished[process.Id] = false;
@@ -968,6 +985,7 @@ namespace ViennaConv
                     }
                 }
             }
+            FFmpegProcessOut.Clear();
         }
 
         public void ffmpeg_DataReceived(object sender, DataReceivedEventArgs e)
@@ -1076,8 +1094,7 @@ namespace ViennaConv
             Process process = (Process)sender;
             if (aDelay != "" || vDelay != "")
             {
-                // FFMpegOutFilename holds only the file name, so Delay receives a name without a
-                // directory.
+                // FFMpegOutFilename holds the full path of the file this job wrote.
                 Delay(FFMpegOutFilename[process.Id]);
             }
             FFConverting[process.Id] = false;
@@ -1183,8 +1200,9 @@ namespace ViennaConv
                     // only the digits are left in the first element.
                     string[] sizeParts = Regex.Split(size, "[\\s,KiB]+");
                     // The KiB count from the progress line is divided by 1024 to give MB. Example:
-                    // "2048KiB" becomes 2.0, which is shown as "2.000 MB".
-                    double sizeMB = double.Parse(sizeParts[0].ToString()) / 1024d;
+                    // "2048KiB" becomes 2.0, which is shown as "2.000 MB". A line without a size
+                    // ("size=N/A") reads as 0.
+                    double sizeMB = size == "" ? 0d : double.Parse(sizeParts[0].ToString()) / 1024d;
                     FFFilesize[ID] = string.Format("{0:0.000}", sizeMB) + " MB";
                     // Without a known duration there is nothing to divide by, so only the size and
                     // bitrate are updated and the percentage reads "N/A". A line without a time
@@ -1620,7 +1638,7 @@ namespace ViennaConv
                     {
                         FileName = "regsvr32.exe",
                         WorkingDirectory = system,
-                        Arguments = dllPath + " /s",
+                        Arguments = macska + dllPath + macska + " /s",
                         CreateNoWindow = true,
                         UseShellExecute = true,
                         Verb = "runas",

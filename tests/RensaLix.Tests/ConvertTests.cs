@@ -86,8 +86,26 @@ namespace RensaLix.Tests
             Assert.Contains("-ss 00:00:01 -i", FFMPEG.FFMpegCommands[id]);
         }
 
+        [Fact]
+        public void StartEncode_WithDelay_WritesTheDelayedCopyBesideTheOutput()
+        {
+            string dir = Media.NewDir("delay");
+            string input = Media.Clip(dir, "in.mp4", 2);
+            FFMPEG.vDelay = "1";
+            try
+            {
+                var ff = new FFMPEG();
+                Convert(ff, () => ff.StartEncode(input, Path.Combine(dir, "out"), "00:00:02.000"));
+                Assert.True(File.Exists(Path.Combine(dir, "out_delay.mp4")));
+            }
+            finally
+            {
+                FFMPEG.vDelay = "";
+            }
+        }
+
         /// <summary>A stand-in ffmpeg (a shell script) that prints the lines to stderr.</summary>
-        static string FakeFfmpeg(string dir, params string[] lines)
+        internal static string FakeFfmpeg(string dir, params string[] lines)
         {
             string script = Path.Combine(dir, "ffmpeg.sh");
             File.WriteAllText(script, "#!/bin/sh\n" + string.Concat(lines.Select(l => "echo '" + l + "' >&2\n")));
@@ -96,11 +114,12 @@ namespace RensaLix.Tests
         }
 
         [Fact]
-        public void StartEncode_ReadsAProgressLineWithoutTime()
+        public void StartEncode_ReadsProgressLinesWithoutTimeOrSize()
         {
-            // ffmpeg 6.1's first progress line has time=N/A; the final one follows.
+            // ffmpeg 6.1's first progress line has time=N/A, an output of unknown size has size=N/A; the final one follows.
             string dir = Media.NewDir("notime");
             FFMPEG.ffmpegPath = FakeFfmpeg(dir, "frame=    0 fps=0.0 q=0.0 size=       0KiB time=N/A bitrate=N/A speed=N/A",
+                "frame=   50 fps=0.0 q=-1.0 size=N/A time=00:00:02.00 bitrate=N/A speed=20x",
                 "frame=   75 fps=0.0 q=-1.0 Lsize=      12KiB time=00:00:03.00 bitrate=  32.8kbits/s speed=30x");
             try
             {
@@ -149,12 +168,16 @@ namespace RensaLix.Tests
         [Fact]
         public void FfprobeInfo_ReadsTheLength()
         {
-            string input = Media.Clip(Media.NewDir("probe"), "in.mp4", 3);
-            new FFMPEG().ffprobeInfo(input);
+            string dir = Media.NewDir("probe");
+            var ff = new FFMPEG();
+            ff.ffprobeInfo(Media.Clip(dir, "in.mp4", 3));
 
             Assert.True(FFMPEG.InfoKnow);
             Assert.Equal("00:00:03", FFMPEG.InfoLenght);
             Assert.Equal(3d, FFMPEG.RT.TargetValue);
+            // A second file on the same instance is read from its own output.
+            ff.ffprobeInfo(Media.Clip(dir, "short.mp4", 2));
+            Assert.Equal("00:00:02", FFMPEG.InfoLenght);
         }
 
         [Fact]
@@ -202,6 +225,8 @@ namespace RensaLix.Tests
         [InlineData("vbr", "-acodec aac -q:a 2 -b:a 190k ", "-b:a 2")]
         [InlineData("vbr-out-of-range", "-acodec aac -vol", "-b:a")]
         [InlineData("effects", " -vf fade=t=in:st=0:d=1,hue=s=0,eq=brightness=0.5:contrast=1:saturation=1 ", "-vf fade=t=in:st=0:d=1 ")]
+        [InlineData("rotation-and-effects", " -vf \"transpose=1,fade=t=in:st=0:d=1\" ", "-vf fade")]
+        [InlineData("nvenc-vp9", "-vcodec libvpx-vp9 ", "h264_nvenc")]
         [InlineData("no-video", "-vn ", "-vcodec")]
         [InlineData("numbered", "out(1).mp4\"", "out.mp4\"")]
         public void CommandLine_FollowsStaticSettings(string setting, string expected, string unexpected)
@@ -213,6 +238,8 @@ namespace RensaLix.Tests
                 case "vbr": FFMPEG.ABitrate = "2"; break;
                 case "vbr-out-of-range": FFMPEG.ABitrate = "12"; break;
                 case "effects": FFMPEG.EffectFadeIn = "st=0:d=1"; FFMPEG.EffectBW = "hue=s=0"; FFMPEG.Brightness = 0.5; break;
+                case "rotation-and-effects": FFMPEG.vidRotate = "1"; FFMPEG.EffectFadeIn = "st=0:d=1"; break;
+                case "nvenc-vp9": FFMPEG.HWAccels = FFMPEG.HWNvenc = true; FFMPEG.VCodec = "libvpx-vp9"; break;
                 case "no-video": FFMPEG.disable_video = true; break;
                 case "numbered": FFMPEG.OutfileAccess = 2; File.WriteAllText(Path.Combine(dir, "out.mp4"), ""); break;
             }
@@ -222,11 +249,42 @@ namespace RensaLix.Tests
                 string command = FFMPEG.FFMpegCommands[FFMPEG.ConvertID];
                 Assert.Contains(expected, command);
                 Assert.DoesNotContain(unexpected, command);
-                Assert.Equal(1, Regex.Matches(command, "-vf ").Count + (setting == "effects" ? 0 : 1));
+                Assert.Equal(1, Regex.Matches(command, "-vf ").Count + (setting.EndsWith("effects") ? 0 : 1));
             }
             finally
             {
-                FFMPEG.Avol = "";
+                FFMPEG.Avol = FFMPEG.vidRotate = "";
+                FFMPEG.HWAccels = FFMPEG.HWNvenc = false;
+            }
+        }
+
+        [Fact]
+        public void CommandLine_SecondJobOnTheSameInstance_KeepsNothingOfTheFirst()
+        {
+            // The program converts its whole list on one FFMPEG.
+            string dir = Media.NewDir("second job");
+            var ff = new FFMPEG();
+            FFMPEG.cover = Path.Combine(dir, "cover art.jpg");
+            FFMPEG.subtitle = Path.Combine(dir, "sub.srt");
+            FFMPEG.pass = 1;
+            try
+            {
+                ff.StartEncode(Path.Combine(dir, "missing.mp4"), Path.Combine(dir, "first"), "00:00:04", "00:00:01", "00:00:03");
+                Assert.Contains("-i \"" + FFMPEG.cover + "\" -map 0:0 -map 1:0 ", FFMPEG.FFMpegCommands[FFMPEG.ConvertID]);
+                FFMPEG.cover = FFMPEG.subtitle = "";
+                FFMPEG.pass = 0;
+                ff.StartEncode(Path.Combine(dir, "missing.mp4"), Path.Combine(dir, "second"), "00:00:04");
+                string command = FFMPEG.FFMpegCommands[FFMPEG.ConvertID];
+                Assert.DoesNotContain("-ss ", command);
+                Assert.DoesNotContain("-t 2 ", command);
+                Assert.DoesNotContain("-map", command);
+                Assert.DoesNotContain("subtitles", command);
+                Assert.EndsWith(" \"" + Path.Combine(dir, "second.mp4") + "\"" + Environment.NewLine, command);
+            }
+            finally
+            {
+                FFMPEG.cover = FFMPEG.subtitle = "";
+                FFMPEG.pass = 0;
             }
         }
 
