@@ -292,9 +292,10 @@ namespace RensaLix
                 minutesL = alltimes.Minutes + " perc ";
             }
 
-            // The completion dialog is shown only when the join button started the run, and the
-            // flag is cleared so that other conversions that reuse this path stay silent.
-            if (VideoJoinButton)
+            // The completion dialog is shown only when the join button started the run and the
+            // host window was not closed above (shut command 6), and the flag is cleared so that
+            // other conversions that reuse this path stay silent.
+            if (VideoJoinButton && shutcommand != 6)
             {
                 WPFTaskDialog Joindialog = new WPFTaskDialog("Információ", "Egyesítés Kész!",
                              "Az egyesítés befejeződött " + hoursL + minutesL + alltimes.Seconds + " másodperc alatt.",

@@ -177,9 +177,9 @@ namespace RensaLix
             Process[] processList = Process.GetProcesses();
             foreach (Process theprocess in processList)
             {
-                // This matches every process named ffmpeg on the machine, not only the ones this
-                // program started.
-                if (theprocess.ProcessName == "ffmpeg")
+                // Only the ffmpeg processes of the list's running items are matched, not other
+                // ffmpeg processes on the machine.
+                if (theprocess.ProcessName == "ffmpeg" && listView1.Items.Cast<ListViewItemsData>().Any(item => item.IsEncoding && item.ID == theprocess.Id))
                 {
                     theprocess.Kill();
                     // statusprocess is set to 1 and the progress bar is reset, so the status shows
@@ -438,7 +438,7 @@ namespace RensaLix
                     // Each row is selected in turn so that ListviewObject can be read through
                     // SelectedItem. After the loop the last row stays selected.
                     listView1.SelectedIndex = i;
-                    listView1.SelectedItem = i;
+                    listView1.SelectedItem = listView1.Items[i];
                     ListviewObject = (ListViewItemsData)listView1.SelectedItem;
                     ListviewObject.IsItemSelected = true;
                     ListviewObject.ListCheck = "True";
@@ -451,7 +451,7 @@ namespace RensaLix
                 for (int i = 0; i < listView1.Items.Count; i++)
                 {
                     listView1.SelectedIndex = i;
-                    listView1.SelectedItem = i;
+                    listView1.SelectedItem = listView1.Items[i];
                     ListviewObject = (ListViewItemsData)listView1.SelectedItem;
                     ListviewObject.IsItemSelected = true;
                     ListviewObject.ListCheck = "False";

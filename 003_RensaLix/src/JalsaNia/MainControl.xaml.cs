@@ -183,6 +183,7 @@ namespace RensaLix
                                 watcher.ImageSource = urlIcon;
                                 watcher.Tag = Clipboard.GetText().ToString();
                                 watcher.Click += YoutubeRibbonClick;
+                                YoutubeURLBt.Items.Add(watcher);
                                 title = true;
                             }
                             // The list is reread on every clipboard change, so edits to the file
@@ -223,6 +224,7 @@ namespace RensaLix
                                                 watcher.ImageSource = urlIcon;
                                                 watcher.Tag = strlList[p];
                                                 watcher.Click += YoutubeRibbonClick;
+                                                YoutubeURLBt.Items.Add(watcher);
                                             }
                                         }
                                         title = true;
@@ -245,6 +247,7 @@ namespace RensaLix
                                         watcher.ImageSource = urlIcon;
                                         watcher.Tag = Clipboard.GetText().ToString();
                                         watcher.Click += YoutubeRibbonClick;
+                                        YoutubeURLBt.Items.Add(watcher);
                                         title = true;
                                     }
                                 }
@@ -264,6 +267,9 @@ namespace RensaLix
                     catch (Exception)
                     {
                     }
+                    //pass the message to the next viewer.
+                    if (hWndNextViewer != IntPtr.Zero)
+                        CSWPFClipboardViewer.Win32.SendMessage(hWndNextViewer, msg, wParam, lParam);
                     break;
                 default:
                     break;

@@ -109,15 +109,17 @@ namespace RensaLix
             }
         }
         /// <summary>
-        /// The history file is replaced by the single given text. Every other entry is lost, not
-        /// just the one that matches.
+        /// The history file is rewritten without the lines that equal the given text; every other
+        /// entry stays.
         /// </summary>
         private void RecentItemRemove(string text)
         {
             if (File.Exists(RootPath + "\\Configs\\FileHistory.txt"))
             {
+                string[] lines = File.ReadAllLines(RootPath + "\\Configs\\FileHistory.txt");
                 StreamWriter sw = new StreamWriter(RootPath + "\\Configs\\FileHistory.txt");
-                sw.WriteLine(text);
+                foreach (string line in lines.Where(l => l != text))
+                    sw.WriteLine(line);
                 sw.Close();
             }
         }
@@ -683,13 +685,14 @@ namespace RensaLix
                 VideoListAddedCount++;
 
                 // Once the count of added items equals the count the list form announced, both
-                // counters are cleared and a single download is started. MediaDownload handles
-                // only the item at YDstartCheck.
+                // counters are cleared and a single download is started, unless a scheduled
+                // download is pending. MediaDownload handles only the item at YDstartCheck.
                 if (DownloadVideoList.addingCount == VideoListAddedCount)
                 {
                     VideoListAddedCount = 0;
                     DownloadVideoList.addingCount = 0;
-                    MediaDownload();
+                    if (!IsSheduleDown)
+                        MediaDownload();
                     isListDownload = false;
                     VideoListAddedCount = 0;
                 }

@@ -621,6 +621,8 @@ namespace RensaLix
         private void checkButton_Click(object sender,RoutedEventArgs e)
         {
             var check = new DVDCreate();
+            check.DVDBurnData += DVD_BurnData;
+            check.BurningEnd += DVD_BurnEnd;
             // Retry burns the authored folder again to the drive chosen earlier.
             check.BurningDVD(temp + @"rensalix\DVD\dvds", DVDCreate.DvdDrive);
         }
@@ -717,11 +719,10 @@ namespace RensaLix
 
                     if (ListviewObject.VidBitrInfoLbl.Contains(" Mb/s"))
                     {
-                        // Mb/s values are turned into kb/s: "2.5 Mb/s" becomes "2,5", parsed as
-                        // 2.5 in a comma-decimal culture, times 1024 = 2560. In a dot-decimal
-                        // culture the comma is not read as a decimal point.
-                        var Cutunit = Regex.Replace(ListviewObject.VidBitrInfoLbl, " Mb/s", "").Replace(" ", string.Empty).Replace('.',',');
-                        double kb = Double.Parse(Cutunit)*1024;
+                        // Mb/s values are turned into kb/s: "2.5 Mb/s" (or "2,5 Mb/s") becomes
+                        // "2.5", parsed as 2.5 in any culture, times 1024 = 2560.
+                        var Cutunit = Regex.Replace(ListviewObject.VidBitrInfoLbl, " Mb/s", "").Replace(" ", string.Empty).Replace(',','.');
+                        double kb = Double.Parse(Cutunit, CultureInfo.InvariantCulture)*1024;
                         vval = ((int) kb).ToString();
                     }
                     else

@@ -174,12 +174,12 @@ namespace RensaLix
                 {
                     string bitrateString;
                     // Mb/s values are turned into kb/s by multiplying by 1024, e.g. "2.5 Mb/s"
-                    // becomes 2560. The decimal point becomes a comma before a current-culture
+                    // becomes 2560. A decimal comma becomes a point before an invariant-culture
                     // parse.
                     if (VidBitrInfoLbl.Contains(" Mb/s"))
                     {
-                        bitrateString = Regex.Replace(VidBitrInfoLbl, " Mb/s", "").Replace(" ", String.Empty).Replace('.', ',');
-                        double bitrate = double.Parse(bitrateString) * 1024;
+                        bitrateString = Regex.Replace(VidBitrInfoLbl, " Mb/s", "").Replace(" ", String.Empty).Replace(',', '.');
+                        double bitrate = double.Parse(bitrateString, System.Globalization.CultureInfo.InvariantCulture) * 1024;
                         int convbitrate = (int)bitrate;
                         bitrateString = convbitrate.ToString();
                     }
@@ -252,8 +252,8 @@ namespace RensaLix
                                 string bitrateString;
                                 if (VidBitrInfoLbl.Contains(" Mb/s"))
                                 {
-                                    bitrateString = Regex.Replace(VidBitrInfoLbl, " Mb/s", "").Replace(" ", String.Empty).Replace('.', ',');
-                                    double bitrate = double.Parse(bitrateString) * 1024;
+                                    bitrateString = Regex.Replace(VidBitrInfoLbl, " Mb/s", "").Replace(" ", String.Empty).Replace(',', '.');
+                                    double bitrate = double.Parse(bitrateString, System.Globalization.CultureInfo.InvariantCulture) * 1024;
                                     int convbitrate = (int)bitrate;
                                     bitrateString = convbitrate.ToString();
                                 }
@@ -261,8 +261,12 @@ namespace RensaLix
                                 {
                                     bitrateString = Regex.Replace(VidBitrInfoLbl, " kb/s", "").Replace(" ", String.Empty);
                                 }
-                                MB1 = abitFilter + double.Parse(bitrateString);
-                                ListOutFileSizeLbl = CalculateSize(t.TotalSeconds, MB1, false) + "MB";
+                                // A source that reports no video bitrate keeps "N/A".
+                                if (bitrateString != "")
+                                {
+                                    MB1 = abitFilter + double.Parse(bitrateString);
+                                    ListOutFileSizeLbl = CalculateSize(t.TotalSeconds, MB1, false) + "MB";
+                                }
                             }
                         }
                         // With video disabled the estimate is reset to audio only, overriding the
@@ -284,8 +288,8 @@ namespace RensaLix
                             string bitrateString;
                             if (VidBitrInfoLbl.Contains(" Mb/s"))
                             {
-                                bitrateString = Regex.Replace(VidBitrInfoLbl, " Mb/s", "").Replace(" ", String.Empty).Replace('.', ',');
-                                double bitrate = double.Parse(bitrateString) * 1024;
+                                bitrateString = Regex.Replace(VidBitrInfoLbl, " Mb/s", "").Replace(" ", String.Empty).Replace(',', '.');
+                                double bitrate = double.Parse(bitrateString, System.Globalization.CultureInfo.InvariantCulture) * 1024;
                                 int convbitrate = (int)bitrate;
                                 bitrateString = convbitrate.ToString();
                             }
@@ -296,7 +300,7 @@ namespace RensaLix
                             // Trims the trailing " kb/s" characters, e.g. "128 kb/s" becomes
                             // "128".
                             string azBitr = AudBitrInfoLbl.TrimEnd('k', 'b', '/', 's').Replace(" ", "");
-                            if (listVidIcovis == "Visible" && listAudIcovis == "Visible")
+                            if (listVidIcovis == "Visible" && listAudIcovis == "Visible" && bitrateString != "")
                             {
                                 MB1 = double.Parse(azBitr, System.Globalization.CultureInfo.InvariantCulture) + double.Parse(bitrateString, System.Globalization.CultureInfo.InvariantCulture);
                             }
@@ -309,8 +313,9 @@ namespace RensaLix
 
                             }
                             // If neither branch applies, MB1 stays 0 and the estimate is computed
-                            // for a zero bitrate.
-                            ListOutFileSizeLbl = CalculateSize(t.TotalSeconds, MB1, false) + "MB";
+                            // for a zero bitrate; a video that reports no bitrate keeps "N/A".
+                            if (listVidIcovis == "Hidden" || bitrateString != "")
+                                ListOutFileSizeLbl = CalculateSize(t.TotalSeconds, MB1, false) + "MB";
                         }
                     }
                 }

@@ -259,11 +259,11 @@ namespace RensaLix
                             if (vbitrate.Contains(" Mb/s"))
                             {
                                 // mbps
-                                vbitratevalue = Regex.Replace(vbitrate, " Mb/s", "").Replace(" ", string.Empty).Replace('.', ',');
+                                vbitratevalue = Regex.Replace(vbitrate, " Mb/s", "").Replace(" ", string.Empty).Replace(',', '.');
                                 // Mb/s is turned into kb/s with a factor of 1024. For example,
                                 // "2.5 Mb/s" becomes 2560 kb, and the fraction of a kb is dropped
                                 // by the int cast.
-                                double doublevbitrate = double.Parse(vbitratevalue) * 1024; //megabit to kilobit
+                                double doublevbitrate = double.Parse(vbitratevalue, CultureInfo.InvariantCulture) * 1024; //megabit to kilobit
                                 int intvbitrate = (int)doublevbitrate;
                                 vbitratevalue = intvbitrate.ToString();
                             }
@@ -340,14 +340,15 @@ namespace RensaLix
                                     // előttünk lévő fileok bitrate értéke
                                     if (vbitrate.Contains(" Mb/s"))
                                     {
-                                        string Vvbitrate = Regex.Replace(vbitrate, " Mb/s", "").Replace(" ", string.Empty).Replace('.', ',');
+                                        string Vvbitrate = Regex.Replace(vbitrate, " Mb/s", "").Replace(" ", string.Empty).Replace(',', '.');
                                         double NotOpenVBmb = double.Parse(Vvbitrate, CultureInfo.InvariantCulture) * 1024; //megabit to kilobit
                                         int NotOpenVBk = (int)NotOpenVBmb;
                                         Vvbitrate = NotOpenVBk.ToString();
                                         VB = AudioBitrateInt + Double.Parse(Vvbitrate);
                                         SizeLbl = CalculateSize(LabelMaxSize.TotalSeconds, VB, false) + "MB";
                                     }
-                                    else {
+                                    // A source that reports no video bitrate keeps "N/A".
+                                    else if (vbitrate != "") {
                                         string Vvbitrate = Regex.Replace(vbitrate, " kb/s", "").Replace(" ", string.Empty);
 
                                         VB = AudioBitrateInt + Double.Parse(Vvbitrate);
@@ -377,7 +378,7 @@ namespace RensaLix
                                 if (vbitrate.Contains(" Mb/s"))
                                 {
                                     // mbps
-                                    cubitrate = Regex.Replace(vbitrate, " Mb/s", "").Replace(" ", string.Empty).Replace('.', ',');
+                                    cubitrate = Regex.Replace(vbitrate, " Mb/s", "").Replace(" ", string.Empty).Replace(',', '.');
                                     double ReCalcMb = double.Parse(cubitrate, CultureInfo.InvariantCulture) * 1024; //megabit to kilobit
                                     int ReCalcKb = (int)ReCalcMb;
                                     cubitrate = ReCalcKb.ToString();
@@ -392,7 +393,7 @@ namespace RensaLix
                                 // "128".
                                 string CCalcAudBitrate = AudBitrInfol.TrimEnd(new char[] { 'k', 'b', '/', 's' }).Replace(" ", "");
 
-                                if (colVis == "Visible" && audVis == "Visible") {
+                                if (colVis == "Visible" && audVis == "Visible" && cubitrate != "") {
                                     VB = double.Parse(CCalcAudBitrate, CultureInfo.InvariantCulture) + double.Parse(cubitrate, CultureInfo.InvariantCulture);
                                 }
                                 else if (colVis == "Hidden" && audVis == "Visible") {
@@ -402,7 +403,9 @@ namespace RensaLix
                                         VB = double.Parse(CCalcAudBitrate, CultureInfo.InvariantCulture);
                                     }
                                 }
-                                SizeLbl = CalculateSize(TotalTime.TotalSeconds, VB, false) + "MB";
+                                // A video that reports no bitrate keeps "N/A".
+                                if (colVis == "Hidden" || cubitrate != "")
+                                    SizeLbl = CalculateSize(TotalTime.TotalSeconds, VB, false) + "MB";
                             }
                         }
                     }

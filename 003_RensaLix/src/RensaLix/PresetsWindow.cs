@@ -512,6 +512,7 @@ namespace RensaLix
                 List<String> iconlist2 = SettingsPreload.axd.Root.Descendants("PresetList").Elements("PresetIcon").Select(x => x.Value).ToList();
                 List<String> vcodecs = SettingsPreload.vxd.Root.Descendants("PresetList").Elements("Vcodecs").Select(x => x.Value).ToList();
                 List<String> acodecs = SettingsPreload.vxd.Root.Descendants("PresetList").Elements("Acodecs").Select(x => x.Value).ToList();
+                List<String> acodecs2 = SettingsPreload.axd.Root.Descendants("PresetList").Elements("Acodecs").Select(x => x.Value).ToList();
                 List<String> ext = SettingsPreload.vxd.Root.Descendants("PresetList").Elements("Container").Select(x => x.Value).ToList();
                 List<String> ext2 = SettingsPreload.axd.Root.Descendants("PresetList").Elements("Container").Select(x => x.Value).ToList();
                 List<String> custom_ext = SettingsPreload.customxd.Root.Descendants("CustomSettings").Elements("Container").Select(x => x.Value).ToList();
@@ -629,14 +630,14 @@ namespace RensaLix
 
 
                 // Audio favourites show only the bitrate followed by a line break. The codec text
-                // gathered into desc is not shown. acodecs here is the list read from vxd, indexed
+                // gathered into desc is not shown. acodecs2 here is the list read from axd, indexed
                 // by audio position.
                 for (int i = 0; i < favourite2.Count; i++)
                 {
                     desc = "";
-                    if (acodecs[i].ToString() != "Auto")
+                    if (acodecs2[i].ToString() != "Auto")
                     {
-                        desc = acodecs[i].ToString();
+                        desc = acodecs2[i].ToString();
                     }
                     String name = Audionames[i].ToString();
                     String icon = rootPath + iconlist2[i].ToString();

@@ -105,6 +105,8 @@ namespace RensaLix
                     ref SHFILEINFO info,
                     uint size,
                     uint flags);
+        [DllImport("User32.dll")]
+        private static extern bool DestroyIcon(IntPtr hIcon);
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
         private struct SHFILEINFO
         {
@@ -150,6 +152,7 @@ namespace RensaLix
                             SHFILEINFO psfi = default(SHFILEINFO);
                             IntPtr intPtr = SHGetFileInfo(RecentFiles[n], 0u, ref psfi, (uint)Marshal.SizeOf((object)psfi), 257u);
                             ImageSource imageSource2 = Imaging.CreateBitmapSourceFromHIcon(psfi.hIcon, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                            DestroyIcon(psfi.hIcon);
                             image.BeginInit();
                             image.Source = imageSource2;
                             image.EndInit();
@@ -242,7 +245,7 @@ namespace RensaLix
             if (File.Exists(RootPath + "\\Configs\\" + "FileHistory.txt"))
             {
                 string[] lines = System.IO.File.ReadAllLines(RootPath + "\\Configs\\" + "FileHistory.txt");
-                var newlines = lines.Where(line => !line.Contains(((Button)sender).ToolTip.ToString()));
+                var newlines = lines.Where(line => line != ((Button)sender).ToolTip.ToString());
                 System.IO.File.WriteAllLines(RootPath + "\\Configs\\" + "FileHistory.txt", newlines);
                 RecentFilesAdd();
             }

@@ -542,12 +542,13 @@ namespace RensaLix.Forms
 
         private void saveSelCb_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            // Each branch swaps the list behind resselCb. Only the audio branch resets the
-            // selection to the first entry.
+            // Each branch swaps the list behind resselCb and resets the selection to the first
+            // entry, so the Selected* fields are those of the new list.
             if (saveSelCb.SelectedValue.ToString() == "video")
             {
                 resselCb.ItemsSource = _items;
                 SelectedOnlyAudio = false;
+                resselCb.SelectedIndex = 0;
             }
             if (saveSelCb.SelectedValue.ToString() == "audio")
             {

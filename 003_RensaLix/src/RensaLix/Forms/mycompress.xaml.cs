@@ -44,8 +44,8 @@ namespace RensaLix.Forms
         {
             string ResolutionData="";
             // SelectedValue comes from the Tag of the chosen item, which holds the "Command" entry
-            // rather than the shown name.
-            if (resCB.SelectedValue.ToString() != "") { ResolutionData = resCB.SelectedValue.ToString(); }
+            // rather than the shown name; with no items nothing is chosen.
+            if (resCB.SelectedValue != null && resCB.SelectedValue.ToString() != "") { ResolutionData = resCB.SelectedValue.ToString(); }
             // The video bitrate is taken from the label text, so it keeps its trailing "k".
             PreferredAvailable(VBitrateTB.Text,ABitrateText, ResolutionData, fileSizeTB.Text, ID);
             this.Close();
@@ -96,8 +96,8 @@ namespace RensaLix.Forms
                 {
                     TimeSpan FDuration = TimeSpan.Parse(DurationText);
                     // Expects the audio bitrate as a number with an optional trailing "k", for
-                    // example "128k".
-                    double ABitrateValue = double.Parse(ABitrateText.TrimEnd('k'));
+                    // example "128k" or "1411.2" (a dot decimal, read in any culture).
+                    double ABitrateValue = double.Parse(ABitrateText.TrimEnd('k'), System.Globalization.CultureInfo.InvariantCulture);
                     // Total bitrate is audio plus the slider's video value, both in kbit/s.
                     FullBIitrateValue = ABitrateValue + double.Parse(VBSL.Value.ToString());
                     fileSizeTB.Text = CalculateSize(FDuration.TotalSeconds, FullBIitrateValue, false).ToString()+"MB";
