@@ -141,7 +141,12 @@ namespace RensaLix
                 if (YoutubeFinished)
                 {
                     new NotificationWindow {MoreText = finishedFile}.Show();
-                    if (shutcommand > 0)
+                    // Shut command 6 closes the host window, as the join's end does.
+                    if (shutcommand == 6)
+                    {
+                        Window.GetWindow(this).Close();
+                    }
+                    else if (shutcommand > 0)
                     {
                         WindowsEvent.AfterEvents(shutcommand);
                     }

@@ -290,7 +290,12 @@ namespace RensaLix
                 elapsedTime.Reset();
                 ProgressHead(100);
                 new NotificationWindow { MoreText = "Konvertálás kész" }.Show();
-                if (shutcommand > 0)
+                // Shut command 6 closes the host window, as the join's end does.
+                if (shutcommand == 6)
+                {
+                    Window.GetWindow(this).Close();
+                }
+                else if (shutcommand > 0)
                 {
                     WindowsEvent.AfterEvents(shutcommand);
                 }
