@@ -279,13 +279,14 @@ namespace PelmeLix
                     this.youTubeInfo_Exited);
 
                 myProcess.Start();
-                myProcess.BeginOutputReadLine();
-                myProcess.BeginErrorReadLine();
 
                 List<string> valami = new List<string>();
                 valami.Add(URL);
 
                 InfoOut.Add(myProcess.Id, valami);
+                // Output is read only once the key exists, so no early line is lost.
+                myProcess.BeginOutputReadLine();
+                myProcess.BeginErrorReadLine();
             }
             catch
             {
@@ -305,6 +306,7 @@ namespace PelmeLix
                 URL = NURL;
             }
 
+            AviableFormatList.Clear();
             try
             {
                 Process myProcess = new Process();
@@ -357,6 +359,8 @@ namespace PelmeLix
                 URL = NURL;
             }
 
+            InfoThumb.Clear();
+            aviablethumb.Clear();
             try
             {
                 Process myProcess = new Process();
@@ -669,12 +673,10 @@ namespace PelmeLix
                     this.myProcess_Exited);
 
                 myProcess.Start();
-                myProcess.BeginOutputReadLine();
-                myProcess.BeginErrorReadLine();
 
                 // All per-download dictionaries are keyed by the process ID and filled only after
-                // Start has succeeded. Output callbacks can arrive before these Add calls. In that
-                // case the indexer in YTInfo throws, because no key exists yet.
+                // Start has succeeded. Output is read only after these Add calls, so YTInfo always
+                // finds the keys.
                 YoutubeDict.Add(myProcess.Id, "");
                 YoutubeConvertMSG.Add(myProcess.Id, WaitString);
                 YTDownID = myProcess.Id;
@@ -685,6 +687,8 @@ namespace PelmeLix
                 YoutubeRemain.Add(myProcess.Id, "");
                 YTIsNoData.Add(myProcess.Id, false);
                 DownloadEnd.Add(myProcess.Id, false);
+                myProcess.BeginOutputReadLine();
+                myProcess.BeginErrorReadLine();
 
                 // Keeps a copy of the command line without the credentials and certificate
                 // options, wrapped in its own quotes.
@@ -724,11 +728,11 @@ namespace PelmeLix
             OnYouTubeEnding(PP.Id);
             
             DownloadEnd[PP.Id] = true;
-            // The "already downloaded" message is kept on exit. Every other status, including
-            // errors, is replaced with the finished text.
+            // The "already downloaded" message is kept on exit. Every other status is replaced
+            // with the finished text, or with the error text when the downloader failed.
             if(YoutubeConvertMSG[PP.Id] != AlreadyString)
             {
-                YoutubeConvertMSG[PP.Id] = EndString;
+                YoutubeConvertMSG[PP.Id] = PP.ExitCode == 0 ? EndString : ErrorString;
             }
         }
 
@@ -868,7 +872,7 @@ namespace PelmeLix
 
                 // Any line with this text, spelled exactly as the tool reports it here, sets the
                 // global CertError flag for the whole application.
-                if (test.Contains("certificate verify falied"))
+                if (test.Contains("certificate verify failed"))
                 {
                     CertError = true;
                     YoutubeConvertMSG[ID] = ErrorString;
@@ -920,23 +924,23 @@ namespace PelmeLix
                     }
                 }
 
-                // With a leading warning, WARNING lines are removed and the fixed positions then
-                // shift: index 2 holds the title and index 3 the thumbnail or an error. Removing
-                // while moving forward skips the element right after each removed one.
+                // With a leading warning, the later WARNING lines are removed (back to front), so
+                // the first one stays at index 1: index 2 then holds the title and index 3 the
+                // thumbnail. An error is the last line.
                 if (InfoOut[ID][1].Contains("WARNING:") && InfoOut[ID][1] != null)
                 {
-                    for (int i = 0; i < InfoOut[ID].Count; i++)
+                    for (int i = InfoOut[ID].Count - 1; i > 1; i--)
                     {
                         if (InfoOut[ID][i].Contains("WARNING:")) InfoOut[ID].RemoveAt(i);
                     }
 
-                    if (InfoOut[ID][3].Contains("ERROR:") && InfoOut[ID][1] != null)
+                    if (InfoOut[ID][InfoOut[ID].Count - 1].Contains("ERROR:") && InfoOut[ID][1] != null)
                     {
-                        if (InfoOut[ID][3].Contains("certificate verify falied"))
+                        if (InfoOut[ID][InfoOut[ID].Count - 1].Contains("certificate verify failed"))
                         {
                             CertError = true;
                         }
-                        Infodata[ID].Add(InfoOut[ID][3]);
+                        Infodata[ID].Add(InfoOut[ID][InfoOut[ID].Count - 1]);
                         Error = true;
                         YouTubeInfoEnd(this, new ListEventArgs(ID));
                         return;
@@ -947,7 +951,7 @@ namespace PelmeLix
                     if (IsThumbnail == true)
                     {
                         VideoName = InfoOut[ID][2];
-                        ThumbnailUrl = InfoOut[ID][3];
+                        ThumbnailUrl = InfoOut[ID].Count > 3 ? InfoOut[ID][3] : "";
                         if(InfoOut[ID].Count > 4)
                         {
                             VideoDuration = InfoOut[ID][4];
@@ -1147,8 +1151,8 @@ namespace PelmeLix
                         // could not be read.
                         if (AviableFormatList[i].Contains("[info]"))
                         {
-                            // AviableFormatList and AviableFormats are never cleared here, so rows
-                            // from earlier calls stay in them.
+                            // AviableFormatList is emptied when each query starts; AviableFormats
+                            // is cleared by the callers before they ask.
                             for (int j = i; j < AviableFormatList.Count; j++)
                             {
                                 if (i < j)

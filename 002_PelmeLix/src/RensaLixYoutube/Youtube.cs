@@ -187,20 +187,20 @@ namespace RensaLixYoutube
 				myProcessYT.ErrorDataReceived += new DataReceivedEventHandler(videoInfo_DataReceived); 
 				myProcessYT.Exited += new System.EventHandler(youTubeInfo_Exited);			
 				myProcessYT.Start();	
-				myProcessYT.BeginOutputReadLine();
-	      		myProcessYT.BeginErrorReadLine();
 	      		List<string> Info = new List<string>();
 	      		Info.Add(URL);
 	      		// The list is keyed by process ID and starts with the URL. It is added after
-	      		// Start, so output that arrives earlier finds no key and is dropped by the catch
-	      		// in the handler.
+	      		// Start and before the output is read, so every line finds its key.
 	      		InfoOut.Add(myProcessYT.Id,Info);
+				myProcessYT.BeginOutputReadLine();
+	      		myProcessYT.BeginErrorReadLine();
 			}
 			catch{}			
 		}
 		
 		public void YoutubeVideoResInfo(string URL)
 		{
+			AviableFormatList.Clear();
 			try
 			{
 			System.Diagnostics.Process myProcessYT = new System.Diagnostics.Process();
@@ -228,6 +228,8 @@ namespace RensaLixYoutube
 		
 		public void YoutubeVideoThumbInfo(string URL)
 		{
+			InfoThumb.Clear();
+			aviablethumb.Clear();
 			try
 			{
 			System.Diagnostics.Process myProcessYT = new System.Diagnostics.Process();
@@ -437,11 +439,9 @@ namespace RensaLixYoutube
 				myProcessYT.ErrorDataReceived += new DataReceivedEventHandler(myProcess_DataReceived); 
 				myProcessYT.Exited += new System.EventHandler(myProcess_Exited);			
 				myProcessYT.Start();	
-				myProcessYT.BeginOutputReadLine();
-	      		myProcessYT.BeginErrorReadLine();
-	      		// Each status dictionary gets an entry keyed by process ID after Start. Updates
-	      		// that arrive before these Adds are ignored, and a reused ID throws until
-	      		// DeleteIDInfo clears it.
+	      		// Each status dictionary gets an entry keyed by process ID after Start, and the
+	      		// output is read only after these Adds. A reused ID throws until DeleteIDInfo
+	      		// clears it.
 	      		YoutubeDict.Add(myProcessYT.Id,"");
 				YoutubeConvertMSG.Add(myProcessYT.Id,WaitString);
 				YTDownID = myProcessYT.Id;
@@ -452,6 +452,8 @@ namespace RensaLixYoutube
 				YoutubeRemain.Add(myProcessYT.Id,"");
 				YTIsNoData.Add(myProcessYT.Id,false);
 				DownloadEnd.Add(myProcessYT.Id,false);
+				myProcessYT.BeginOutputReadLine();
+	      		myProcessYT.BeginErrorReadLine();
 				// Keeps the command for display, without the login and certificate options.
 				SWCommands = FFM+videoformat+audioformat+audioquality+FFMPEG+FormatFlag+QuoteArgument(URL);
 			}
@@ -481,10 +483,10 @@ namespace RensaLixYoutube
 			YouTubeEnding(p.Id);
 			DownloadEnd[p.Id] = true;
 			// A finished "already downloaded" state is kept rather than replaced by the end
-			// message.
+			// message, and a failed run shows the error message.
 			if(YoutubeConvertMSG[p.Id] != AlreadyString)
 			{
-				YoutubeConvertMSG[p.Id] = EndString;
+				YoutubeConvertMSG[p.Id] = p.ExitCode == 0 ? EndString : ErrorString;
 			}
 		}
 		
@@ -602,7 +604,7 @@ namespace RensaLixYoutube
 				}
 				// The text is matched exactly as written, so it must match the tool's output
 				// character for character.
-				if(convert.Contains("certificate verify falied"))
+				if(convert.Contains("certificate verify failed"))
 				{
 					CertError = true;
 				}
@@ -643,16 +645,21 @@ namespace RensaLixYoutube
 					}
 				}
 				// Index 1 is read before the null check, so a list holding only the URL throws
-				// here. The same applies to index 3 in the check below.
+				// here. After a leading warning the later WARNING lines are removed, so the title
+				// is at index 2 and the thumbnail at 3; an error is the last line.
 				if(InfoOut[ID][1].Contains("WARNING:") && InfoOut[ID][1] != null)
 				{
-					if(InfoOut[ID][3].Contains("ERROR:") && InfoOut[ID][1] != null)
+					for(int i = InfoOut[ID].Count - 1; i > 1; i--)
 					{
-					if(InfoOut[ID][3].Contains("certificate verify falied"))
+						if(InfoOut[ID][i].Contains("WARNING:")) InfoOut[ID].RemoveAt(i);
+					}
+					if(InfoOut[ID][InfoOut[ID].Count - 1].Contains("ERROR:") && InfoOut[ID][1] != null)
+					{
+					if(InfoOut[ID][InfoOut[ID].Count - 1].Contains("certificate verify failed"))
 					{
 						CertError = true;
 					}
-					Infodata[ID].Add(InfoOut[ID][3]);
+					Infodata[ID].Add(InfoOut[ID][InfoOut[ID].Count - 1]);
 					Error = true;
 					YouTubeInfoEnd(this, new ListEventArgs(ID));
 					return;
@@ -661,7 +668,7 @@ namespace RensaLixYoutube
 					if(IsThumbnail)
 					{
 						VideoName = InfoOut[ID][2];
-						ThumbnailUrl = InfoOut[ID][3];
+						ThumbnailUrl = InfoOut[ID].Count > 3 ? InfoOut[ID][3] : "";
 						if(InfoOut[ID].Count > 4)
 						{
 							VideoDuration = InfoOut[ID][4];
@@ -767,8 +774,8 @@ namespace RensaLixYoutube
 			{}
 
 			// Lines after the first "[info]" line, apart from other "[info]" lines, are appended
-			// to the static AviableFormats. The list is never cleared here, so repeated calls
-			// accumulate entries.
+			// to the static AviableFormats. AviableFormatList is emptied when each query starts;
+			// AviableFormats is cleared by the callers.
 			for(int j = 0; j < AviableFormatList.Count; j++)
 			{
 				try
