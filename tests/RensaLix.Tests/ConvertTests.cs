@@ -9,6 +9,8 @@ using Xunit;
 
 namespace RensaLix.Tests
 {
+    // The DVD tests set the same static tool paths, so these two classes never run at once.
+    [Collection("FFMPEG paths")]
     public class ConvertTests
     {
         public ConvertTests()

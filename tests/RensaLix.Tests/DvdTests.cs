@@ -5,6 +5,7 @@ using Xunit;
 
 namespace RensaLix.Tests
 {
+    [Collection("FFMPEG paths")]
     public class DvdTests
     {
         [Fact]
