@@ -130,11 +130,11 @@ namespace RensaLix.Tests
             // A second query on the same instance lists its own formats, once.
             for (int query = 1; query <= 2; query++)
             {
-                Youtube.AviableFormats.Clear();
+                Youtube.AvailableFormats.Clear();
                 yt.YoutubeVideoResInfo(server.Url + "clip.mp4");
                 Media.Wait(() => ended == query, "VideoResData", 60);
             }
-            Assert.Single(Youtube.AviableFormats, row => row.StartsWith("mp4 ") && row.Contains("http"));
+            Assert.Single(Youtube.AvailableFormats, row => row.StartsWith("mp4 ") && row.Contains("http"));
         }
 
         [Fact]

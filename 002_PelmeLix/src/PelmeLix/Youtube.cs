@@ -167,8 +167,8 @@ namespace PelmeLix
 
         #region Playlist Video Infó kérése
         Dictionary<int, List<string>> InfoOut = new Dictionary<int, List<string>>();
-        public static List<string> AviableFormats = new List<string>();
-        public static List<string> AviableListInfo = new List<string>();
+        public static List<string> AvailableFormats = new List<string>();
+        public static List<string> AvailableListInfo = new List<string>();
         public static Dictionary<int, List<string>> Infodata = new Dictionary<int, List<string>>();
         public static Dictionary<int, List<string>> InfoListdata = new Dictionary<int, List<string>>();
 
@@ -295,7 +295,7 @@ namespace PelmeLix
         #endregion
 
         #region Platformfüggő videok Format lehetőségeinek a kilistázása
-        List<string> AviableFormatList = new List<string>();
+        List<string> AvailableFormatList = new List<string>();
 
         public void YoutubeVideoResInfo(string URL)
         {
@@ -306,7 +306,7 @@ namespace PelmeLix
                 URL = NURL;
             }
 
-            AviableFormatList.Clear();
+            AvailableFormatList.Clear();
             try
             {
                 Process myProcess = new Process();
@@ -345,7 +345,7 @@ namespace PelmeLix
         #endregion
 
         #region Platformfüggő videok Thumbnail lehetőségeinek a kilistázása
-        List<string> aviablethumb = new List<string>();
+        List<string> availableThumbs = new List<string>();
         List<string> InfoThumb = new List<string>();
         int thumbID = 0;
         string defaultIMG = "";
@@ -360,7 +360,7 @@ namespace PelmeLix
             }
 
             InfoThumb.Clear();
-            aviablethumb.Clear();
+            availableThumbs.Clear();
             try
             {
                 Process myProcess = new Process();
@@ -442,7 +442,7 @@ namespace PelmeLix
                                             {
                                                 int ind = InfoThumb[j].IndexOf("http");
                                                 string NztchURL = InfoThumb[j].Substring(ind);
-                                                aviablethumb.Add(NztchURL.Substring(0, NztchURL.IndexOf(".jpg")) + ".jpg");
+                                                availableThumbs.Add(NztchURL.Substring(0, NztchURL.IndexOf(".jpg")) + ".jpg");
                                             }
                                         }
                                     }
@@ -458,27 +458,27 @@ namespace PelmeLix
 
             // Preference order: the first "mqdefault.jpg", then any "default.jpg", otherwise the
             // first JPG found. The result is appended to InfoOut for thumbID.
-            if (aviablethumb.Count > 0)
+            if (availableThumbs.Count > 0)
             {
-                for (int i = 0; i < aviablethumb.Count; i++)
+                for (int i = 0; i < availableThumbs.Count; i++)
                 {
-                    if (aviablethumb[i].Contains("mqdefault.jpg"))
+                    if (availableThumbs[i].Contains("mqdefault.jpg"))
                     {
-                        InfoOut[thumbID].Add(aviablethumb[i]);
+                        InfoOut[thumbID].Add(availableThumbs[i]);
                         return;
                     }
                 }
 
-                for (int i = 0; i < aviablethumb.Count; i++)
+                for (int i = 0; i < availableThumbs.Count; i++)
                 {
-                    if (aviablethumb[i].Contains("default.jpg"))
+                    if (availableThumbs[i].Contains("default.jpg"))
                     {
-                        InfoOut[thumbID].Add(aviablethumb[i]);
+                        InfoOut[thumbID].Add(availableThumbs[i]);
                         return;
                     }
                 }
 
-                InfoOut[thumbID].Add(aviablethumb[0]);
+                InfoOut[thumbID].Add(availableThumbs[0]);
             }
         }
         #endregion
@@ -510,7 +510,7 @@ namespace PelmeLix
             try
             {
                 string test = e.Data;
-                AviableFormatList.Add(test);
+                AvailableFormatList.Add(test);
             }
             catch (Exception err)
             {
@@ -522,7 +522,7 @@ namespace PelmeLix
             try
             {
                 string test = e.Data;
-                AviableListInfo.Add(test);
+                AvailableListInfo.Add(test);
                 // The event sender is the instance, and the argument carries the ID of the
                 // downloader process.
                 OnYouTubeInfoListAdd(new ListEventArgs(((Process)sender).Id));
@@ -1140,28 +1140,28 @@ namespace PelmeLix
             {
             }
 
-            for (int i = 0; i < AviableFormatList.Count; i++)
+            for (int i = 0; i < AvailableFormatList.Count; i++)
             {
                 try
                 {
-                    if (AviableFormatList[i] != null)
+                    if (AvailableFormatList[i] != null)
                     {
                         // Every non-null line after the first "[info]" line is taken as a format
                         // row. The event then fires once with the process ID, or with 0 if the ID
                         // could not be read.
-                        if (AviableFormatList[i].Contains("[info]"))
+                        if (AvailableFormatList[i].Contains("[info]"))
                         {
-                            // AviableFormatList is emptied when each query starts; AviableFormats
+                            // AvailableFormatList is emptied when each query starts; AvailableFormats
                             // is cleared by the callers before they ask.
-                            for (int j = i; j < AviableFormatList.Count; j++)
+                            for (int j = i; j < AvailableFormatList.Count; j++)
                             {
                                 if (i < j)
                                 {
-                                    if (AviableFormatList[j] != null)
+                                    if (AvailableFormatList[j] != null)
                                     {
-                                        if (!AviableFormatList[j].Contains("[info]"))
+                                        if (!AvailableFormatList[j].Contains("[info]"))
                                         {
-                                            AviableFormats.Add(AviableFormatList[j]);
+                                            AvailableFormats.Add(AvailableFormatList[j]);
                                         }
                                     }
                                 }

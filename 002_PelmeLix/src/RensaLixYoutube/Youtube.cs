@@ -39,9 +39,9 @@ namespace RensaLixYoutube
 		
 		static string WaitString = "Várakozik...", EndString = "Kész!", AlreadyString = "A fájl már letöltve!", ErrorString = "Hiba!", DownloadString = "Letöltés...", DataString = "Adatfolyam...", ConvertString = "Konvertálás...";
 		
-		public static List<string> AviableFormats = new List<string>();
-		private List<string> AviableFormatList = new List<string>();
-		private List<string> aviablethumb = new List<string>();
+		public static List<string> AvailableFormats = new List<string>();
+		private List<string> AvailableFormatList = new List<string>();
+		private List<string> availableThumbs = new List<string>();
 		private List<string> InfoThumb = new List<string>();
 		private int thumbID = 0;
 		public class ListEventArgs : EventArgs
@@ -200,7 +200,7 @@ namespace RensaLixYoutube
 		
 		public void YoutubeVideoResInfo(string URL)
 		{
-			AviableFormatList.Clear();
+			AvailableFormatList.Clear();
 			try
 			{
 			System.Diagnostics.Process myProcessYT = new System.Diagnostics.Process();
@@ -229,7 +229,7 @@ namespace RensaLixYoutube
 		public void YoutubeVideoThumbInfo(string URL)
 		{
 			InfoThumb.Clear();
-			aviablethumb.Clear();
+			availableThumbs.Clear();
 			try
 			{
 			System.Diagnostics.Process myProcessYT = new System.Diagnostics.Process();
@@ -298,7 +298,7 @@ namespace RensaLixYoutube
 										{
 											int adat = InfoThumb[j].IndexOf("http");
 											string cut = InfoThumb[j].Substring(adat);
-											aviablethumb.Add(cut.Substring(0,cut.IndexOf(".jpg"))+".jpg"); 
+											availableThumbs.Add(cut.Substring(0,cut.IndexOf(".jpg"))+".jpg"); 
 										}
 									}							}
 							}
@@ -308,9 +308,9 @@ namespace RensaLixYoutube
 				}catch(Exception){}
 			}
 			// thumbID must be set by the caller before this method runs.
-			if(aviablethumb.Count > 0)
+			if(availableThumbs.Count > 0)
 			{
-				InfoOut[thumbID].Add(aviablethumb[0]);
+				InfoOut[thumbID].Add(availableThumbs[0]);
 			}	
 		}
 		
@@ -338,7 +338,7 @@ namespace RensaLixYoutube
 			try
 			{
 				string YTInfo = e.Data;
-				AviableFormatList.Add(YTInfo);
+				AvailableFormatList.Add(YTInfo);
 			}
 			catch(Exception)
 			{}
@@ -696,7 +696,7 @@ namespace RensaLixYoutube
 								if(InfoOut[ID][2].Contains(".webp"))
 								{
 									thumbID = ID;
-									// This runs a blocking listing that fills aviablethumb and
+									// This runs a blocking listing that fills availableThumbs and
 									// writes the first .jpg into InfoOut[thumbID]. If that raises
 									// the count to 5, the added entry becomes the thumbnail.
 									YoutubeVideoThumbInfo(URL);
@@ -774,25 +774,25 @@ namespace RensaLixYoutube
 			{}
 
 			// Lines after the first "[info]" line, apart from other "[info]" lines, are appended
-			// to the static AviableFormats. AviableFormatList is emptied when each query starts;
-			// AviableFormats is cleared by the callers.
-			for(int j = 0; j < AviableFormatList.Count; j++)
+			// to the static AvailableFormats. AvailableFormatList is emptied when each query starts;
+			// AvailableFormats is cleared by the callers.
+			for(int j = 0; j < AvailableFormatList.Count; j++)
 			{
 				try
 				{
-					if(AviableFormatList[j] != null)
+					if(AvailableFormatList[j] != null)
 					{
-						if(AviableFormatList[j].Contains("[info]"))
+						if(AvailableFormatList[j].Contains("[info]"))
 						{
-						for(int i = 0; i < AviableFormatList.Count; i++)
+						for(int i = 0; i < AvailableFormatList.Count; i++)
 							{
 								if(j < i)
 								{
-									if(AviableFormatList[i] != null)
+									if(AvailableFormatList[i] != null)
 									{
-										if(!AviableFormatList[i].Contains("[info]"))
+										if(!AvailableFormatList[i].Contains("[info]"))
 										{
-											AviableFormats.Add(AviableFormatList[i]);
+											AvailableFormats.Add(AvailableFormatList[i]);
 										}
 										}
 								}

@@ -50,7 +50,7 @@ namespace RensaLix.Forms
             // The title, length and thumbnail come from one downloader run, the formats from
             // another; both answer off the UI thread.
             Youtube.IsThumbnail = true;
-            Youtube.AviableFormats.Clear();
+            Youtube.AvailableFormats.Clear();
             Youtube yt = new Youtube();
             yt.YouTubeInfoEnd += InfoEnd;
             yt.VideoResData += ResInfoEvent;

@@ -181,7 +181,7 @@ namespace RensaLix.Forms
                 // These are static and shared, so they are cleared before each query. That way
                 // ResInfoEvent only sees rows for this URL.
                 Youtube.CertError = false;
-                Youtube.AviableFormats.Clear();
+                Youtube.AvailableFormats.Clear();
                 Youtube yt = new Youtube();
                 yt.VideoInfoByList(URL);
                 yt.YouTubeInfoListAdd += new EventHandler<Youtube.ListEventArgs>(listADD);
@@ -200,7 +200,7 @@ namespace RensaLix.Forms
             // Entries are consumed in order, one per event. A ".webp" entry only stores the
             // thumbnail, and the next info entry uses it. The thumbnail entry must therefore come
             // before its info entry.
-            string videoInfo = Youtube.AviableListInfo[addIndex];
+            string videoInfo = Youtube.AvailableListInfo[addIndex];
             // Only watch?v= links list anything. For other links addIndex does not advance.
             if (URL.Contains("watch?v="))
             {
@@ -406,7 +406,7 @@ namespace RensaLix.Forms
         }
 
         /// <summary>
-        /// Fills the video and audio format lists from Youtube.AviableFormats (VideoDownloadAdd
+        /// Fills the video and audio format lists from Youtube.AvailableFormats (VideoDownloadAdd
         /// reads them the same way).
         /// </summary>
         internal static void ReadFormats(List<InfoDataClass> _items, List<InfoDataClass> _items2)
@@ -431,7 +431,7 @@ namespace RensaLix.Forms
 
             // Row 0 is the tool's header line. Each column's start is found by its label, and
             // every later row is cut at those same character offsets.
-            String Formats = Youtube.AviableFormats[0];
+            String Formats = Youtube.AvailableFormats[0];
 
             int vitag = Formats.IndexOf("extension");
             int res = Formats.IndexOf("resolution");
@@ -441,7 +441,7 @@ namespace RensaLix.Forms
             //ytdl
             if (Youtube.YoutubePath.Contains("yt-dlp.exe"))
             {
-                Formats = Youtube.AviableFormats[0];
+                Formats = Youtube.AvailableFormats[0];
                 vitag = Formats.IndexOf("EXT");
                 res = Formats.IndexOf("RESOLUTION");
                 format = Formats.IndexOf("MORE INFO");
@@ -450,16 +450,16 @@ namespace RensaLix.Forms
                 defNum = 2;
             }
 
-            for (int i = defNum; i < Youtube.AviableFormats.Count; i++)
+            for (int i = defNum; i < Youtube.AvailableFormats.Count; i++)
             {
                 // The ID is everything before the extension column, without the padding spaces.
-                string VID = Youtube.AviableFormats[i].Substring(0, vitag).Trim();
-                string VType = Youtube.AviableFormats[i].Substring(vitag, res - vitag);
+                string VID = Youtube.AvailableFormats[i].Substring(0, vitag).Trim();
+                string VType = Youtube.AvailableFormats[i].Substring(vitag, res - vitag);
                 string vRes = "";
                 // Takes 11 characters from the codec column. Every row must reach vcodec + 11
                 // characters, or Substring throws. Prefixes not listed below keep the raw 11
                 // characters.
-                string vCodecFull = Youtube.AviableFormats[i].Substring(vcodec, 11);
+                string vCodecFull = Youtube.AvailableFormats[i].Substring(vcodec, 11);
                 if (vCodecFull.StartsWith("vp9", StringComparison.InvariantCultureIgnoreCase))
                 {
                     vCodecFull = "VP9";
@@ -486,10 +486,10 @@ namespace RensaLix.Forms
                 }
 
                 // Rows mentioning "unknown" go into neither list.
-                if (!Youtube.AviableFormats[i].Contains("unknown"))
+                if (!Youtube.AvailableFormats[i].Contains("unknown"))
                 {
                     Regex obj = new Regex(@"\d{1,4}x\d{1,4}", RegexOptions.IgnoreCase);
-                    Match objMat = obj.Match(Youtube.AviableFormats[i]);
+                    Match objMat = obj.Match(Youtube.AvailableFormats[i]);
                     vRes = objMat.ToString();
 
                     // The video list only takes rows that have a WxH size and an mp4 or webm type.
@@ -507,7 +507,7 @@ namespace RensaLix.Forms
                             });
                         }
                     }
-                    if (Youtube.AviableFormats[i].Contains("audio only"))
+                    if (Youtube.AvailableFormats[i].Contains("audio only"))
                     {
 
 
