@@ -13,7 +13,7 @@ namespace PelmeLix
     public class Youtube
     {
         #region Alaphelyzetbe hozó komponensek
-        string macska = "\"";
+        string quote = "\"";
         public string UserName = "";
         public string PassWord = "";
         public static string temp = Path.GetTempPath();
@@ -187,7 +187,7 @@ namespace PelmeLix
                     Process myProcess = new Process();
                     myProcess.StartInfo.FileName = YoutubePath;
                     myProcess.StartInfo.WorkingDirectory = Path.GetDirectoryName(YoutubePath);
-                    myProcess.StartInfo.Arguments = par + Certificate + macska + URL.Replace("\"", "%22") + macska;
+                    myProcess.StartInfo.Arguments = par + Certificate + quote + URL.Replace("\"", "%22") + quote;
 
                     if (HideCMD == true)
                     {
@@ -256,7 +256,7 @@ namespace PelmeLix
                 Process myProcess = new Process();
                 myProcess.StartInfo.FileName = YoutubePath;
                 myProcess.StartInfo.WorkingDirectory = Path.GetDirectoryName(YoutubePath);
-                myProcess.StartInfo.Arguments = (par2 + durpar + par + Certificate + macska + URL.Replace("\"", "%22") + macska);
+                myProcess.StartInfo.Arguments = (par2 + durpar + par + Certificate + quote + URL.Replace("\"", "%22") + quote);
 
                 if (HideCMD == true)
                 {
@@ -312,7 +312,7 @@ namespace PelmeLix
                 Process myProcess = new Process();
                 myProcess.StartInfo.FileName = YoutubePath;
                 myProcess.StartInfo.WorkingDirectory = Path.GetDirectoryName(YoutubePath);
-                myProcess.StartInfo.Arguments = ("-F " + Certificate + macska + URL.Replace("\"", "%22") + macska);
+                myProcess.StartInfo.Arguments = ("-F " + Certificate + quote + URL.Replace("\"", "%22") + quote);
 
                 if (HideCMD == true)
                 {
@@ -366,7 +366,7 @@ namespace PelmeLix
                 Process myProcess = new Process();
                 myProcess.StartInfo.FileName = YoutubePath;
                 myProcess.StartInfo.WorkingDirectory = Path.GetDirectoryName(YoutubePath);
-                myProcess.StartInfo.Arguments = ("--list-thumbnail " + Certificate + macska + URL.Replace("\"", "%22") + macska);
+                myProcess.StartInfo.Arguments = ("--list-thumbnail " + Certificate + quote + URL.Replace("\"", "%22") + quote);
 
                 if (HideCMD == true)
                 {
@@ -552,16 +552,16 @@ namespace PelmeLix
             string audiobitrate = "";
             // OutPath is joined directly to the title template, so it has to end with a path
             // separator.
-            string outfolder = "--output " + macska + OutPath 
-                + @"%(title)s.%(ext)s" + macska + " ";
+            string outfolder = "--output " + quote + OutPath 
+                + @"%(title)s.%(ext)s" + quote + " ";
             string newline = "--newline ";
-            string ffmpeg = "--ffmpeg-location " + macska + FFMpegPath 
-                + macska + " ";
+            string ffmpeg = "--ffmpeg-location " + quote + FFMpegPath 
+                + quote + " ";
 
             if (registered == true)
             {
-                userpass = "-u " + macska + UserName + macska 
-                    + " -p " + macska + PassWord + macska + " ";
+                userpass = "-u " + quote + UserName + quote 
+                    + " -p " + quote + PassWord + quote + " ";
             }
 
             // Audio mode extracts the audio with -x. When AudioCover is set, the thumbnail is
@@ -573,7 +573,7 @@ namespace PelmeLix
                 VideoFormat = "";
                 videoformat = "";
                 string art = "--embed-thumbnail " 
-                    + "--postprocessor-args "+ macska +"-id3v2_version 3"+ macska +" ";
+                    + "--postprocessor-args "+ quote +"-id3v2_version 3"+ quote +" ";
 
                 if (AudioCover == true)
                 {
@@ -650,7 +650,7 @@ namespace PelmeLix
                 // Order of arguments: newline mode, format, audio conversion, bitrate, FFmpeg
                 // path, login, certificate, output template, and finally the URL. Double quotes in
                 // the URL are percent-encoded so they cannot end the quoted argument early.
-                myProcess.StartInfo.Arguments = (newline + videoformat + audioextension + audiobitrate + ffmpeg + userpass + Certificate + outfolder + macska + URL.Replace("\"", "%22") + macska);
+                myProcess.StartInfo.Arguments = (newline + videoformat + audioextension + audiobitrate + ffmpeg + userpass + Certificate + outfolder + quote + URL.Replace("\"", "%22") + quote);
 
                 if (HideCMD == true)
                 {

@@ -9,7 +9,7 @@ namespace RensaLixYoutube
 {	
 	public class Youtube
 	{
-		private string macska = "\"";
+		private string quote = "\"";
 		public static string temp = Path.GetTempPath();
 		public static bool HideCMD = true;
 		public static string YoutubePath = Environment.CurrentDirectory;
@@ -171,7 +171,7 @@ namespace RensaLixYoutube
 			try
 			{
 				System.Diagnostics.Process myProcessYT = new System.Diagnostics.Process();
-				myProcessYT.StartInfo.FileName = macska+YoutubePath+macska;
+				myProcessYT.StartInfo.FileName = quote+YoutubePath+quote;
 				myProcessYT.StartInfo.WorkingDirectory = Path.GetDirectoryName(YoutubePath);
 				myProcessYT.StartInfo.Arguments = cim+hossz+Thumbnail+Certificate+QuoteArgument(URL);
 				if(HideCMD)
@@ -204,7 +204,7 @@ namespace RensaLixYoutube
 			try
 			{
 			System.Diagnostics.Process myProcessYT = new System.Diagnostics.Process();
-				myProcessYT.StartInfo.FileName = macska+YoutubePath+macska;
+				myProcessYT.StartInfo.FileName = quote+YoutubePath+quote;
 				myProcessYT.StartInfo.WorkingDirectory = Path.GetDirectoryName(YoutubePath);
 				myProcessYT.StartInfo.Arguments = "-F "+Certificate+QuoteArgument(URL);
 				if(HideCMD)
@@ -233,7 +233,7 @@ namespace RensaLixYoutube
 			try
 			{
 			System.Diagnostics.Process myProcessYT = new System.Diagnostics.Process();
-				myProcessYT.StartInfo.FileName = macska+YoutubePath+macska;
+				myProcessYT.StartInfo.FileName = quote+YoutubePath+quote;
 				myProcessYT.StartInfo.WorkingDirectory = Path.GetDirectoryName(YoutubePath);
 				myProcessYT.StartInfo.Arguments = "--list-thumbnail "+Certificate+QuoteArgument(URL);
 				if(HideCMD)
@@ -355,9 +355,9 @@ namespace RensaLixYoutube
 			string videoformat = "";
 			string audioformat = "";
 			string audioquality = "";
-			string FormatFlag = "--output "+macska+OutPath+"%(title)s.%(ext)s"+macska+" ";
+			string FormatFlag = "--output "+quote+OutPath+"%(title)s.%(ext)s"+quote+" ";
 			string FFM = "--newline ";
-			string FFMPEG = "--ffmpeg-location "+macska+FFMpegPath+macska+" ";
+			string FFMPEG = "--ffmpeg-location "+quote+FFMpegPath+quote+" ";
 			if(registered)
 			{
 				login = "-u "+QuoteArgument(UserName)+" -p "+QuoteArgument(PassWord)+" ";
@@ -366,7 +366,7 @@ namespace RensaLixYoutube
 			{
 				VideoFormat = "";
 				videoformat = "";
-				string cover = "--embed-thumbnail --postprocessor-args "+macska+"-id3v2_version 3"+macska+" ";
+				string cover = "--embed-thumbnail --postprocessor-args "+quote+"-id3v2_version 3"+quote+" ";
 
 				if(AudioCover)
 				{
@@ -423,7 +423,7 @@ namespace RensaLixYoutube
 			try
 			{
 			System.Diagnostics.Process myProcessYT = new System.Diagnostics.Process();
-				myProcessYT.StartInfo.FileName = macska+YoutubePath+macska;
+				myProcessYT.StartInfo.FileName = quote+YoutubePath+quote;
 				myProcessYT.StartInfo.WorkingDirectory = Path.GetDirectoryName(YoutubePath);
 					myProcessYT.StartInfo.Arguments = FFM+videoformat+audioformat+audioquality+FFMPEG+login+Certificate+FormatFlag+QuoteArgument(URL);
 				if(HideCMD)
