@@ -793,37 +793,37 @@ namespace PelmeLix
                     string downSpeedPattern = @"\d{1,5}\.\d+.?iB\/s";
                     Regex re2 = new Regex(downSpeedPattern, RegexOptions.IgnoreCase);
                     Match m2 = re2.Match(test);
-                    string duration2 = m2.ToString();
-                    YoutubeDownSpeed[ID] = duration2;
+                    string downSpeed = m2.ToString();
+                    YoutubeDownSpeed[ID] = downSpeed;
 
                     // Takes the first size-like token on the line. Because the speed token also
                     // ends in "iB", this can pick up the speed when no size appears before it.
-                    string fileSize = @"\d{1,8}\.\d+.?iB";
-                    Regex re3 = new Regex(fileSize, RegexOptions.IgnoreCase);
+                    string fileSizePattern = @"\d{1,8}\.\d+.?iB";
+                    Regex re3 = new Regex(fileSizePattern, RegexOptions.IgnoreCase);
                     Match m3 = re3.Match(test);
-                    string duration3 = m3.ToString();
-                    if (duration3 != "")
+                    string fileSize = m3.ToString();
+                    if (fileSize != "")
                     {
                         // Splits the size on whitespace, commas, question marks and the letters i
                         // and B, so "12.34MiB" yields "12.34". The unit letter stays on the number
                         // and is lost only when the value is shown.
-                        string[] duration4 = Regex.Split(duration3, @"[\s,?iB]+");
-                        YoutubeFilesize[ID] = duration4[0];
+                        string[] fileSizeParts = Regex.Split(fileSize, @"[\s,?iB]+");
+                        YoutubeFilesize[ID] = fileSizeParts[0];
                     }
 
                     // Matches up to three digits, a dot and one digit before a percent sign, so
                     // "45.3%" and "100.0%" are captured whole.
-                    string yzaplet = @"\d{1,3}\.\d%";
-                    Regex re4 = new Regex(yzaplet, RegexOptions.IgnoreCase);
+                    string percentPattern = @"\d{1,3}\.\d%";
+                    Regex re4 = new Regex(percentPattern, RegexOptions.IgnoreCase);
                     Match m4 = re4.Match(test);
                     
                     if(m4.ToString() != "")
                     {
                         YTIsNoData[ID] = false;
-                        string duration5 = m4.ToString().TrimEnd(new char[] { '%' });
+                        string percent = m4.ToString().TrimEnd(new char[] { '%' });
                         // The percent text is parsed with the invariant culture, so "45.3%"
                         // becomes 45.3 even where the system decimal separator is a comma.
-                        YTProgress[ID] = double.Parse(duration5, System.Globalization.CultureInfo.InvariantCulture);                        
+                        YTProgress[ID] = double.Parse(percent, System.Globalization.CultureInfo.InvariantCulture);                        
                     }
 
                     // A download line without a percent match leaves the previous progress in

@@ -545,15 +545,15 @@ namespace RensaLixYoutube
 					// The first digits.digits followed by "iB" matches the size figure. Listing
 					// the value before the speed matters: "10.5MiB" matches before "1.23MiB/s"
 					// would.
-					string elepattern = @"\d{1,8}\.\d+.?iB";
-			        Regex eleRegEx = new Regex(elepattern, RegexOptions.IgnoreCase);
-			        Match eleMatch = eleRegEx.Match(convert);
-			        string elesett = eleMatch.ToString();
-			        if(elesett != "")
+					string sizepattern = @"\d{1,8}\.\d+.?iB";
+			        Regex sizeRegEx = new Regex(sizepattern, RegexOptions.IgnoreCase);
+			        Match sizeMatch = sizeRegEx.Match(convert);
+			        string size = sizeMatch.ToString();
+			        if(size != "")
 			        {
 			        	// Splitting on the characters s, comma, ?, i and B keeps only the number,
 			        	// so "10.50MiB" gives "10.50M". The unit's first letter stays attached.
-			        	string[] f = Regex.Split(elesett, "[\\s,?iB]+");
+			        	string[] f = Regex.Split(size, "[\\s,?iB]+");
 			        	YoutubeFilesize[ID] = f[0];
 			        }
 					
