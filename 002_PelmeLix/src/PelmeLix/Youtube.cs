@@ -326,10 +326,10 @@ namespace PelmeLix
                 myProcess.StartInfo.RedirectStandardError = true;
 
                 myProcess.OutputDataReceived += new DataReceivedEventHandler(
-                    this.videoInfo2_DataReceived);
+                    this.youTubeResInfo_DataReceived);
 
                 myProcess.ErrorDataReceived += new DataReceivedEventHandler(
-                    this.videoInfo2_DataReceived);
+                    this.youTubeResInfo_DataReceived);
 
                 myProcess.Exited += new EventHandler(
                     this.youTubeResInfo_Exited);
@@ -380,10 +380,10 @@ namespace PelmeLix
                 myProcess.StartInfo.RedirectStandardError = true;
 
                 myProcess.OutputDataReceived += new DataReceivedEventHandler(
-                    this.videoInfo3_DataReceived);
+                    this.youTubeThumbInfo_DataReceived);
 
                 myProcess.ErrorDataReceived += new DataReceivedEventHandler(
-                    this.videoInfo3_DataReceived);
+                    this.youTubeThumbInfo_DataReceived);
 
                 myProcess.Exited += new EventHandler(
                     this.youTubeThumbInfo_Exited);
@@ -400,7 +400,7 @@ namespace PelmeLix
             }
         }
 
-        private void videoInfo3_DataReceived(object sender, DataReceivedEventArgs e)
+        private void youTubeThumbInfo_DataReceived(object sender, DataReceivedEventArgs e)
         {
             try
             {
@@ -505,7 +505,7 @@ namespace PelmeLix
             }
         }
 
-        private void videoInfo2_DataReceived(object sender, DataReceivedEventArgs e)
+        private void youTubeResInfo_DataReceived(object sender, DataReceivedEventArgs e)
         {
             try
             {

@@ -216,8 +216,8 @@ namespace RensaLixYoutube
 				myProcessYT.EnableRaisingEvents = true;			
 				myProcessYT.StartInfo.RedirectStandardOutput = true;
 				myProcessYT.StartInfo.RedirectStandardError = true;
-				myProcessYT.OutputDataReceived += new DataReceivedEventHandler(videoInfo2_DataReceived);
-				myProcessYT.ErrorDataReceived += new DataReceivedEventHandler(videoInfo2_DataReceived); 
+				myProcessYT.OutputDataReceived += new DataReceivedEventHandler(youTubeResInfo_DataReceived);
+				myProcessYT.ErrorDataReceived += new DataReceivedEventHandler(youTubeResInfo_DataReceived); 
 				myProcessYT.Exited += new System.EventHandler(youTubeResInfo_Exited);			
 				myProcessYT.Start();	
 				myProcessYT.BeginOutputReadLine();
@@ -245,8 +245,8 @@ namespace RensaLixYoutube
 				myProcessYT.EnableRaisingEvents = true;			
 				myProcessYT.StartInfo.RedirectStandardOutput = true;
 				myProcessYT.StartInfo.RedirectStandardError = true;
-				myProcessYT.OutputDataReceived += new DataReceivedEventHandler(videoInfo3_DataReceived);
-				myProcessYT.ErrorDataReceived += new DataReceivedEventHandler(videoInfo3_DataReceived); 
+				myProcessYT.OutputDataReceived += new DataReceivedEventHandler(youTubeThumbInfo_DataReceived);
+				myProcessYT.ErrorDataReceived += new DataReceivedEventHandler(youTubeThumbInfo_DataReceived); 
 				myProcessYT.Exited += new System.EventHandler(youTubeThumbInfo_Exited);			
 				myProcessYT.Start();	
 				myProcessYT.BeginOutputReadLine();
@@ -259,7 +259,7 @@ namespace RensaLixYoutube
 		}
 		
 		
-		private void videoInfo3_DataReceived(object sender, System.Diagnostics.DataReceivedEventArgs e)
+		private void youTubeThumbInfo_DataReceived(object sender, System.Diagnostics.DataReceivedEventArgs e)
 		{
 			try
 			{
@@ -333,7 +333,7 @@ namespace RensaLixYoutube
 			{}
 		}
 		
-		private void videoInfo2_DataReceived(object sender, System.Diagnostics.DataReceivedEventArgs e)
+		private void youTubeResInfo_DataReceived(object sender, System.Diagnostics.DataReceivedEventArgs e)
 		{
 			try
 			{
