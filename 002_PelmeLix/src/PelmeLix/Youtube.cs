@@ -236,8 +236,7 @@ namespace PelmeLix
             if (URL.Contains("&list="))
             {
                 int index = URL.IndexOf("&list=");
-                string NURL = URL.Substring(0, index);
-                URL = NURL;
+                URL = URL.Substring(0, index);
             }
 
             string par = "";
@@ -302,8 +301,7 @@ namespace PelmeLix
             if (URL.Contains("&list="))
             {
                 int index = URL.IndexOf("&list=");
-                string NURL = URL.Substring(0, index);
-                URL = NURL;
+                URL = URL.Substring(0, index);
             }
 
             AvailableFormatList.Clear();
@@ -355,8 +353,7 @@ namespace PelmeLix
             if (URL.Contains("&list="))
             {
                 int index = URL.IndexOf("&list=");
-                string NURL = URL.Substring(0, index);
-                URL = NURL;
+                URL = URL.Substring(0, index);
             }
 
             InfoThumb.Clear();
@@ -541,8 +538,7 @@ namespace PelmeLix
             if (URL.Contains("&list="))
             {
                 int index = URL.IndexOf("&list=");
-                string NURL = URL.Substring(0, index);
-                URL = NURL;
+                URL = URL.Substring(0, index);
             }
 
             TempFolderCreate();
@@ -763,11 +759,8 @@ namespace PelmeLix
             {
                 string test = "";
                 // Only the latest line is stored per ID, so each call sees a single line.
-                // Splitting on CRLF has no effect on it and the parts are not used.
                 if (YoutubeDict[ID].Length > 0)
                 {
-                    string[] spliter = new string[] { "\r\n" };
-                    string[] values = YoutubeDict[ID].Split(spliter, StringSplitOptions.None);
                     test = YoutubeDict[ID];
 
                     if (test.Contains("Warning:"))
@@ -1033,12 +1026,9 @@ namespace PelmeLix
 
                         try
                         {
-                            int szam = InfoOut[ID].Count - 1;
-                            int szam2 = InfoOut[ID].Count - 2;
-                            int szam3 = InfoOut[ID].Count - 3;
-                            VideoDuration = InfoOut[ID][szam];
-                            ThumbnailUrl = InfoOut[ID][szam2];
-                            VideoName = InfoOut[ID][szam3];
+                            VideoDuration = InfoOut[ID][InfoOut[ID].Count - 1];
+                            ThumbnailUrl = InfoOut[ID][InfoOut[ID].Count - 2];
+                            VideoName = InfoOut[ID][InfoOut[ID].Count - 3];
                             if (ThumbnailUrl.Contains(".webp"))
                             {
                                 if (ThumbnailUrl.Contains("vi_webp"))

@@ -514,8 +514,6 @@ namespace RensaLixYoutube
 			string convert = "";
 			if(YoutubeDict[ID].Length > 0)
 			{
-				string[] datas = { "\r\n" };
-				string[] ytdat = YoutubeDict[ID].Split(datas, StringSplitOptions.None);
 				convert = YoutubeDict[ID];
 				if(convert.Contains("Warning:"))
 				{
