@@ -401,8 +401,7 @@ namespace PelmeLix
         {
             try
             {
-                string test = e.Data;
-                InfoThumb.Add(test);
+                InfoThumb.Add(e.Data);
             }
             catch (Exception err)
             {
@@ -486,14 +485,13 @@ namespace PelmeLix
             {
                 if (e.Data != null)
                 {
-                    string test = e.Data;
                     Process call = (Process)sender;
 
                     if (!String.IsNullOrEmpty(e.Data))
                     {
                         // Empty and null lines are not stored, so the fixed indexes used in
                         // Information count only real lines.
-                        InfoOut[call.Id].Add(test);
+                        InfoOut[call.Id].Add(e.Data);
                     }
                 }
             }
@@ -506,8 +504,7 @@ namespace PelmeLix
         {
             try
             {
-                string test = e.Data;
-                AvailableFormatList.Add(test);
+                AvailableFormatList.Add(e.Data);
             }
             catch (Exception err)
             {
@@ -518,8 +515,7 @@ namespace PelmeLix
         {
             try
             {
-                string test = e.Data;
-                AvailableListInfo.Add(test);
+                AvailableListInfo.Add(e.Data);
                 // The event sender is the instance, and the argument carries the ID of the
                 // downloader process.
                 OnYouTubeInfoListAdd(new ListEventArgs(((Process)sender).Id));
@@ -734,7 +730,6 @@ namespace PelmeLix
 
         public void myProcess_DataReceived(object sender, DataReceivedEventArgs e)
         {
-            string test = e.Data;
             Process call = (Process)sender;
 
             if (!String.IsNullOrEmpty(e.Data))
@@ -742,7 +737,7 @@ namespace PelmeLix
                 // Each line replaces the previous one for this process ID, so YoutubeDict holds
                 // only the most recent output line. Empty lines are skipped so that the last real
                 // status is kept.
-                YoutubeDict[call.Id] = test;
+                YoutubeDict[call.Id] = e.Data;
                 YTInfo(call.Id);
                 OnYouTubeDataTransfer(call.Id);
             }

@@ -263,8 +263,7 @@ namespace RensaLixYoutube
 		{
 			try
 			{
-				string YTInfo = e.Data;
-				InfoThumb.Add(YTInfo);
+				InfoThumb.Add(e.Data);
 			}
 			catch(Exception)
 			{}
@@ -321,11 +320,10 @@ namespace RensaLixYoutube
 			{
 				if(e.Data != null)
 				{
-					string YTInfo = e.Data;
 					System.Diagnostics.Process p = (System.Diagnostics.Process)sender;
-					if(!string.IsNullOrEmpty(YTInfo))
+					if(!string.IsNullOrEmpty(e.Data))
 				{
-					InfoOut[p.Id].Add(YTInfo);
+					InfoOut[p.Id].Add(e.Data);
 				}
 				}				
 			}
@@ -337,8 +335,7 @@ namespace RensaLixYoutube
 		{
 			try
 			{
-				string YTInfo = e.Data;
-				AvailableFormatList.Add(YTInfo);
+				AvailableFormatList.Add(e.Data);
 			}
 			catch(Exception)
 			{}
