@@ -352,8 +352,8 @@ namespace RensaLixYoutube
 			string videoformat = "";
 			string audioformat = "";
 			string audioquality = "";
-			string FormatFlag = "--output "+quote+OutPath+"%(title)s.%(ext)s"+quote+" ";
-			string FFM = "--newline ";
+			string outfolder = "--output "+quote+OutPath+"%(title)s.%(ext)s"+quote+" ";
+			string newline = "--newline ";
 			string FFMPEG = "--ffmpeg-location "+quote+FFMpegPath+quote+" ";
 			if(registered)
 			{
@@ -422,7 +422,7 @@ namespace RensaLixYoutube
 			System.Diagnostics.Process myProcessYT = new System.Diagnostics.Process();
 				myProcessYT.StartInfo.FileName = quote+YoutubePath+quote;
 				myProcessYT.StartInfo.WorkingDirectory = Path.GetDirectoryName(YoutubePath);
-					myProcessYT.StartInfo.Arguments = FFM+videoformat+audioformat+audioquality+FFMPEG+login+Certificate+FormatFlag+QuoteArgument(URL);
+					myProcessYT.StartInfo.Arguments = newline+videoformat+audioformat+audioquality+FFMPEG+login+Certificate+outfolder+QuoteArgument(URL);
 				if(HideCMD)
 				{
 					myProcessYT.StartInfo.CreateNoWindow = true;
@@ -452,7 +452,7 @@ namespace RensaLixYoutube
 				myProcessYT.BeginOutputReadLine();
 	      		myProcessYT.BeginErrorReadLine();
 				// Keeps the command for display, without the login and certificate options.
-				SWCommands = FFM+videoformat+audioformat+audioquality+FFMPEG+FormatFlag+QuoteArgument(URL);
+				SWCommands = newline+videoformat+audioformat+audioquality+FFMPEG+outfolder+QuoteArgument(URL);
 			}
 			catch
 			{
