@@ -213,12 +213,12 @@ namespace PelmeLix
                     myProcess.BeginOutputReadLine();
                     myProcess.BeginErrorReadLine();
 
-                    List<string> valami = new List<string>();
-                    valami.Add(URL);
+                    List<string> info = new List<string>();
+                    info.Add(URL);
 
                     // The key is the process ID. Adding a second entry with a reused ID throws,
                     // and the catch ignores it.
-                    InfoOut.Add(myProcess.Id, valami);
+                    InfoOut.Add(myProcess.Id, info);
                 }
                 catch
                 {
@@ -239,15 +239,15 @@ namespace PelmeLix
                 URL = URL.Substring(0, index);
             }
 
-            string par = "";
+            string thumbpar = "";
             if (IsThumbnail == true)
             {
-                par = "--get-thumbnail ";
+                thumbpar = "--get-thumbnail ";
             }
 
             // "-e" prints the title and "--get-duration" the length. The optional thumbnail switch
             // asks for its URL as well.
-            string par2 = "-e ";
+            string titlepar = "-e ";
             string durpar = "--get-duration ";
 
             try
@@ -255,7 +255,7 @@ namespace PelmeLix
                 Process myProcess = new Process();
                 myProcess.StartInfo.FileName = YoutubePath;
                 myProcess.StartInfo.WorkingDirectory = Path.GetDirectoryName(YoutubePath);
-                myProcess.StartInfo.Arguments = (par2 + durpar + par + Certificate + quote + URL.Replace("\"", "%22") + quote);
+                myProcess.StartInfo.Arguments = (titlepar + durpar + thumbpar + Certificate + quote + URL.Replace("\"", "%22") + quote);
 
                 if (HideCMD == true)
                 {
@@ -279,10 +279,10 @@ namespace PelmeLix
 
                 myProcess.Start();
 
-                List<string> valami = new List<string>();
-                valami.Add(URL);
+                List<string> info = new List<string>();
+                info.Add(URL);
 
-                InfoOut.Add(myProcess.Id, valami);
+                InfoOut.Add(myProcess.Id, info);
                 // Output is read only once the key exists, so no early line is lost.
                 myProcess.BeginOutputReadLine();
                 myProcess.BeginErrorReadLine();
@@ -437,8 +437,8 @@ namespace PelmeLix
                                             if (!InfoThumb[j].Contains(".webp"))
                                             {
                                                 int ind = InfoThumb[j].IndexOf("http");
-                                                string NztchURL = InfoThumb[j].Substring(ind);
-                                                availableThumbs.Add(NztchURL.Substring(0, NztchURL.IndexOf(".jpg")) + ".jpg");
+                                                string thumbURL = InfoThumb[j].Substring(ind);
+                                                availableThumbs.Add(thumbURL.Substring(0, thumbURL.IndexOf(".jpg")) + ".jpg");
                                             }
                                         }
                                     }
