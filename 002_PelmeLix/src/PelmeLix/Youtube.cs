@@ -1108,7 +1108,7 @@ namespace PelmeLix
         }
 
         public event EventHandler VideoResData;
-        void VideoresData(int ID)
+        void OnVideoResData(int ID)
         {
             EventHandler handler = VideoResData;
             if (null != handler) handler(ID, EventArgs.Empty);
@@ -1151,7 +1151,7 @@ namespace PelmeLix
                                     }
                                 }
                             }
-                            VideoresData(num);
+                            OnVideoResData(num);
                             return;
                         }
                     }

@@ -752,7 +752,7 @@ namespace RensaLixYoutube
 			{}
 		}
 		
-		private void VideoresData(int ID)
+		private void OnVideoResData(int ID)
 		{
 			EventHandler handler = VideoResData;
 			if (null != handler) handler.Invoke(ID, EventArgs.Empty);
@@ -794,7 +794,7 @@ namespace RensaLixYoutube
 							}
 							// The event is raised only when an "[info]" line was found. If the ID
 							// could not be read, it is 0.
-							VideoresData(ID);
+							OnVideoResData(ID);
 							return;
 						}
 					}
