@@ -752,27 +752,27 @@ namespace PelmeLix
             // create it through TempFolderCreate before they start the process.
             if (Directory.Exists(temp + @"\rensalix"))
             {
-                string test = "";
+                string line = "";
                 // Only the latest line is stored per ID, so each call sees a single line.
                 if (YoutubeDict[ID].Length > 0)
                 {
-                    test = YoutubeDict[ID];
+                    line = YoutubeDict[ID];
 
-                    if (test.Contains("Warning:"))
+                    if (line.Contains("Warning:"))
                     {
-                        test = YoutubeDict[ID];
+                        line = YoutubeDict[ID];
                         YoutubeConvertMSG[ID] = ErrorString;
                     }
-                    YoutubeConvertInfo[ID] = test;
+                    YoutubeConvertInfo[ID] = line;
                 }
 
-                if (test.Contains("[download]"))
+                if (line.Contains("[download]"))
                 {
                     // Takes the first two-digit "mm:ss" pair on the download line, so "ETA 01:23"
                     // gives "01:23". For longer times only the first pair is kept.
                     string durationPattern = @"\d{2}:\d{2}";
                     Regex re = new Regex(durationPattern, RegexOptions.IgnoreCase);
-                    Match m = re.Match(test);
+                    Match m = re.Match(line);
                     string duration = m.ToString();
                     YoutubeRemain[ID] = duration;
 
@@ -780,7 +780,7 @@ namespace PelmeLix
                     // "iB/s", for example "1.50MiB/s".
                     string downSpeedPattern = @"\d{1,5}\.\d+.?iB\/s";
                     Regex re2 = new Regex(downSpeedPattern, RegexOptions.IgnoreCase);
-                    Match m2 = re2.Match(test);
+                    Match m2 = re2.Match(line);
                     string downSpeed = m2.ToString();
                     YoutubeDownSpeed[ID] = downSpeed;
 
@@ -788,7 +788,7 @@ namespace PelmeLix
                     // ends in "iB", this can pick up the speed when no size appears before it.
                     string fileSizePattern = @"\d{1,8}\.\d+.?iB";
                     Regex re3 = new Regex(fileSizePattern, RegexOptions.IgnoreCase);
-                    Match m3 = re3.Match(test);
+                    Match m3 = re3.Match(line);
                     string fileSize = m3.ToString();
                     if (fileSize != "")
                     {
@@ -803,7 +803,7 @@ namespace PelmeLix
                     // "45.3%" and "100.0%" are captured whole.
                     string percentPattern = @"\d{1,3}\.\d%";
                     Regex re4 = new Regex(percentPattern, RegexOptions.IgnoreCase);
-                    Match m4 = re4.Match(test);
+                    Match m4 = re4.Match(line);
                     
                     if(m4.ToString() != "")
                     {
@@ -827,7 +827,7 @@ namespace PelmeLix
 
                 // Lines that start with "[https" are shown as a data stream, without a progress
                 // value.
-                if (test.StartsWith("[https"))
+                if (line.StartsWith("[https"))
                 {
                     YTIsNoData[ID] = true;
                     YoutubeConvertMSG[ID] = DataString;
@@ -835,32 +835,32 @@ namespace PelmeLix
 
                 // While FFmpeg post-processes the file, the size is cleared and the convert status
                 // is shown.
-                if (test.Contains("[ffmpeg]"))
+                if (line.Contains("[ffmpeg]"))
                 {
                     YoutubeFilesize[ID] = "";
                     YoutubeConvertMSG[ID] = ConvertString;
                 }
 
-                if (test.Contains("has already been downloaded and merged"))
+                if (line.Contains("has already been downloaded and merged"))
                 {
                     YoutubeConvertMSG[ID] = AlreadyString;
                 }
 
-                if (test.Contains("ERROR: This video is only available for registered users."))
+                if (line.Contains("ERROR: This video is only available for registered users."))
                 {
-                    test = YoutubeDict[ID];
+                    line = YoutubeDict[ID];
                     YoutubeConvertMSG[ID] = ErrorString;
                 }
 
-                if (test.Contains("HTTP Error 404: Not Found"))
+                if (line.Contains("HTTP Error 404: Not Found"))
                 {
-                    test = YoutubeDict[ID];
+                    line = YoutubeDict[ID];
                     YoutubeConvertMSG[ID] = ErrorString;
                 }
 
                 // Any line with this text, spelled exactly as the tool reports it here, sets the
                 // global CertError flag for the whole application.
-                if (test.Contains("certificate verify failed"))
+                if (line.Contains("certificate verify failed"))
                 {
                     CertError = true;
                     YoutubeConvertMSG[ID] = ErrorString;
