@@ -13,7 +13,7 @@ namespace PelmeLix
     public class Youtube
     {
         #region Alaphelyzetbe hozó komponensek
-        string macska = "\"";
+        string quote = "\"";
         public string UserName = "";
         public string PassWord = "";
         public static string temp = Path.GetTempPath();
@@ -167,8 +167,8 @@ namespace PelmeLix
 
         #region Playlist Video Infó kérése
         Dictionary<int, List<string>> InfoOut = new Dictionary<int, List<string>>();
-        public static List<string> AviableFormats = new List<string>();
-        public static List<string> AviableListInfo = new List<string>();
+        public static List<string> AvailableFormats = new List<string>();
+        public static List<string> AvailableListInfo = new List<string>();
         public static Dictionary<int, List<string>> Infodata = new Dictionary<int, List<string>>();
         public static Dictionary<int, List<string>> InfoListdata = new Dictionary<int, List<string>>();
 
@@ -187,7 +187,7 @@ namespace PelmeLix
                     Process myProcess = new Process();
                     myProcess.StartInfo.FileName = YoutubePath;
                     myProcess.StartInfo.WorkingDirectory = Path.GetDirectoryName(YoutubePath);
-                    myProcess.StartInfo.Arguments = par + Certificate + macska + URL.Replace("\"", "%22") + macska;
+                    myProcess.StartInfo.Arguments = par + Certificate + quote + URL.Replace("\"", "%22") + quote;
 
                     if (HideCMD == true)
                     {
@@ -213,12 +213,12 @@ namespace PelmeLix
                     myProcess.BeginOutputReadLine();
                     myProcess.BeginErrorReadLine();
 
-                    List<string> valami = new List<string>();
-                    valami.Add(URL);
+                    List<string> info = new List<string>();
+                    info.Add(URL);
 
                     // The key is the process ID. Adding a second entry with a reused ID throws,
                     // and the catch ignores it.
-                    InfoOut.Add(myProcess.Id, valami);
+                    InfoOut.Add(myProcess.Id, info);
                 }
                 catch
                 {
@@ -236,19 +236,18 @@ namespace PelmeLix
             if (URL.Contains("&list="))
             {
                 int index = URL.IndexOf("&list=");
-                string NURL = URL.Substring(0, index);
-                URL = NURL;
+                URL = URL.Substring(0, index);
             }
 
-            string par = "";
+            string thumbpar = "";
             if (IsThumbnail == true)
             {
-                par = "--get-thumbnail ";
+                thumbpar = "--get-thumbnail ";
             }
 
             // "-e" prints the title and "--get-duration" the length. The optional thumbnail switch
             // asks for its URL as well.
-            string par2 = "-e ";
+            string titlepar = "-e ";
             string durpar = "--get-duration ";
 
             try
@@ -256,7 +255,7 @@ namespace PelmeLix
                 Process myProcess = new Process();
                 myProcess.StartInfo.FileName = YoutubePath;
                 myProcess.StartInfo.WorkingDirectory = Path.GetDirectoryName(YoutubePath);
-                myProcess.StartInfo.Arguments = (par2 + durpar + par + Certificate + macska + URL.Replace("\"", "%22") + macska);
+                myProcess.StartInfo.Arguments = (titlepar + durpar + thumbpar + Certificate + quote + URL.Replace("\"", "%22") + quote);
 
                 if (HideCMD == true)
                 {
@@ -280,10 +279,10 @@ namespace PelmeLix
 
                 myProcess.Start();
 
-                List<string> valami = new List<string>();
-                valami.Add(URL);
+                List<string> info = new List<string>();
+                info.Add(URL);
 
-                InfoOut.Add(myProcess.Id, valami);
+                InfoOut.Add(myProcess.Id, info);
                 // Output is read only once the key exists, so no early line is lost.
                 myProcess.BeginOutputReadLine();
                 myProcess.BeginErrorReadLine();
@@ -295,24 +294,23 @@ namespace PelmeLix
         #endregion
 
         #region Platformfüggő videok Format lehetőségeinek a kilistázása
-        List<string> AviableFormatList = new List<string>();
+        List<string> AvailableFormatList = new List<string>();
 
         public void YoutubeVideoResInfo(string URL)
         {
             if (URL.Contains("&list="))
             {
                 int index = URL.IndexOf("&list=");
-                string NURL = URL.Substring(0, index);
-                URL = NURL;
+                URL = URL.Substring(0, index);
             }
 
-            AviableFormatList.Clear();
+            AvailableFormatList.Clear();
             try
             {
                 Process myProcess = new Process();
                 myProcess.StartInfo.FileName = YoutubePath;
                 myProcess.StartInfo.WorkingDirectory = Path.GetDirectoryName(YoutubePath);
-                myProcess.StartInfo.Arguments = ("-F " + Certificate + macska + URL.Replace("\"", "%22") + macska);
+                myProcess.StartInfo.Arguments = ("-F " + Certificate + quote + URL.Replace("\"", "%22") + quote);
 
                 if (HideCMD == true)
                 {
@@ -326,10 +324,10 @@ namespace PelmeLix
                 myProcess.StartInfo.RedirectStandardError = true;
 
                 myProcess.OutputDataReceived += new DataReceivedEventHandler(
-                    this.videoInfo2_DataReceived);
+                    this.youTubeResInfo_DataReceived);
 
                 myProcess.ErrorDataReceived += new DataReceivedEventHandler(
-                    this.videoInfo2_DataReceived);
+                    this.youTubeResInfo_DataReceived);
 
                 myProcess.Exited += new EventHandler(
                     this.youTubeResInfo_Exited);
@@ -345,7 +343,7 @@ namespace PelmeLix
         #endregion
 
         #region Platformfüggő videok Thumbnail lehetőségeinek a kilistázása
-        List<string> aviablethumb = new List<string>();
+        List<string> availableThumbs = new List<string>();
         List<string> InfoThumb = new List<string>();
         int thumbID = 0;
         string defaultIMG = "";
@@ -355,18 +353,17 @@ namespace PelmeLix
             if (URL.Contains("&list="))
             {
                 int index = URL.IndexOf("&list=");
-                string NURL = URL.Substring(0, index);
-                URL = NURL;
+                URL = URL.Substring(0, index);
             }
 
             InfoThumb.Clear();
-            aviablethumb.Clear();
+            availableThumbs.Clear();
             try
             {
                 Process myProcess = new Process();
                 myProcess.StartInfo.FileName = YoutubePath;
                 myProcess.StartInfo.WorkingDirectory = Path.GetDirectoryName(YoutubePath);
-                myProcess.StartInfo.Arguments = ("--list-thumbnail " + Certificate + macska + URL.Replace("\"", "%22") + macska);
+                myProcess.StartInfo.Arguments = ("--list-thumbnail " + Certificate + quote + URL.Replace("\"", "%22") + quote);
 
                 if (HideCMD == true)
                 {
@@ -380,10 +377,10 @@ namespace PelmeLix
                 myProcess.StartInfo.RedirectStandardError = true;
 
                 myProcess.OutputDataReceived += new DataReceivedEventHandler(
-                    this.videoInfo3_DataReceived);
+                    this.youTubeThumbInfo_DataReceived);
 
                 myProcess.ErrorDataReceived += new DataReceivedEventHandler(
-                    this.videoInfo3_DataReceived);
+                    this.youTubeThumbInfo_DataReceived);
 
                 myProcess.Exited += new EventHandler(
                     this.youTubeThumbInfo_Exited);
@@ -400,12 +397,11 @@ namespace PelmeLix
             }
         }
 
-        private void videoInfo3_DataReceived(object sender, DataReceivedEventArgs e)
+        private void youTubeThumbInfo_DataReceived(object sender, DataReceivedEventArgs e)
         {
             try
             {
-                string test = e.Data;
-                InfoThumb.Add(test);
+                InfoThumb.Add(e.Data);
             }
             catch (Exception err)
             {
@@ -441,8 +437,8 @@ namespace PelmeLix
                                             if (!InfoThumb[j].Contains(".webp"))
                                             {
                                                 int ind = InfoThumb[j].IndexOf("http");
-                                                string NztchURL = InfoThumb[j].Substring(ind);
-                                                aviablethumb.Add(NztchURL.Substring(0, NztchURL.IndexOf(".jpg")) + ".jpg");
+                                                string thumbURL = InfoThumb[j].Substring(ind);
+                                                availableThumbs.Add(thumbURL.Substring(0, thumbURL.IndexOf(".jpg")) + ".jpg");
                                             }
                                         }
                                     }
@@ -458,27 +454,27 @@ namespace PelmeLix
 
             // Preference order: the first "mqdefault.jpg", then any "default.jpg", otherwise the
             // first JPG found. The result is appended to InfoOut for thumbID.
-            if (aviablethumb.Count > 0)
+            if (availableThumbs.Count > 0)
             {
-                for (int i = 0; i < aviablethumb.Count; i++)
+                for (int i = 0; i < availableThumbs.Count; i++)
                 {
-                    if (aviablethumb[i].Contains("mqdefault.jpg"))
+                    if (availableThumbs[i].Contains("mqdefault.jpg"))
                     {
-                        InfoOut[thumbID].Add(aviablethumb[i]);
+                        InfoOut[thumbID].Add(availableThumbs[i]);
                         return;
                     }
                 }
 
-                for (int i = 0; i < aviablethumb.Count; i++)
+                for (int i = 0; i < availableThumbs.Count; i++)
                 {
-                    if (aviablethumb[i].Contains("default.jpg"))
+                    if (availableThumbs[i].Contains("default.jpg"))
                     {
-                        InfoOut[thumbID].Add(aviablethumb[i]);
+                        InfoOut[thumbID].Add(availableThumbs[i]);
                         return;
                     }
                 }
 
-                InfoOut[thumbID].Add(aviablethumb[0]);
+                InfoOut[thumbID].Add(availableThumbs[0]);
             }
         }
         #endregion
@@ -489,14 +485,13 @@ namespace PelmeLix
             {
                 if (e.Data != null)
                 {
-                    string test = e.Data;
                     Process call = (Process)sender;
 
                     if (!String.IsNullOrEmpty(e.Data))
                     {
                         // Empty and null lines are not stored, so the fixed indexes used in
                         // Information count only real lines.
-                        InfoOut[call.Id].Add(test);
+                        InfoOut[call.Id].Add(e.Data);
                     }
                 }
             }
@@ -505,12 +500,11 @@ namespace PelmeLix
             }
         }
 
-        private void videoInfo2_DataReceived(object sender, DataReceivedEventArgs e)
+        private void youTubeResInfo_DataReceived(object sender, DataReceivedEventArgs e)
         {
             try
             {
-                string test = e.Data;
-                AviableFormatList.Add(test);
+                AvailableFormatList.Add(e.Data);
             }
             catch (Exception err)
             {
@@ -521,8 +515,7 @@ namespace PelmeLix
         {
             try
             {
-                string test = e.Data;
-                AviableListInfo.Add(test);
+                AvailableListInfo.Add(e.Data);
                 // The event sender is the instance, and the argument carries the ID of the
                 // downloader process.
                 OnYouTubeInfoListAdd(new ListEventArgs(((Process)sender).Id));
@@ -541,8 +534,7 @@ namespace PelmeLix
             if (URL.Contains("&list="))
             {
                 int index = URL.IndexOf("&list=");
-                string NURL = URL.Substring(0, index);
-                URL = NURL;
+                URL = URL.Substring(0, index);
             }
 
             TempFolderCreate();
@@ -552,16 +544,16 @@ namespace PelmeLix
             string audiobitrate = "";
             // OutPath is joined directly to the title template, so it has to end with a path
             // separator.
-            string outfolder = "--output " + macska + OutPath 
-                + @"%(title)s.%(ext)s" + macska + " ";
+            string outfolder = "--output " + quote + OutPath 
+                + @"%(title)s.%(ext)s" + quote + " ";
             string newline = "--newline ";
-            string ffmpeg = "--ffmpeg-location " + macska + FFMpegPath 
-                + macska + " ";
+            string ffmpeg = "--ffmpeg-location " + quote + FFMpegPath 
+                + quote + " ";
 
             if (registered == true)
             {
-                userpass = "-u " + macska + UserName + macska 
-                    + " -p " + macska + PassWord + macska + " ";
+                userpass = "-u " + quote + UserName + quote 
+                    + " -p " + quote + PassWord + quote + " ";
             }
 
             // Audio mode extracts the audio with -x. When AudioCover is set, the thumbnail is
@@ -573,7 +565,7 @@ namespace PelmeLix
                 VideoFormat = "";
                 videoformat = "";
                 string art = "--embed-thumbnail " 
-                    + "--postprocessor-args "+ macska +"-id3v2_version 3"+ macska +" ";
+                    + "--postprocessor-args "+ quote +"-id3v2_version 3"+ quote +" ";
 
                 if (AudioCover == true)
                 {
@@ -650,7 +642,7 @@ namespace PelmeLix
                 // Order of arguments: newline mode, format, audio conversion, bitrate, FFmpeg
                 // path, login, certificate, output template, and finally the URL. Double quotes in
                 // the URL are percent-encoded so they cannot end the quoted argument early.
-                myProcess.StartInfo.Arguments = (newline + videoformat + audioextension + audiobitrate + ffmpeg + userpass + Certificate + outfolder + macska + URL.Replace("\"", "%22") + macska);
+                myProcess.StartInfo.Arguments = (newline + videoformat + audioextension + audiobitrate + ffmpeg + userpass + Certificate + outfolder + quote + URL.Replace("\"", "%22") + quote);
 
                 if (HideCMD == true)
                 {
@@ -738,7 +730,6 @@ namespace PelmeLix
 
         public void myProcess_DataReceived(object sender, DataReceivedEventArgs e)
         {
-            string test = e.Data;
             Process call = (Process)sender;
 
             if (!String.IsNullOrEmpty(e.Data))
@@ -746,7 +737,7 @@ namespace PelmeLix
                 // Each line replaces the previous one for this process ID, so YoutubeDict holds
                 // only the most recent output line. Empty lines are skipped so that the last real
                 // status is kept.
-                YoutubeDict[call.Id] = test;
+                YoutubeDict[call.Id] = e.Data;
                 YTInfo(call.Id);
                 OnYouTubeDataTransfer(call.Id);
             }
@@ -761,30 +752,27 @@ namespace PelmeLix
             // create it through TempFolderCreate before they start the process.
             if (Directory.Exists(temp + @"\rensalix"))
             {
-                string test = "";
+                string line = "";
                 // Only the latest line is stored per ID, so each call sees a single line.
-                // Splitting on CRLF has no effect on it and the parts are not used.
                 if (YoutubeDict[ID].Length > 0)
                 {
-                    string[] spliter = new string[] { "\r\n" };
-                    string[] values = YoutubeDict[ID].Split(spliter, StringSplitOptions.None);
-                    test = YoutubeDict[ID];
+                    line = YoutubeDict[ID];
 
-                    if (test.Contains("Warning:"))
+                    if (line.Contains("Warning:"))
                     {
-                        test = YoutubeDict[ID];
+                        line = YoutubeDict[ID];
                         YoutubeConvertMSG[ID] = ErrorString;
                     }
-                    YoutubeConvertInfo[ID] = test;
+                    YoutubeConvertInfo[ID] = line;
                 }
 
-                if (test.Contains("[download]"))
+                if (line.Contains("[download]"))
                 {
                     // Takes the first two-digit "mm:ss" pair on the download line, so "ETA 01:23"
                     // gives "01:23". For longer times only the first pair is kept.
                     string durationPattern = @"\d{2}:\d{2}";
                     Regex re = new Regex(durationPattern, RegexOptions.IgnoreCase);
-                    Match m = re.Match(test);
+                    Match m = re.Match(line);
                     string duration = m.ToString();
                     YoutubeRemain[ID] = duration;
 
@@ -792,38 +780,38 @@ namespace PelmeLix
                     // "iB/s", for example "1.50MiB/s".
                     string downSpeedPattern = @"\d{1,5}\.\d+.?iB\/s";
                     Regex re2 = new Regex(downSpeedPattern, RegexOptions.IgnoreCase);
-                    Match m2 = re2.Match(test);
-                    string duration2 = m2.ToString();
-                    YoutubeDownSpeed[ID] = duration2;
+                    Match m2 = re2.Match(line);
+                    string downSpeed = m2.ToString();
+                    YoutubeDownSpeed[ID] = downSpeed;
 
                     // Takes the first size-like token on the line. Because the speed token also
                     // ends in "iB", this can pick up the speed when no size appears before it.
-                    string fileSize = @"\d{1,8}\.\d+.?iB";
-                    Regex re3 = new Regex(fileSize, RegexOptions.IgnoreCase);
-                    Match m3 = re3.Match(test);
-                    string duration3 = m3.ToString();
-                    if (duration3 != "")
+                    string fileSizePattern = @"\d{1,8}\.\d+.?iB";
+                    Regex re3 = new Regex(fileSizePattern, RegexOptions.IgnoreCase);
+                    Match m3 = re3.Match(line);
+                    string fileSize = m3.ToString();
+                    if (fileSize != "")
                     {
                         // Splits the size on whitespace, commas, question marks and the letters i
                         // and B, so "12.34MiB" yields "12.34". The unit letter stays on the number
                         // and is lost only when the value is shown.
-                        string[] duration4 = Regex.Split(duration3, @"[\s,?iB]+");
-                        YoutubeFilesize[ID] = duration4[0];
+                        string[] fileSizeParts = Regex.Split(fileSize, @"[\s,?iB]+");
+                        YoutubeFilesize[ID] = fileSizeParts[0];
                     }
 
                     // Matches up to three digits, a dot and one digit before a percent sign, so
                     // "45.3%" and "100.0%" are captured whole.
-                    string yzaplet = @"\d{1,3}\.\d%";
-                    Regex re4 = new Regex(yzaplet, RegexOptions.IgnoreCase);
-                    Match m4 = re4.Match(test);
+                    string percentPattern = @"\d{1,3}\.\d%";
+                    Regex re4 = new Regex(percentPattern, RegexOptions.IgnoreCase);
+                    Match m4 = re4.Match(line);
                     
                     if(m4.ToString() != "")
                     {
                         YTIsNoData[ID] = false;
-                        string duration5 = m4.ToString().TrimEnd(new char[] { '%' });
+                        string percent = m4.ToString().TrimEnd(new char[] { '%' });
                         // The percent text is parsed with the invariant culture, so "45.3%"
                         // becomes 45.3 even where the system decimal separator is a comma.
-                        YTProgress[ID] = double.Parse(duration5, System.Globalization.CultureInfo.InvariantCulture);                        
+                        YTProgress[ID] = double.Parse(percent, System.Globalization.CultureInfo.InvariantCulture);                        
                     }
 
                     // A download line without a percent match leaves the previous progress in
@@ -839,7 +827,7 @@ namespace PelmeLix
 
                 // Lines that start with "[https" are shown as a data stream, without a progress
                 // value.
-                if (test.StartsWith("[https"))
+                if (line.StartsWith("[https"))
                 {
                     YTIsNoData[ID] = true;
                     YoutubeConvertMSG[ID] = DataString;
@@ -847,32 +835,32 @@ namespace PelmeLix
 
                 // While FFmpeg post-processes the file, the size is cleared and the convert status
                 // is shown.
-                if (test.Contains("[ffmpeg]"))
+                if (line.Contains("[ffmpeg]"))
                 {
                     YoutubeFilesize[ID] = "";
                     YoutubeConvertMSG[ID] = ConvertString;
                 }
 
-                if (test.Contains("has already been downloaded and merged"))
+                if (line.Contains("has already been downloaded and merged"))
                 {
                     YoutubeConvertMSG[ID] = AlreadyString;
                 }
 
-                if (test.Contains("ERROR: This video is only available for registered users."))
+                if (line.Contains("ERROR: This video is only available for registered users."))
                 {
-                    test = YoutubeDict[ID];
+                    line = YoutubeDict[ID];
                     YoutubeConvertMSG[ID] = ErrorString;
                 }
 
-                if (test.Contains("HTTP Error 404: Not Found"))
+                if (line.Contains("HTTP Error 404: Not Found"))
                 {
-                    test = YoutubeDict[ID];
+                    line = YoutubeDict[ID];
                     YoutubeConvertMSG[ID] = ErrorString;
                 }
 
                 // Any line with this text, spelled exactly as the tool reports it here, sets the
                 // global CertError flag for the whole application.
-                if (test.Contains("certificate verify failed"))
+                if (line.Contains("certificate verify failed"))
                 {
                     CertError = true;
                     YoutubeConvertMSG[ID] = ErrorString;
@@ -1033,12 +1021,9 @@ namespace PelmeLix
 
                         try
                         {
-                            int szam = InfoOut[ID].Count - 1;
-                            int szam2 = InfoOut[ID].Count - 2;
-                            int szam3 = InfoOut[ID].Count - 3;
-                            VideoDuration = InfoOut[ID][szam];
-                            ThumbnailUrl = InfoOut[ID][szam2];
-                            VideoName = InfoOut[ID][szam3];
+                            VideoDuration = InfoOut[ID][InfoOut[ID].Count - 1];
+                            ThumbnailUrl = InfoOut[ID][InfoOut[ID].Count - 2];
+                            VideoName = InfoOut[ID][InfoOut[ID].Count - 3];
                             if (ThumbnailUrl.Contains(".webp"))
                             {
                                 if (ThumbnailUrl.Contains("vi_webp"))
@@ -1123,7 +1108,7 @@ namespace PelmeLix
         }
 
         public event EventHandler VideoResData;
-        void VideoresData(int ID)
+        void OnVideoResData(int ID)
         {
             EventHandler handler = VideoResData;
             if (null != handler) handler(ID, EventArgs.Empty);
@@ -1140,33 +1125,33 @@ namespace PelmeLix
             {
             }
 
-            for (int i = 0; i < AviableFormatList.Count; i++)
+            for (int i = 0; i < AvailableFormatList.Count; i++)
             {
                 try
                 {
-                    if (AviableFormatList[i] != null)
+                    if (AvailableFormatList[i] != null)
                     {
                         // Every non-null line after the first "[info]" line is taken as a format
                         // row. The event then fires once with the process ID, or with 0 if the ID
                         // could not be read.
-                        if (AviableFormatList[i].Contains("[info]"))
+                        if (AvailableFormatList[i].Contains("[info]"))
                         {
-                            // AviableFormatList is emptied when each query starts; AviableFormats
+                            // AvailableFormatList is emptied when each query starts; AvailableFormats
                             // is cleared by the callers before they ask.
-                            for (int j = i; j < AviableFormatList.Count; j++)
+                            for (int j = i; j < AvailableFormatList.Count; j++)
                             {
                                 if (i < j)
                                 {
-                                    if (AviableFormatList[j] != null)
+                                    if (AvailableFormatList[j] != null)
                                     {
-                                        if (!AviableFormatList[j].Contains("[info]"))
+                                        if (!AvailableFormatList[j].Contains("[info]"))
                                         {
-                                            AviableFormats.Add(AviableFormatList[j]);
+                                            AvailableFormats.Add(AvailableFormatList[j]);
                                         }
                                     }
                                 }
                             }
-                            VideoresData(num);
+                            OnVideoResData(num);
                             return;
                         }
                     }

@@ -9,7 +9,7 @@ namespace RensaLixYoutube
 {	
 	public class Youtube
 	{
-		private string macska = "\"";
+		private string quote = "\"";
 		public static string temp = Path.GetTempPath();
 		public static bool HideCMD = true;
 		public static string YoutubePath = Environment.CurrentDirectory;
@@ -39,9 +39,9 @@ namespace RensaLixYoutube
 		
 		static string WaitString = "Várakozik...", EndString = "Kész!", AlreadyString = "A fájl már letöltve!", ErrorString = "Hiba!", DownloadString = "Letöltés...", DataString = "Adatfolyam...", ConvertString = "Konvertálás...";
 		
-		public static List<string> AviableFormats = new List<string>();
-		private List<string> AviableFormatList = new List<string>();
-		private List<string> aviablethumb = new List<string>();
+		public static List<string> AvailableFormats = new List<string>();
+		private List<string> AvailableFormatList = new List<string>();
+		private List<string> availableThumbs = new List<string>();
 		private List<string> InfoThumb = new List<string>();
 		private int thumbID = 0;
 		public class ListEventArgs : EventArgs
@@ -171,7 +171,7 @@ namespace RensaLixYoutube
 			try
 			{
 				System.Diagnostics.Process myProcessYT = new System.Diagnostics.Process();
-				myProcessYT.StartInfo.FileName = macska+YoutubePath+macska;
+				myProcessYT.StartInfo.FileName = quote+YoutubePath+quote;
 				myProcessYT.StartInfo.WorkingDirectory = Path.GetDirectoryName(YoutubePath);
 				myProcessYT.StartInfo.Arguments = cim+hossz+Thumbnail+Certificate+QuoteArgument(URL);
 				if(HideCMD)
@@ -200,11 +200,11 @@ namespace RensaLixYoutube
 		
 		public void YoutubeVideoResInfo(string URL)
 		{
-			AviableFormatList.Clear();
+			AvailableFormatList.Clear();
 			try
 			{
 			System.Diagnostics.Process myProcessYT = new System.Diagnostics.Process();
-				myProcessYT.StartInfo.FileName = macska+YoutubePath+macska;
+				myProcessYT.StartInfo.FileName = quote+YoutubePath+quote;
 				myProcessYT.StartInfo.WorkingDirectory = Path.GetDirectoryName(YoutubePath);
 				myProcessYT.StartInfo.Arguments = "-F "+Certificate+QuoteArgument(URL);
 				if(HideCMD)
@@ -216,8 +216,8 @@ namespace RensaLixYoutube
 				myProcessYT.EnableRaisingEvents = true;			
 				myProcessYT.StartInfo.RedirectStandardOutput = true;
 				myProcessYT.StartInfo.RedirectStandardError = true;
-				myProcessYT.OutputDataReceived += new DataReceivedEventHandler(videoInfo2_DataReceived);
-				myProcessYT.ErrorDataReceived += new DataReceivedEventHandler(videoInfo2_DataReceived); 
+				myProcessYT.OutputDataReceived += new DataReceivedEventHandler(youTubeResInfo_DataReceived);
+				myProcessYT.ErrorDataReceived += new DataReceivedEventHandler(youTubeResInfo_DataReceived); 
 				myProcessYT.Exited += new System.EventHandler(youTubeResInfo_Exited);			
 				myProcessYT.Start();	
 				myProcessYT.BeginOutputReadLine();
@@ -229,11 +229,11 @@ namespace RensaLixYoutube
 		public void YoutubeVideoThumbInfo(string URL)
 		{
 			InfoThumb.Clear();
-			aviablethumb.Clear();
+			availableThumbs.Clear();
 			try
 			{
 			System.Diagnostics.Process myProcessYT = new System.Diagnostics.Process();
-				myProcessYT.StartInfo.FileName = macska+YoutubePath+macska;
+				myProcessYT.StartInfo.FileName = quote+YoutubePath+quote;
 				myProcessYT.StartInfo.WorkingDirectory = Path.GetDirectoryName(YoutubePath);
 				myProcessYT.StartInfo.Arguments = "--list-thumbnail "+Certificate+QuoteArgument(URL);
 				if(HideCMD)
@@ -245,8 +245,8 @@ namespace RensaLixYoutube
 				myProcessYT.EnableRaisingEvents = true;			
 				myProcessYT.StartInfo.RedirectStandardOutput = true;
 				myProcessYT.StartInfo.RedirectStandardError = true;
-				myProcessYT.OutputDataReceived += new DataReceivedEventHandler(videoInfo3_DataReceived);
-				myProcessYT.ErrorDataReceived += new DataReceivedEventHandler(videoInfo3_DataReceived); 
+				myProcessYT.OutputDataReceived += new DataReceivedEventHandler(youTubeThumbInfo_DataReceived);
+				myProcessYT.ErrorDataReceived += new DataReceivedEventHandler(youTubeThumbInfo_DataReceived); 
 				myProcessYT.Exited += new System.EventHandler(youTubeThumbInfo_Exited);			
 				myProcessYT.Start();	
 				myProcessYT.BeginOutputReadLine();
@@ -259,12 +259,11 @@ namespace RensaLixYoutube
 		}
 		
 		
-		private void videoInfo3_DataReceived(object sender, System.Diagnostics.DataReceivedEventArgs e)
+		private void youTubeThumbInfo_DataReceived(object sender, System.Diagnostics.DataReceivedEventArgs e)
 		{
 			try
 			{
-				string YTInfo = e.Data;
-				InfoThumb.Add(YTInfo);
+				InfoThumb.Add(e.Data);
 			}
 			catch(Exception)
 			{}
@@ -298,7 +297,7 @@ namespace RensaLixYoutube
 										{
 											int adat = InfoThumb[j].IndexOf("http");
 											string cut = InfoThumb[j].Substring(adat);
-											aviablethumb.Add(cut.Substring(0,cut.IndexOf(".jpg"))+".jpg"); 
+											availableThumbs.Add(cut.Substring(0,cut.IndexOf(".jpg"))+".jpg"); 
 										}
 									}							}
 							}
@@ -308,9 +307,9 @@ namespace RensaLixYoutube
 				}catch(Exception){}
 			}
 			// thumbID must be set by the caller before this method runs.
-			if(aviablethumb.Count > 0)
+			if(availableThumbs.Count > 0)
 			{
-				InfoOut[thumbID].Add(aviablethumb[0]);
+				InfoOut[thumbID].Add(availableThumbs[0]);
 			}	
 		}
 		
@@ -321,11 +320,10 @@ namespace RensaLixYoutube
 			{
 				if(e.Data != null)
 				{
-					string YTInfo = e.Data;
 					System.Diagnostics.Process p = (System.Diagnostics.Process)sender;
-					if(!string.IsNullOrEmpty(YTInfo))
+					if(!string.IsNullOrEmpty(e.Data))
 				{
-					InfoOut[p.Id].Add(YTInfo);
+					InfoOut[p.Id].Add(e.Data);
 				}
 				}				
 			}
@@ -333,12 +331,11 @@ namespace RensaLixYoutube
 			{}
 		}
 		
-		private void videoInfo2_DataReceived(object sender, System.Diagnostics.DataReceivedEventArgs e)
+		private void youTubeResInfo_DataReceived(object sender, System.Diagnostics.DataReceivedEventArgs e)
 		{
 			try
 			{
-				string YTInfo = e.Data;
-				AviableFormatList.Add(YTInfo);
+				AvailableFormatList.Add(e.Data);
 			}
 			catch(Exception)
 			{}
@@ -355,9 +352,9 @@ namespace RensaLixYoutube
 			string videoformat = "";
 			string audioformat = "";
 			string audioquality = "";
-			string FormatFlag = "--output "+macska+OutPath+"%(title)s.%(ext)s"+macska+" ";
-			string FFM = "--newline ";
-			string FFMPEG = "--ffmpeg-location "+macska+FFMpegPath+macska+" ";
+			string outfolder = "--output "+quote+OutPath+"%(title)s.%(ext)s"+quote+" ";
+			string newline = "--newline ";
+			string FFMPEG = "--ffmpeg-location "+quote+FFMpegPath+quote+" ";
 			if(registered)
 			{
 				login = "-u "+QuoteArgument(UserName)+" -p "+QuoteArgument(PassWord)+" ";
@@ -366,7 +363,7 @@ namespace RensaLixYoutube
 			{
 				VideoFormat = "";
 				videoformat = "";
-				string cover = "--embed-thumbnail --postprocessor-args "+macska+"-id3v2_version 3"+macska+" ";
+				string cover = "--embed-thumbnail --postprocessor-args "+quote+"-id3v2_version 3"+quote+" ";
 
 				if(AudioCover)
 				{
@@ -423,9 +420,9 @@ namespace RensaLixYoutube
 			try
 			{
 			System.Diagnostics.Process myProcessYT = new System.Diagnostics.Process();
-				myProcessYT.StartInfo.FileName = macska+YoutubePath+macska;
+				myProcessYT.StartInfo.FileName = quote+YoutubePath+quote;
 				myProcessYT.StartInfo.WorkingDirectory = Path.GetDirectoryName(YoutubePath);
-					myProcessYT.StartInfo.Arguments = FFM+videoformat+audioformat+audioquality+FFMPEG+login+Certificate+FormatFlag+QuoteArgument(URL);
+					myProcessYT.StartInfo.Arguments = newline+videoformat+audioformat+audioquality+FFMPEG+login+Certificate+outfolder+QuoteArgument(URL);
 				if(HideCMD)
 				{
 					myProcessYT.StartInfo.CreateNoWindow = true;
@@ -455,7 +452,7 @@ namespace RensaLixYoutube
 				myProcessYT.BeginOutputReadLine();
 	      		myProcessYT.BeginErrorReadLine();
 				// Keeps the command for display, without the login and certificate options.
-				SWCommands = FFM+videoformat+audioformat+audioquality+FFMPEG+FormatFlag+QuoteArgument(URL);
+				SWCommands = newline+videoformat+audioformat+audioquality+FFMPEG+outfolder+QuoteArgument(URL);
 			}
 			catch
 			{
@@ -514,8 +511,6 @@ namespace RensaLixYoutube
 			string convert = "";
 			if(YoutubeDict[ID].Length > 0)
 			{
-				string[] datas = { "\r\n" };
-				string[] ytdat = YoutubeDict[ID].Split(datas, StringSplitOptions.None);
 				convert = YoutubeDict[ID];
 				if(convert.Contains("Warning:"))
 				{
@@ -545,15 +540,15 @@ namespace RensaLixYoutube
 					// The first digits.digits followed by "iB" matches the size figure. Listing
 					// the value before the speed matters: "10.5MiB" matches before "1.23MiB/s"
 					// would.
-					string elepattern = @"\d{1,8}\.\d+.?iB";
-			        Regex eleRegEx = new Regex(elepattern, RegexOptions.IgnoreCase);
-			        Match eleMatch = eleRegEx.Match(convert);
-			        string elesett = eleMatch.ToString();
-			        if(elesett != "")
+					string sizepattern = @"\d{1,8}\.\d+.?iB";
+			        Regex sizeRegEx = new Regex(sizepattern, RegexOptions.IgnoreCase);
+			        Match sizeMatch = sizeRegEx.Match(convert);
+			        string size = sizeMatch.ToString();
+			        if(size != "")
 			        {
 			        	// Splitting on the characters s, comma, ?, i and B keeps only the number,
 			        	// so "10.50MiB" gives "10.50M". The unit's first letter stays attached.
-			        	string[] f = Regex.Split(elesett, "[\\s,?iB]+");
+			        	string[] f = Regex.Split(size, "[\\s,?iB]+");
 			        	YoutubeFilesize[ID] = f[0];
 			        }
 					
@@ -696,7 +691,7 @@ namespace RensaLixYoutube
 								if(InfoOut[ID][2].Contains(".webp"))
 								{
 									thumbID = ID;
-									// This runs a blocking listing that fills aviablethumb and
+									// This runs a blocking listing that fills availableThumbs and
 									// writes the first .jpg into InfoOut[thumbID]. If that raises
 									// the count to 5, the added entry becomes the thumbnail.
 									YoutubeVideoThumbInfo(URL);
@@ -757,7 +752,7 @@ namespace RensaLixYoutube
 			{}
 		}
 		
-		private void VideoresData(int ID)
+		private void OnVideoResData(int ID)
 		{
 			EventHandler handler = VideoResData;
 			if (null != handler) handler.Invoke(ID, EventArgs.Empty);
@@ -774,32 +769,32 @@ namespace RensaLixYoutube
 			{}
 
 			// Lines after the first "[info]" line, apart from other "[info]" lines, are appended
-			// to the static AviableFormats. AviableFormatList is emptied when each query starts;
-			// AviableFormats is cleared by the callers.
-			for(int j = 0; j < AviableFormatList.Count; j++)
+			// to the static AvailableFormats. AvailableFormatList is emptied when each query starts;
+			// AvailableFormats is cleared by the callers.
+			for(int j = 0; j < AvailableFormatList.Count; j++)
 			{
 				try
 				{
-					if(AviableFormatList[j] != null)
+					if(AvailableFormatList[j] != null)
 					{
-						if(AviableFormatList[j].Contains("[info]"))
+						if(AvailableFormatList[j].Contains("[info]"))
 						{
-						for(int i = 0; i < AviableFormatList.Count; i++)
+						for(int i = 0; i < AvailableFormatList.Count; i++)
 							{
 								if(j < i)
 								{
-									if(AviableFormatList[i] != null)
+									if(AvailableFormatList[i] != null)
 									{
-										if(!AviableFormatList[i].Contains("[info]"))
+										if(!AvailableFormatList[i].Contains("[info]"))
 										{
-											AviableFormats.Add(AviableFormatList[i]);
+											AvailableFormats.Add(AvailableFormatList[i]);
 										}
 										}
 								}
 							}
 							// The event is raised only when an "[info]" line was found. If the ID
 							// could not be read, it is 0.
-							VideoresData(ID);
+							OnVideoResData(ID);
 							return;
 						}
 					}
