@@ -2075,10 +2075,10 @@ namespace ViennaConv
         public static Dictionary<int, int> ErrorID = new Dictionary<int, int>();
         public static Dictionary<int, List<string>> RecDict = new Dictionary<int, List<string>>();
         public static Dictionary<int, Stopwatch> elapsedTime = new Dictionary<int, Stopwatch>();
-        public static Dictionary<int, RemeiningTimerProject.RemainingTimer> RT2 = new Dictionary<int, RemeiningTimerProject.RemainingTimer>();
+        public static Dictionary<int, RemainingTimer> RT2 = new Dictionary<int, RemainingTimer>();
         public static string ffmpegPath = string.Concat(RootPath, "\\ffmpeg.exe");
         public static string ffprobePath = string.Concat(RootPath, "\\ffprobe.exe");
-        public static RemeiningTimerProject.RemainingTimer RT = new RemeiningTimerProject.RemainingTimer();
+        public static RemainingTimer RT = new RemainingTimer();
         private static double RemainValue = 0d;
         public static string virtualAudioDllsPath = RootPath;
         public static bool InfoKnow = false;

@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;
 
-namespace RemeiningTimerProject
+namespace ViennaConv
 {
     /// <summary>
     /// RemainingTimer estimates the time left of a job from the elapsed time and the position

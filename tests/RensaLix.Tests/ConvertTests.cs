@@ -291,7 +291,7 @@ namespace RensaLix.Tests
         [Fact]
         public void RemainingTimer_EstimatesFromTheRateSoFar()
         {
-            var timer = new RemeiningTimerProject.RemainingTimer { TargetValue = 100 };
+            var timer = new RemainingTimer { TargetValue = 100 };
             timer.Start();
             Assert.Equal("--:--:--", timer.ToString());
             Thread.Sleep(1000);
