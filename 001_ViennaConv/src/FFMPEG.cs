@@ -72,7 +72,7 @@ namespace ViennaConv
             FFconvertInfo.Remove(ID);
             ErrorCode.Remove(ID);
             elapsedTime.Remove(ID);
-            RT2.Remove(ID);
+            RemainingTimers.Remove(ID);
         }
 
         /// <summary>
@@ -93,7 +93,7 @@ namespace ViennaConv
             FFconvertInfo.Clear();
             ErrorCode.Clear();
             elapsedTime.Clear();
-            RT2.Clear();
+            RemainingTimers.Clear();
         }
 
         public void GPU_HWAcc()
@@ -912,7 +912,7 @@ namespace ViennaConv
                 elapsedTime.Add(processId, Stopwatch.StartNew());
                 // Every entry added here refers to the same static RT instance, so all jobs share
                 // one remaining-time tracker.
-                RT2.Add(processId, RT);
+                RemainingTimers.Add(processId, RT);
                 FFMpegCommands.Add(processId, process.StartInfo.Arguments.ToString() + Environment.NewLine);
             }
             catch
@@ -1227,11 +1227,10 @@ namespace ViennaConv
                         // handler sets "100%".
                         int percent = (int)(FFProgress[ID] / FFProgressMax[ID] * 100d);
                         FFPercent[ID] = percent.ToString() + "%";
-                        RemainValue = totalSeconds;
                         // The encoded position in seconds is fed to the shared remaining-time
                         // tracker, and its text is stored for this job.
-                        RT2[ID].Mark(RemainValue);
-                        FFRemain[ID] = RT2[ID].ToString();
+                        RemainingTimers[ID].Mark(totalSeconds);
+                        FFRemain[ID] = RemainingTimers[ID].ToString();
                         TimeSpan elapsed = elapsedTime[ID].Elapsed;
                         FFElapsedTime[ID] = string.Format("{0:00}:{1:00}:{2:00}", elapsed.Hours, elapsed.Minutes, elapsed.Seconds);
                     }
@@ -1250,7 +1249,7 @@ namespace ViennaConv
         {
             elapsedTime.Clear();
             RT.StopAndReset();
-            RT2.Clear();
+            RemainingTimers.Clear();
             Environment.Exit(0);
         }
 
@@ -1421,7 +1420,7 @@ namespace ViennaConv
                 ConvertID = process.Id;
                 RT.Start();
                 elapsedTime.Add(ConvertID, Stopwatch.StartNew());
-                RT2.Add(ConvertID, RT);
+                RemainingTimers.Add(ConvertID, RT);
                 FFProgressMax[process.Id] = totalDuration;
                 FFProgressKnow[process.Id] = true;
                 ErrorCode.Add(ConvertID, null);
@@ -2075,11 +2074,10 @@ namespace ViennaConv
         public static Dictionary<int, int> ErrorID = new Dictionary<int, int>();
         public static Dictionary<int, List<string>> RecDict = new Dictionary<int, List<string>>();
         public static Dictionary<int, Stopwatch> elapsedTime = new Dictionary<int, Stopwatch>();
-        public static Dictionary<int, RemainingTimer> RT2 = new Dictionary<int, RemainingTimer>();
+        public static Dictionary<int, RemainingTimer> RemainingTimers = new Dictionary<int, RemainingTimer>();
         public static string ffmpegPath = string.Concat(RootPath, "\\ffmpeg.exe");
         public static string ffprobePath = string.Concat(RootPath, "\\ffprobe.exe");
         public static RemainingTimer RT = new RemainingTimer();
-        private static double RemainValue = 0d;
         public static string virtualAudioDllsPath = RootPath;
         public static bool InfoKnow = false;
         public static string InfoLenght = "";
