@@ -37,7 +37,7 @@ namespace ViennaConv
         private static string RootPath = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
 
         //Variables
-        public static string dvdLenght;
+        public static string dvdLength;
         public static string DvdFileSize;
         public static string DvdStandard;
         public static string DvdDrive;
@@ -520,7 +520,7 @@ namespace ViennaConv
                         // A "time=N/A" line (ffmpeg 6.1 and later, before the first packet) has no
                         // position, and nothing is read from it.
                         if (hourinput == "") return;
-                        dvdLenght = hourinput;
+                        dvdLength = hourinput;
 
                         // Only sizes of up to eight digits followed by "KiB" (ffmpeg 6.1 and later) or
                         // "kB" are matched.

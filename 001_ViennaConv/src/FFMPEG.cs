@@ -61,7 +61,7 @@ namespace ViennaConv
         {
             FFProgress.Remove(ID);
             FFProgressMax.Remove(ID);
-            FFConvertLenght2.Remove(ID);
+            FFConvertLength.Remove(ID);
             FFActualPosition.Remove(ID);
             FFPercent.Remove(ID);
             FFBitrate.Remove(ID);
@@ -82,7 +82,7 @@ namespace ViennaConv
         {
             FFProgress.Clear();
             FFProgressMax.Clear();
-            FFConvertLenght2.Clear();
+            FFConvertLength.Clear();
             FFActualPosition.Clear();
             FFPercent.Clear();
             FFBitrate.Clear();
@@ -901,7 +901,7 @@ namespace ViennaConv
                     LasterrorID = 0;
                 }
                 FFMpegDict.Add(process.Id, new List<string>() { "Elinditva: " + process.Id.ToString() + " Fájlnév: " + outputName });
-                FFConvertLenght2[process.Id] = lengthText;
+                FFConvertLength[process.Id] = lengthText;
                 FFProgressMax[process.Id] = progressMax;
                 FFMpegOutFilename[process.Id] = outputPath;
                 FFProgressKnow[process.Id] = progressKnown;
@@ -928,7 +928,7 @@ namespace ViennaConv
         public void ffprobeInfo(string filePath)
         {
             InfoKnow = false;
-            InfoLenght = "";
+            InfoLength = "";
             Process probe = new Process();
             probe.StartInfo.FileName = ffprobePath;
             probe.StartInfo.WorkingDirectory = Path.GetDirectoryName(ffprobePath);
@@ -955,7 +955,7 @@ namespace ViennaConv
                         string duration = durationRegex.Match(line).ToString();
                         duration = duration.TrimStart(':', ' ');
                         string length = Regex.Replace(duration, ".\\d{2}$", "");
-                        InfoLenght = length;
+                        InfoLength = length;
                         string[] parts = Regex.Split(length, "[\\s,:]+");
                         if (length != "N/A")
                         {
@@ -1706,7 +1706,7 @@ namespace ViennaConv
                     if (lastLine.Contains("time="))
                     {
                         Regex timeRegex = new Regex("\\d{2}:\\d{2}:\\d{2}", RegexOptions.IgnoreCase);
-                        AudioRecordLenght = timeRegex.Match(lastLine).ToString();
+                        AudioRecordLength = timeRegex.Match(lastLine).ToString();
                         Regex sizeRegex = new Regex("\\d{1,8}(?=KiB|kB)", RegexOptions.IgnoreCase);
                         string size = sizeRegex.Match(lastLine).ToString();
                         string[] sizeParts = Regex.Split(size, "[\\s,KiB]+");
@@ -1735,7 +1735,7 @@ namespace ViennaConv
                 if (lastLine.Contains("time="))
                 {
                     Regex timeRegex = new Regex("\\d{2}:\\d{2}:\\d{2}", RegexOptions.IgnoreCase);
-                    AudioRecordLenght = timeRegex.Match(lastLine).ToString();
+                    AudioRecordLength = timeRegex.Match(lastLine).ToString();
                     // This parser expects "kB" units, while the stderr parser in RecInfo takes
                     // "KiB" and "kB".
                     Regex sizeRegex = new Regex("\\d{1,8}kB", RegexOptions.IgnoreCase);
@@ -2019,7 +2019,7 @@ namespace ViennaConv
         public static bool HWIntelQSyncHEVC = false;
         public static bool HWAMDvceHEVC = false;
         public static bool RecAState = false;
-        public static string AudioRecordLenght = "";
+        public static string AudioRecordLength = "";
         public static string AudioRecordFileSize = "";
         public static string AudioRecCodecs = "mp3";
         public static string AudioRecBitrate = "128k";
@@ -2058,7 +2058,7 @@ namespace ViennaConv
         public static Dictionary<int, bool> FFProgressKnow = new Dictionary<int, bool>();
         public static Dictionary<int, double> FFProgress = new Dictionary<int, double>();
         public static Dictionary<int, double> FFProgressMax = new Dictionary<int, double>();
-        public static Dictionary<int, string> FFConvertLenght2 = new Dictionary<int, string>();
+        public static Dictionary<int, string> FFConvertLength = new Dictionary<int, string>();
         public static Dictionary<int, string> FFActualPosition = new Dictionary<int, string>();
         public static Dictionary<int, string> FFPercent = new Dictionary<int, string>();
         public static Dictionary<int, string> FFBitrate = new Dictionary<int, string>();
@@ -2080,6 +2080,6 @@ namespace ViennaConv
         public static RemainingTimer RT = new RemainingTimer();
         public static string virtualAudioDllsPath = RootPath;
         public static bool InfoKnow = false;
-        public static string InfoLenght = "";
+        public static string InfoLength = "";
     }
 }

@@ -64,7 +64,7 @@ namespace RensaLix.Tests
             Assert.Contains("-vcodec libx264 ", FFMPEG.FFMpegCommands[id]);
             Assert.Contains("-b:v 300k ", FFMPEG.FFMpegCommands[id]);
             Assert.Contains("-acodec aac -b:a 96k ", FFMPEG.FFMpegCommands[id]);
-            Assert.Equal("00:00:03", FFMPEG.FFConvertLenght2[id]);
+            Assert.Equal("00:00:03", FFMPEG.FFConvertLength[id]);
             Assert.Equal(3d, FFMPEG.FFProgressMax[id]);
             Assert.True(FFMPEG.EncodeFinished[id]);
             Assert.False(FFMPEG.FFConverting[id]);
@@ -173,11 +173,11 @@ namespace RensaLix.Tests
             ff.ffprobeInfo(Media.Clip(dir, "in.mp4", 3));
 
             Assert.True(FFMPEG.InfoKnow);
-            Assert.Equal("00:00:03", FFMPEG.InfoLenght);
+            Assert.Equal("00:00:03", FFMPEG.InfoLength);
             Assert.Equal(3d, FFMPEG.RT.TargetValue);
             // A second file on the same instance is read from its own output.
             ff.ffprobeInfo(Media.Clip(dir, "short.mp4", 2));
-            Assert.Equal("00:00:02", FFMPEG.InfoLenght);
+            Assert.Equal("00:00:02", FFMPEG.InfoLength);
         }
 
         [Fact]

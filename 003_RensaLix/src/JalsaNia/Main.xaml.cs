@@ -326,7 +326,7 @@ namespace RensaLix
 
         private void RecordingTimer_Tick(object sender, EventArgs e)
         {
-            RecordingLenghtText.Text = FFMPEG.AudioRecordLenght;
+            RecordingLenghtText.Text = FFMPEG.AudioRecordLength;
             RecordingSizeText.Text = FFMPEG.AudioRecordFileSize;
         }
 

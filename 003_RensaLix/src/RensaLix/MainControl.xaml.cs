@@ -80,7 +80,7 @@ namespace RensaLix
                         }
                         else {
                             // replace with exact value
-                            VidLengthFull = FFMPEG.InfoLenght;
+                            VidLengthFull = FFMPEG.InfoLength;
                         }
                     }
 

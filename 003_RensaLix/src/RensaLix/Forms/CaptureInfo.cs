@@ -57,7 +57,7 @@ namespace RensaLix.Forms
 
 		private void RecordingTimer_Tick(object sender, EventArgs e)
 		{
-			RecordingLenghtText.Content = FFMPEG.AudioRecordLenght;
+			RecordingLenghtText.Content = FFMPEG.AudioRecordLength;
 			RecordingSizeText.Content = FFMPEG.AudioRecordFileSize;
 		}
 
