@@ -27,7 +27,7 @@ namespace ViennaConv
 
         public event EventHandler ErrorEvent;
         public event EventHandler ConvertingEnd;
-        public event EventHandler ConveringError;
+        public event EventHandler ConvertingError;
         public event EventHandler ConvertingData;
         public event EventHandler AudioRecEnd;
         public event EventHandler AudioRecStopp;
@@ -917,7 +917,7 @@ namespace ViennaConv
             }
             catch
             {
-                ConveringErrors();
+                ConvertingErrors();
                 FFConverting[processId] = false;
                 EncodeFinished[processId] = true;
                 if (elapsedTime.ContainsKey(processId))
@@ -1121,9 +1121,9 @@ namespace ViennaConv
             if (handler != null) handler(ID, EventArgs.Empty);
         }
 
-        private void ConveringErrors()
+        private void ConvertingErrors()
         {
-            EventHandler handler = ConveringError;
+            EventHandler handler = ConvertingError;
             if (handler != null) handler(this, EventArgs.Empty);
         }
 
