@@ -1039,11 +1039,11 @@ namespace ViennaConv
             }
             if (data != null)
             {
-                if (ErorCodeDatabase.Tables != null && ErorCodeDatabase.Tables.Count > 0)
+                if (ErrorCodeDatabase.Tables != null && ErrorCodeDatabase.Tables.Count > 0)
                 {
-                    for (int index = 0; index < ErorCodeDatabase.Tables[0].Rows.Count; index++)
+                    for (int index = 0; index < ErrorCodeDatabase.Tables[0].Rows.Count; index++)
                     {
-                        DataRow row = ErorCodeDatabase.Tables[0].Rows[index];
+                        DataRow row = ErrorCodeDatabase.Tables[0].Rows[index];
                         // Each row holds a message fragment to search for in column 0 and an
                         // optional repair option in column 1.
                         if (data.Contains(row[0].ToString()))
@@ -1518,11 +1518,11 @@ namespace ViennaConv
             string data = e.Data;
             if (data != null)
             {
-                if (ErorCodeDatabase.Tables != null && ErorCodeDatabase.Tables.Count > 0)
+                if (ErrorCodeDatabase.Tables != null && ErrorCodeDatabase.Tables.Count > 0)
                 {
-                    for (int index = 0; index < ErorCodeDatabase.Tables[0].Rows.Count; index++)
+                    for (int index = 0; index < ErrorCodeDatabase.Tables[0].Rows.Count; index++)
                     {
-                        DataRow row = ErorCodeDatabase.Tables[0].Rows[index];
+                        DataRow row = ErrorCodeDatabase.Tables[0].Rows[index];
                         if (data.Contains(row[0].ToString()))
                         {
                             ErrorCode[process.Id] = data;
@@ -2030,7 +2030,7 @@ namespace ViennaConv
         public static int InterlacedScanOrder = 0;
         public static int InterlacedScanMethod = 0;
         public static bool HWInterlacedDV = false;
-        public static DataSet ErorCodeDatabase = new DataSet("ErorDataSet");
+        public static DataSet ErrorCodeDatabase = new DataSet("ErorDataSet");
         public static string EffectFadeIn = "";
         public static string EffectFadeOut = "";
         public static string EffectBW = "";
