@@ -824,11 +824,11 @@ namespace ViennaConv
                 // timestamp.
                 if (OutfileAccess == 0)
                 {
-                    owerWriteFile = "-n ";
+                    overwriteFile = "-n ";
                 }
                 if (OutfileAccess == 1)
                 {
-                    owerWriteFile = "-y ";
+                    overwriteFile = "-y ";
                 }
                 if (OutfileAccess == 2)
                 {
@@ -858,7 +858,7 @@ namespace ViennaConv
                 process.StartInfo.WorkingDirectory = Path.GetDirectoryName(ffmpegPath);
                 // hwacc and the "-ss" start offset come before "-i", so they apply to the input.
                 // "-t" and everything after it come after the input, so they apply to the output.
-                process.StartInfo.Arguments = hwacc + StartVideos + "-i \"" + inputPath + "\" " + owerWriteFile + EndVideos + Commands + CommandFFMpeg + macska + outputPath + macska;
+                process.StartInfo.Arguments = hwacc + StartVideos + "-i \"" + inputPath + "\" " + overwriteFile + EndVideos + Commands + CommandFFMpeg + macska + outputPath + macska;
                 if (HideCMD)
                 {
                     process.StartInfo.CreateNoWindow = true;
@@ -1815,10 +1815,10 @@ namespace ViennaConv
         public void VideoRecStop()
         {
             // A suspended recorder is resumed first so that it can react to the stop request.
-            if (RecPaus)
+            if (RecPaused)
             {
                 SuspendExitProcess.ResumeProcess(VideoRecID);
-                RecPaus = false;
+                RecPaused = false;
             }
             VideoRecStopping();
             FFMpegStop.StopProgram(VideoRecID);
@@ -1828,19 +1828,19 @@ namespace ViennaConv
         {
             try
             {
-                // false suspends the recorder process and true resumes it. RecPaus records which
+                // false suspends the recorder process and true resumes it. RecPaused records which
                 // state it is in.
                 if (!resume)
                 {
                     SuspendExitProcess.SuspendProcess(VideoRecID);
                     resume = true;
-                    RecPaus = true;
+                    RecPaused = true;
                     return;
                 }
                 if (resume)
                 {
                     SuspendExitProcess.ResumeProcess(VideoRecID);
-                    RecPaus = false;
+                    RecPaused = false;
                 }
             }
             catch (Exception)
@@ -1859,7 +1859,7 @@ namespace ViennaConv
         private string disableAud = "";
         private string copyVid = "";
         private string copyAud = "";
-        private string owerWriteFile = "";
+        private string overwriteFile = "";
         private string Flagsx264 = "";
         private string openclx264 = "";
         private string openclx265 = "";
@@ -1934,7 +1934,7 @@ namespace ViennaConv
         private bool regsvrEnd = false;
         private bool Noregsvr = false;
         private string ScreenRecArgs = "";
-        private bool RecPaus = false;
+        private bool RecPaused = false;
 
         public FFMPEG()
         {
