@@ -27,7 +27,7 @@ namespace ViennaConv
         /// <summary>
         /// This holds a double-quote character, used to wrap paths that may contain spaces.
         /// </summary>
-        string macska = "\"";
+        string quote = "\"";
         public static string windir = Environment.GetEnvironmentVariable("WINDIR");
         public static string programfiles = Environment.GetEnvironmentVariable("PROGRAMFILES");
         public static string allusers = Environment.GetEnvironmentVariable("USERPROFILE");
@@ -337,7 +337,7 @@ namespace ViennaConv
                     Process processLenght = new Process();
                     processLenght.StartInfo.FileName = FFMPEG.ffprobePath;
                     processLenght.StartInfo.WorkingDirectory = Path.GetDirectoryName(FFMPEG.ffprobePath);
-                    processLenght.StartInfo.Arguments = "-show_streams -i " + macska + InputFilePath + macska;
+                    processLenght.StartInfo.Arguments = "-show_streams -i " + quote + InputFilePath + quote;
                     processLenght.StartInfo.CreateNoWindow = true;
                     processLenght.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                     processLenght.StartInfo.UseShellExecute = false;
@@ -591,7 +591,7 @@ namespace ViennaConv
             for (int i = 0; i < inputFile.Length; i++)
             {
                 // Each input is passed to dvdauthor as its own quoted -f argument.
-                VOBFiles = VOBFiles + " -f " + macska + inputFile[i] + macska;
+                VOBFiles = VOBFiles + " -f " + quote + inputFile[i] + quote;
             }
 
             //Convert
@@ -745,7 +745,7 @@ namespace ViennaConv
                 CreateISO.StartInfo.FileName = mkisoPath;
                 CreateISO.StartInfo.WorkingDirectory = Path.GetDirectoryName(mkisoPath);
                 // mkisofs builds a DVD-Video layout ISO from the authored folder.
-                CreateISO.StartInfo.Arguments = "-dvd-video -o \"" + ISOOutput + "\" " + macska + DVDFiles + macska;
+                CreateISO.StartInfo.Arguments = "-dvd-video -o \"" + ISOOutput + "\" " + quote + DVDFiles + quote;
                 if (HideCMD == true)
                 {
                     CreateISO.StartInfo.CreateNoWindow = true;

@@ -309,7 +309,7 @@ namespace ViennaConv
         {
             if (cover != "" && cover != null)
             {
-                cover1 = "-i " + macska + cover + macska + " -map 0:0 -map 1:0 -id3v2_version 3 -c copy ";
+                cover1 = "-i " + quote + cover + quote + " -map 0:0 -map 1:0 -id3v2_version 3 -c copy ";
             }
         }
 
@@ -408,7 +408,7 @@ namespace ViennaConv
             if (cover != "" && cover != null)
             {
                 disableVid = "";
-                cover1 = "-i " + macska + cover + macska + " -map 0:0 -map 1:0 -id3v2_version 3 ";
+                cover1 = "-i " + quote + cover + quote + " -map 0:0 -map 1:0 -id3v2_version 3 ";
             }
             else if (idv3)
             {
@@ -565,7 +565,7 @@ namespace ViennaConv
             // from input 1.
             if (AudioPath != "" && AudioPath != null)
             {
-                AudioPath1 = "-i " + macska + AudioPath + macska + " -map 0:v:0 -map 1:a:0 ";
+                AudioPath1 = "-i " + quote + AudioPath + quote + " -map 0:v:0 -map 1:a:0 ";
             }
             // HWAcc runs after the codec strings are set so that it can replace VCodec1 with a
             // hardware encoder.
@@ -613,7 +613,7 @@ namespace ViennaConv
             Process process = new Process();
             process.StartInfo.FileName = ffmpegPath;
             process.StartInfo.WorkingDirectory = Path.GetDirectoryName(ffmpegPath);
-            process.StartInfo.Arguments = "-i \"" + Inputfile + "\" " + aDelay1 + vDelay1 + macska + delayedFile + macska;
+            process.StartInfo.Arguments = "-i \"" + Inputfile + "\" " + aDelay1 + vDelay1 + quote + delayedFile + quote;
             process.StartInfo.CreateNoWindow = true;
             process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
             process.EnableRaisingEvents = true;
@@ -656,7 +656,7 @@ namespace ViennaConv
             bool progressKnown = false;
             // The first pass clears this job's own copy of the quote wrapper, and later jobs keep
             // theirs.
-            string macska = this.macska;
+            string quote = this.quote;
             // EnableCut is set for each job, only when both cut points are given.
             EnableCut = StartCut != "" && EndCut != "";
             try
@@ -738,7 +738,7 @@ namespace ViennaConv
                     Process probe = new Process();
                     probe.StartInfo.FileName = ffprobePath;
                     probe.StartInfo.WorkingDirectory = Path.GetDirectoryName(ffprobePath);
-                    probe.StartInfo.Arguments = "-show_streams -i " + macska + inputPath + macska;
+                    probe.StartInfo.Arguments = "-show_streams -i " + quote + inputPath + quote;
                     probe.StartInfo.CreateNoWindow = true;
                     probe.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                     probe.StartInfo.UseShellExecute = false;
@@ -851,14 +851,14 @@ namespace ViennaConv
                 if (pass == 1)
                 {
                     outputPath = "";
-                    macska = "";
+                    quote = "";
                 }
                 Process process = new Process();
                 process.StartInfo.FileName = ffmpegPath;
                 process.StartInfo.WorkingDirectory = Path.GetDirectoryName(ffmpegPath);
                 // hwacc and the "-ss" start offset come before "-i", so they apply to the input.
                 // "-t" and everything after it come after the input, so they apply to the output.
-                process.StartInfo.Arguments = hwacc + StartVideos + "-i \"" + inputPath + "\" " + overwriteFile + EndVideos + Commands + CommandFFMpeg + macska + outputPath + macska;
+                process.StartInfo.Arguments = hwacc + StartVideos + "-i \"" + inputPath + "\" " + overwriteFile + EndVideos + Commands + CommandFFMpeg + quote + outputPath + quote;
                 if (HideCMD)
                 {
                     process.StartInfo.CreateNoWindow = true;
@@ -932,7 +932,7 @@ namespace ViennaConv
             Process probe = new Process();
             probe.StartInfo.FileName = ffprobePath;
             probe.StartInfo.WorkingDirectory = Path.GetDirectoryName(ffprobePath);
-            probe.StartInfo.Arguments = "-show_streams -i " + macska + filePath + macska;
+            probe.StartInfo.Arguments = "-show_streams -i " + quote + filePath + quote;
             probe.StartInfo.CreateNoWindow = true;
             probe.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
             probe.StartInfo.UseShellExecute = false;
@@ -1305,7 +1305,7 @@ namespace ViennaConv
                 Process probe = new Process();
                 probe.StartInfo.FileName = ffprobePath;
                 probe.StartInfo.WorkingDirectory = Path.GetDirectoryName(ffprobePath);
-                probe.StartInfo.Arguments = "-show_streams -i " + macska + filename + macska;
+                probe.StartInfo.Arguments = "-show_streams -i " + quote + filename + quote;
                 probe.StartInfo.CreateNoWindow = true;
                 probe.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                 probe.StartInfo.UseShellExecute = false;
@@ -1468,7 +1468,7 @@ namespace ViennaConv
             process.StartInfo.FileName = ffmpegPath;
             process.StartInfo.WorkingDirectory = Path.GetDirectoryName(ffmpegPath);
             // dshow captures from the named audio device. "-y" overwrites an existing output file.
-            process.StartInfo.Arguments = "-f dshow -y -i audio=\"" + SourceAudioCard + "\" -c:a " + AudioRecCodecs + " -b:a " + AudioRecBitrate + " " + macska + outfile + macska;
+            process.StartInfo.Arguments = "-f dshow -y -i audio=\"" + SourceAudioCard + "\" -c:a " + AudioRecCodecs + " -b:a " + AudioRecBitrate + " " + quote + outfile + quote;
             if (HideCMD)
             {
                 process.StartInfo.CreateNoWindow = true;
@@ -1637,7 +1637,7 @@ namespace ViennaConv
                     {
                         FileName = "regsvr32.exe",
                         WorkingDirectory = system,
-                        Arguments = macska + dllPath + macska + " /s",
+                        Arguments = quote + dllPath + quote + " /s",
                         CreateNoWindow = true,
                         UseShellExecute = true,
                         Verb = "runas",
@@ -1773,7 +1773,7 @@ namespace ViennaConv
             process.StartInfo.FileName = ffmpegPath;
             process.StartInfo.WorkingDirectory = Path.GetDirectoryName(ffmpegPath);
             process.StartInfo.Arguments = "-y" + audioInput + " -f gdigrab -framerate " + framerate + captureRegion + " -i " + captureSource +
-                " -vcodec " + VideoRecCodecs + " -b:v " + VideoRecBitrate + " " + macska + outfile + macska;
+                " -vcodec " + VideoRecCodecs + " -b:v " + VideoRecBitrate + " " + quote + outfile + quote;
             // The arguments are kept so that ReRec can restart the same capture, possibly without
             // the audio input.
             ScreenRecArgs = process.StartInfo.Arguments;
@@ -1851,7 +1851,7 @@ namespace ViennaConv
         /// <summary>
         /// This holds a single double quote, used to wrap paths in argument strings.
         /// </summary>
-        private string macska = "\"";
+        private string quote = "\"";
         private List<string> FFmpegProcessOut = new List<string>();
         private Dictionary<int, string> FFMpegOutFilename = new Dictionary<int, string>();
         private string Commands = "";
