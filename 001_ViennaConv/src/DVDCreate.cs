@@ -568,12 +568,12 @@ namespace ViennaConv
         //DVD Create
         public static Boolean HideCMD = true;
         private string DVDLastPath = "";
-        public static string DVDAuthorMessange = "";
-        public static string DVDBurningMessange = "";
+        public static string DVDAuthorMessage = "";
+        public static string DVDBurningMessage = "";
         public static string DvdISOPercent = "";
         public static string DvdISOEndSize = "";
 
-        public void DVDCreateing(string[] inputFile, string DVDOutput)
+        public void DVDCreating(string[] inputFile, string DVDOutput)
         {
             TempFolderCreate();
 
@@ -627,7 +627,7 @@ namespace ViennaConv
             Process p = (Process)sender;
             if (!String.IsNullOrEmpty(data))
             {
-                DVDAuthorMessange = data;
+                DVDAuthorMessage = data;
             }
         }
 
@@ -810,7 +810,7 @@ namespace ViennaConv
 
                 // Every non-empty line from growisofs or mkisofs is stored as the latest message
                 // before listeners are notified.
-                DVDBurningMessange = data;
+                DVDBurningMessage = data;
 
                 DVDBurningData(p.Id);
 

@@ -8,7 +8,7 @@ namespace RensaLix.Tests
     public class DvdTests
     {
         [Fact]
-        public void DVDEncoding_ThenDVDCreateing_MakesAnIsoWithVideoTs()
+        public void DVDEncoding_ThenDVDCreating_MakesAnIsoWithVideoTs()
         {
             string dir = Media.NewDir("dvd");
             string input = Media.Clip(dir, "in.mp4", 4);
@@ -42,7 +42,7 @@ namespace RensaLix.Tests
             bool authored = false, iso = false;
             dvd.DVDEncodeEnd += (s, e) => authored = true;
             dvd.BurningEnd += (s, e) => iso = true;
-            dvd.DVDCreateing(new[] { vob }, folder);
+            dvd.DVDCreating(new[] { vob }, folder);
             Media.Wait(() => authored && iso, "authoring and ISO");
 
             Assert.True(File.Exists(Path.Combine(folder, "VIDEO_TS", "VIDEO_TS.IFO")));

@@ -541,7 +541,7 @@ namespace RensaLix
             DVDCreate.DVDAuthorPath = RootPath + "\\Codecs\\DVDAuthor\\dvdauthor.exe";
             DVDCreate.mkisoPath = RootPath + "\\Codecs\\ISOBurn\\mkisofs.exe";
             DVDCreate.growisoPath = RootPath + "\\Codecs\\ISOBurn\\growisofs.exe";
-            author.DVDCreateing(inputFile, DVDOutput);
+            author.DVDCreating(inputFile, DVDOutput);
             author.DVDEncodeData += DVD_AuthorData;
             author.DVDEncodeEnd += DVD_AuthorEnd;
             author.DVDBurnData += DVD_BurnData;
@@ -595,14 +595,14 @@ namespace RensaLix
 
                     // The burner output is scanned for known phrases; a match sets DVDWriteError,
                     // so the end handler skips the success path.
-                    if (DVDCreate.DVDBurningMessange.Contains("media is not formatted or unsupported."))
+                    if (DVDCreate.DVDBurningMessage.Contains("media is not formatted or unsupported."))
                     {
                         DVDWriteError = true;
                         Dispatcher.BeginInvoke(new ThreadStart(() => ErrorMessages("DVD írás",
                             "A lemez nincs formázva vagy nem támogatott!", 20)));
                     }
 
-                     if (DVDCreate.DVDBurningMessange.Contains("media is not recognized as recordable"))
+                     if (DVDCreate.DVDBurningMessage.Contains("media is not recognized as recordable"))
                     {
                         DVDWriteError = true;
                         Dispatcher.BeginInvoke(new ThreadStart(() =>
