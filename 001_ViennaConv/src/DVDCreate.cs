@@ -192,25 +192,21 @@ namespace ViennaConv
             //Bitrare
             if (VideoBitrate != null && VideoBitrate != "")
             {
-                string enyem = "-b:v";
                 if (!VideoBitrate.StartsWith("-b:v"))
                 {
                     // The value is rewritten once into "-b:v X " with a trailing space. Because
                     // the field is static, the StartsWith check stops later calls from prefixing
                     // it again.
-                    enyem = enyem + " " + VideoBitrate + " ";
-                    VideoBitrate = enyem;
+                    VideoBitrate = "-b:v " + VideoBitrate + " ";
                 }
             }
 
             //Aspect Ratio
             if (AspectRatio != null && AspectRatio != "")
             {
-                string enyem = "-aspect ";
                 if (!AspectRatio.StartsWith("-aspect"))
                 {
-                    enyem = enyem + AspectRatio + " ";
-                    AspectRatio = enyem;
+                    AspectRatio = "-aspect " + AspectRatio + " ";
                 }
             }
             else
