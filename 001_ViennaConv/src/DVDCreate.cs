@@ -549,8 +549,8 @@ namespace ViennaConv
                         double Percents = FullSec / DVDProgressMax[ID] * 100;
                         // This projects the final size from the size so far. Example: 50 MB
                         // written at 25 % gives 50 / 25 * 100 = 200 MB.
-                        double PercentGB = FileMB / Percents * 100;
-                        DVDFilesize[ID] = string.Format("{0:00.0}", PercentGB) + " MB";
+                        double EstimatedMB = FileMB / Percents * 100;
+                        DVDFilesize[ID] = string.Format("{0:00.0}", EstimatedMB) + " MB";
 
                         // The cast truncates, so 99.9 shows as 99%.
                         int Percent = (int)(Percents);
