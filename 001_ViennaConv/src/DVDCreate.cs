@@ -529,7 +529,7 @@ namespace ViennaConv
 
                         // kB to MB is a division by 1024. Example: 2048kB gives 2.000 MB. A line
                         // without a size ("size=N/A") reads as 0.
-                        double FileMB = filesize == "" ? 0 : double.Parse(filesizeTracks[0].ToString()) / 1024;
+                        double FileMB = filesize == "" ? 0 : double.Parse(filesizeTracks[0]) / 1024;
                         DvdFileSize = string.Format("{0:0.000}", FileMB) + " MB";
 
                         hourinput = hourinput.TrimStart(':', ' ');

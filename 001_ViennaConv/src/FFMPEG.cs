@@ -913,7 +913,7 @@ namespace ViennaConv
                 // Every entry added here refers to the same static RT instance, so all jobs share
                 // one remaining-time tracker.
                 RemainingTimers.Add(processId, RT);
-                FFMpegCommands.Add(processId, process.StartInfo.Arguments.ToString() + Environment.NewLine);
+                FFMpegCommands.Add(processId, process.StartInfo.Arguments + Environment.NewLine);
             }
             catch
             {
@@ -1202,7 +1202,7 @@ namespace ViennaConv
                     // The KiB count from the progress line is divided by 1024 to give MB. Example:
                     // "2048KiB" becomes 2.0, which is shown as "2.000 MB". A line without a size
                     // ("size=N/A") reads as 0.
-                    double sizeMB = size == "" ? 0d : double.Parse(sizeParts[0].ToString()) / 1024d;
+                    double sizeMB = size == "" ? 0d : double.Parse(sizeParts[0]) / 1024d;
                     FFFilesize[ID] = string.Format("{0:0.000}", sizeMB) + " MB";
                     // Without a known duration there is nothing to divide by, so only the size and
                     // bitrate are updated and the percentage reads "N/A". A line without a time
@@ -1710,7 +1710,7 @@ namespace ViennaConv
                         Regex sizeRegex = new Regex("\\d{1,8}(?=KiB|kB)", RegexOptions.IgnoreCase);
                         string size = sizeRegex.Match(lastLine).ToString();
                         string[] sizeParts = Regex.Split(size, "[\\s,KiB]+");
-                        double sizeMB = double.Parse(sizeParts[0].ToString()) / 1024d;
+                        double sizeMB = double.Parse(sizeParts[0]) / 1024d;
                         AudioRecordFileSize = string.Format("{0:0.00}", sizeMB) + " MB";
                     }
                 }
@@ -1741,7 +1741,7 @@ namespace ViennaConv
                     Regex sizeRegex = new Regex("\\d{1,8}kB", RegexOptions.IgnoreCase);
                     string size = sizeRegex.Match(lastLine).ToString();
                     string[] sizeParts = Regex.Split(size, "[\\s,kB]+");
-                    double sizeMB = double.Parse(sizeParts[0].ToString()) / 1024d;
+                    double sizeMB = double.Parse(sizeParts[0]) / 1024d;
                     AudioRecordFileSize = string.Format("{0:0.000}", sizeMB) + " MB";
                 }
             }
