@@ -27,7 +27,7 @@ namespace ViennaConv
         /// <summary>
         /// This holds a double-quote character, used to wrap paths that may contain spaces.
         /// </summary>
-        string macska = "\"";
+        string quote = "\"";
         public static string windir = Environment.GetEnvironmentVariable("WINDIR");
         public static string programfiles = Environment.GetEnvironmentVariable("PROGRAMFILES");
         public static string allusers = Environment.GetEnvironmentVariable("USERPROFILE");
@@ -37,7 +37,7 @@ namespace ViennaConv
         private static string RootPath = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
 
         //Variables
-        public static string dvdLenght;
+        public static string dvdLength;
         public static string DvdFileSize;
         public static string DvdStandard;
         public static string DvdDrive;
@@ -192,25 +192,21 @@ namespace ViennaConv
             //Bitrare
             if (VideoBitrate != null && VideoBitrate != "")
             {
-                string enyem = "-b:v";
                 if (!VideoBitrate.StartsWith("-b:v"))
                 {
                     // The value is rewritten once into "-b:v X " with a trailing space. Because
                     // the field is static, the StartsWith check stops later calls from prefixing
                     // it again.
-                    enyem = enyem + " " + VideoBitrate + " ";
-                    VideoBitrate = enyem;
+                    VideoBitrate = "-b:v " + VideoBitrate + " ";
                 }
             }
 
             //Aspect Ratio
             if (AspectRatio != null && AspectRatio != "")
             {
-                string enyem = "-aspect ";
                 if (!AspectRatio.StartsWith("-aspect"))
                 {
-                    enyem = enyem + AspectRatio + " ";
-                    AspectRatio = enyem;
+                    AspectRatio = "-aspect " + AspectRatio + " ";
                 }
             }
             else
@@ -337,7 +333,7 @@ namespace ViennaConv
                     Process processLenght = new Process();
                     processLenght.StartInfo.FileName = FFMPEG.ffprobePath;
                     processLenght.StartInfo.WorkingDirectory = Path.GetDirectoryName(FFMPEG.ffprobePath);
-                    processLenght.StartInfo.Arguments = "-show_streams -i " + macska + InputFilePath + macska;
+                    processLenght.StartInfo.Arguments = "-show_streams -i " + quote + InputFilePath + quote;
                     processLenght.StartInfo.CreateNoWindow = true;
                     processLenght.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                     processLenght.StartInfo.UseShellExecute = false;
@@ -520,7 +516,7 @@ namespace ViennaConv
                         // A "time=N/A" line (ffmpeg 6.1 and later, before the first packet) has no
                         // position, and nothing is read from it.
                         if (hourinput == "") return;
-                        dvdLenght = hourinput;
+                        dvdLength = hourinput;
 
                         // Only sizes of up to eight digits followed by "KiB" (ffmpeg 6.1 and later) or
                         // "kB" are matched.
@@ -533,7 +529,7 @@ namespace ViennaConv
 
                         // kB to MB is a division by 1024. Example: 2048kB gives 2.000 MB. A line
                         // without a size ("size=N/A") reads as 0.
-                        double FileMB = filesize == "" ? 0 : double.Parse(filesizeTracks[0].ToString()) / 1024;
+                        double FileMB = filesize == "" ? 0 : double.Parse(filesizeTracks[0]) / 1024;
                         DvdFileSize = string.Format("{0:0.000}", FileMB) + " MB";
 
                         hourinput = hourinput.TrimStart(':', ' ');
@@ -553,8 +549,8 @@ namespace ViennaConv
                         double Percents = FullSec / DVDProgressMax[ID] * 100;
                         // This projects the final size from the size so far. Example: 50 MB
                         // written at 25 % gives 50 / 25 * 100 = 200 MB.
-                        double PercentGB = FileMB / Percents * 100;
-                        DVDFilesize[ID] = string.Format("{0:00.0}", PercentGB) + " MB";
+                        double EstimatedMB = FileMB / Percents * 100;
+                        DVDFilesize[ID] = string.Format("{0:00.0}", EstimatedMB) + " MB";
 
                         // The cast truncates, so 99.9 shows as 99%.
                         int Percent = (int)(Percents);
@@ -568,12 +564,12 @@ namespace ViennaConv
         //DVD Create
         public static Boolean HideCMD = true;
         private string DVDLastPath = "";
-        public static string DVDAuthorMessange = "";
-        public static string DVDBurningMessange = "";
+        public static string DVDAuthorMessage = "";
+        public static string DVDBurningMessage = "";
         public static string DvdISOPercent = "";
         public static string DvdISOEndSize = "";
 
-        public void DVDCreateing(string[] inputFile, string DVDOutput)
+        public void DVDCreating(string[] inputFile, string DVDOutput)
         {
             TempFolderCreate();
 
@@ -591,7 +587,7 @@ namespace ViennaConv
             for (int i = 0; i < inputFile.Length; i++)
             {
                 // Each input is passed to dvdauthor as its own quoted -f argument.
-                VOBFiles = VOBFiles + " -f " + macska + inputFile[i] + macska;
+                VOBFiles = VOBFiles + " -f " + quote + inputFile[i] + quote;
             }
 
             //Convert
@@ -627,7 +623,7 @@ namespace ViennaConv
             Process p = (Process)sender;
             if (!String.IsNullOrEmpty(data))
             {
-                DVDAuthorMessange = data;
+                DVDAuthorMessage = data;
             }
         }
 
@@ -745,7 +741,7 @@ namespace ViennaConv
                 CreateISO.StartInfo.FileName = mkisoPath;
                 CreateISO.StartInfo.WorkingDirectory = Path.GetDirectoryName(mkisoPath);
                 // mkisofs builds a DVD-Video layout ISO from the authored folder.
-                CreateISO.StartInfo.Arguments = "-dvd-video -o \"" + ISOOutput + "\" " + macska + DVDFiles + macska;
+                CreateISO.StartInfo.Arguments = "-dvd-video -o \"" + ISOOutput + "\" " + quote + DVDFiles + quote;
                 if (HideCMD == true)
                 {
                     CreateISO.StartInfo.CreateNoWindow = true;
@@ -810,7 +806,7 @@ namespace ViennaConv
 
                 // Every non-empty line from growisofs or mkisofs is stored as the latest message
                 // before listeners are notified.
-                DVDBurningMessange = data;
+                DVDBurningMessage = data;
 
                 DVDBurningData(p.Id);
 

@@ -27,7 +27,7 @@ namespace ViennaConv
 
         public event EventHandler ErrorEvent;
         public event EventHandler ConvertingEnd;
-        public event EventHandler ConveringError;
+        public event EventHandler ConvertingError;
         public event EventHandler ConvertingData;
         public event EventHandler AudioRecEnd;
         public event EventHandler AudioRecStopp;
@@ -61,7 +61,7 @@ namespace ViennaConv
         {
             FFProgress.Remove(ID);
             FFProgressMax.Remove(ID);
-            FFConvertLenght2.Remove(ID);
+            FFConvertLength.Remove(ID);
             FFActualPosition.Remove(ID);
             FFPercent.Remove(ID);
             FFBitrate.Remove(ID);
@@ -72,7 +72,7 @@ namespace ViennaConv
             FFconvertInfo.Remove(ID);
             ErrorCode.Remove(ID);
             elapsedTime.Remove(ID);
-            RT2.Remove(ID);
+            RemainingTimers.Remove(ID);
         }
 
         /// <summary>
@@ -82,7 +82,7 @@ namespace ViennaConv
         {
             FFProgress.Clear();
             FFProgressMax.Clear();
-            FFConvertLenght2.Clear();
+            FFConvertLength.Clear();
             FFActualPosition.Clear();
             FFPercent.Clear();
             FFBitrate.Clear();
@@ -93,7 +93,7 @@ namespace ViennaConv
             FFconvertInfo.Clear();
             ErrorCode.Clear();
             elapsedTime.Clear();
-            RT2.Clear();
+            RemainingTimers.Clear();
         }
 
         public void GPU_HWAcc()
@@ -309,7 +309,7 @@ namespace ViennaConv
         {
             if (cover != "" && cover != null)
             {
-                cover1 = "-i " + macska + cover + macska + " -map 0:0 -map 1:0 -id3v2_version 3 -c copy ";
+                cover1 = "-i " + quote + cover + quote + " -map 0:0 -map 1:0 -id3v2_version 3 -c copy ";
             }
         }
 
@@ -408,7 +408,7 @@ namespace ViennaConv
             if (cover != "" && cover != null)
             {
                 disableVid = "";
-                cover1 = "-i " + macska + cover + macska + " -map 0:0 -map 1:0 -id3v2_version 3 ";
+                cover1 = "-i " + quote + cover + quote + " -map 0:0 -map 1:0 -id3v2_version 3 ";
             }
             else if (idv3)
             {
@@ -565,7 +565,7 @@ namespace ViennaConv
             // from input 1.
             if (AudioPath != "" && AudioPath != null)
             {
-                AudioPath1 = "-i " + macska + AudioPath + macska + " -map 0:v:0 -map 1:a:0 ";
+                AudioPath1 = "-i " + quote + AudioPath + quote + " -map 0:v:0 -map 1:a:0 ";
             }
             // HWAcc runs after the codec strings are set so that it can replace VCodec1 with a
             // hardware encoder.
@@ -613,7 +613,7 @@ namespace ViennaConv
             Process process = new Process();
             process.StartInfo.FileName = ffmpegPath;
             process.StartInfo.WorkingDirectory = Path.GetDirectoryName(ffmpegPath);
-            process.StartInfo.Arguments = "-i \"" + Inputfile + "\" " + aDelay1 + vDelay1 + macska + delayedFile + macska;
+            process.StartInfo.Arguments = "-i \"" + Inputfile + "\" " + aDelay1 + vDelay1 + quote + delayedFile + quote;
             process.StartInfo.CreateNoWindow = true;
             process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
             process.EnableRaisingEvents = true;
@@ -656,7 +656,7 @@ namespace ViennaConv
             bool progressKnown = false;
             // The first pass clears this job's own copy of the quote wrapper, and later jobs keep
             // theirs.
-            string macska = this.macska;
+            string quote = this.quote;
             // EnableCut is set for each job, only when both cut points are given.
             EnableCut = StartCut != "" && EndCut != "";
             try
@@ -738,7 +738,7 @@ namespace ViennaConv
                     Process probe = new Process();
                     probe.StartInfo.FileName = ffprobePath;
                     probe.StartInfo.WorkingDirectory = Path.GetDirectoryName(ffprobePath);
-                    probe.StartInfo.Arguments = "-show_streams -i " + macska + inputPath + macska;
+                    probe.StartInfo.Arguments = "-show_streams -i " + quote + inputPath + quote;
                     probe.StartInfo.CreateNoWindow = true;
                     probe.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                     probe.StartInfo.UseShellExecute = false;
@@ -824,11 +824,11 @@ namespace ViennaConv
                 // timestamp.
                 if (OutfileAccess == 0)
                 {
-                    owerWriteFile = "-n ";
+                    overwriteFile = "-n ";
                 }
                 if (OutfileAccess == 1)
                 {
-                    owerWriteFile = "-y ";
+                    overwriteFile = "-y ";
                 }
                 if (OutfileAccess == 2)
                 {
@@ -851,14 +851,14 @@ namespace ViennaConv
                 if (pass == 1)
                 {
                     outputPath = "";
-                    macska = "";
+                    quote = "";
                 }
                 Process process = new Process();
                 process.StartInfo.FileName = ffmpegPath;
                 process.StartInfo.WorkingDirectory = Path.GetDirectoryName(ffmpegPath);
                 // hwacc and the "-ss" start offset come before "-i", so they apply to the input.
                 // "-t" and everything after it come after the input, so they apply to the output.
-                process.StartInfo.Arguments = hwacc + StartVideos + "-i \"" + inputPath + "\" " + owerWriteFile + EndVideos + Commands + CommandFFMpeg + macska + outputPath + macska;
+                process.StartInfo.Arguments = hwacc + StartVideos + "-i \"" + inputPath + "\" " + overwriteFile + EndVideos + Commands + CommandFFMpeg + quote + outputPath + quote;
                 if (HideCMD)
                 {
                     process.StartInfo.CreateNoWindow = true;
@@ -901,7 +901,7 @@ namespace ViennaConv
                     LasterrorID = 0;
                 }
                 FFMpegDict.Add(process.Id, new List<string>() { "Elinditva: " + process.Id.ToString() + " Fájlnév: " + outputName });
-                FFConvertLenght2[process.Id] = lengthText;
+                FFConvertLength[process.Id] = lengthText;
                 FFProgressMax[process.Id] = progressMax;
                 FFMpegOutFilename[process.Id] = outputPath;
                 FFProgressKnow[process.Id] = progressKnown;
@@ -912,12 +912,12 @@ namespace ViennaConv
                 elapsedTime.Add(processId, Stopwatch.StartNew());
                 // Every entry added here refers to the same static RT instance, so all jobs share
                 // one remaining-time tracker.
-                RT2.Add(processId, RT);
-                FFMpegCommands.Add(processId, process.StartInfo.Arguments.ToString() + Environment.NewLine);
+                RemainingTimers.Add(processId, RT);
+                FFMpegCommands.Add(processId, process.StartInfo.Arguments + Environment.NewLine);
             }
             catch
             {
-                ConveringErrors();
+                ConvertingErrors();
                 FFConverting[processId] = false;
                 EncodeFinished[processId] = true;
                 if (elapsedTime.ContainsKey(processId))
@@ -928,11 +928,11 @@ namespace ViennaConv
         public void ffprobeInfo(string filePath)
         {
             InfoKnow = false;
-            InfoLenght = "";
+            InfoLength = "";
             Process probe = new Process();
             probe.StartInfo.FileName = ffprobePath;
             probe.StartInfo.WorkingDirectory = Path.GetDirectoryName(ffprobePath);
-            probe.StartInfo.Arguments = "-show_streams -i " + macska + filePath + macska;
+            probe.StartInfo.Arguments = "-show_streams -i " + quote + filePath + quote;
             probe.StartInfo.CreateNoWindow = true;
             probe.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
             probe.StartInfo.UseShellExecute = false;
@@ -955,7 +955,7 @@ namespace ViennaConv
                         string duration = durationRegex.Match(line).ToString();
                         duration = duration.TrimStart(':', ' ');
                         string length = Regex.Replace(duration, ".\\d{2}$", "");
-                        InfoLenght = length;
+                        InfoLength = length;
                         string[] parts = Regex.Split(length, "[\\s,:]+");
                         if (length != "N/A")
                         {
@@ -1039,11 +1039,11 @@ namespace ViennaConv
             }
             if (data != null)
             {
-                if (ErorCodeDatabase.Tables != null && ErorCodeDatabase.Tables.Count > 0)
+                if (ErrorCodeDatabase.Tables != null && ErrorCodeDatabase.Tables.Count > 0)
                 {
-                    for (int index = 0; index < ErorCodeDatabase.Tables[0].Rows.Count; index++)
+                    for (int index = 0; index < ErrorCodeDatabase.Tables[0].Rows.Count; index++)
                     {
-                        DataRow row = ErorCodeDatabase.Tables[0].Rows[index];
+                        DataRow row = ErrorCodeDatabase.Tables[0].Rows[index];
                         // Each row holds a message fragment to search for in column 0 and an
                         // optional repair option in column 1.
                         if (data.Contains(row[0].ToString()))
@@ -1121,9 +1121,9 @@ namespace ViennaConv
             if (handler != null) handler(ID, EventArgs.Empty);
         }
 
-        private void ConveringErrors()
+        private void ConvertingErrors()
         {
-            EventHandler handler = ConveringError;
+            EventHandler handler = ConvertingError;
             if (handler != null) handler(this, EventArgs.Empty);
         }
 
@@ -1202,7 +1202,7 @@ namespace ViennaConv
                     // The KiB count from the progress line is divided by 1024 to give MB. Example:
                     // "2048KiB" becomes 2.0, which is shown as "2.000 MB". A line without a size
                     // ("size=N/A") reads as 0.
-                    double sizeMB = size == "" ? 0d : double.Parse(sizeParts[0].ToString()) / 1024d;
+                    double sizeMB = size == "" ? 0d : double.Parse(sizeParts[0]) / 1024d;
                     FFFilesize[ID] = string.Format("{0:0.000}", sizeMB) + " MB";
                     // Without a known duration there is nothing to divide by, so only the size and
                     // bitrate are updated and the percentage reads "N/A". A line without a time
@@ -1227,11 +1227,10 @@ namespace ViennaConv
                         // handler sets "100%".
                         int percent = (int)(FFProgress[ID] / FFProgressMax[ID] * 100d);
                         FFPercent[ID] = percent.ToString() + "%";
-                        RemainValue = totalSeconds;
                         // The encoded position in seconds is fed to the shared remaining-time
                         // tracker, and its text is stored for this job.
-                        RT2[ID].Mark(RemainValue);
-                        FFRemain[ID] = RT2[ID].ToString();
+                        RemainingTimers[ID].Mark(totalSeconds);
+                        FFRemain[ID] = RemainingTimers[ID].ToString();
                         TimeSpan elapsed = elapsedTime[ID].Elapsed;
                         FFElapsedTime[ID] = string.Format("{0:00}:{1:00}:{2:00}", elapsed.Hours, elapsed.Minutes, elapsed.Seconds);
                     }
@@ -1250,7 +1249,7 @@ namespace ViennaConv
         {
             elapsedTime.Clear();
             RT.StopAndReset();
-            RT2.Clear();
+            RemainingTimers.Clear();
             Environment.Exit(0);
         }
 
@@ -1306,7 +1305,7 @@ namespace ViennaConv
                 Process probe = new Process();
                 probe.StartInfo.FileName = ffprobePath;
                 probe.StartInfo.WorkingDirectory = Path.GetDirectoryName(ffprobePath);
-                probe.StartInfo.Arguments = "-show_streams -i " + macska + filename + macska;
+                probe.StartInfo.Arguments = "-show_streams -i " + quote + filename + quote;
                 probe.StartInfo.CreateNoWindow = true;
                 probe.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                 probe.StartInfo.UseShellExecute = false;
@@ -1421,7 +1420,7 @@ namespace ViennaConv
                 ConvertID = process.Id;
                 RT.Start();
                 elapsedTime.Add(ConvertID, Stopwatch.StartNew());
-                RT2.Add(ConvertID, RT);
+                RemainingTimers.Add(ConvertID, RT);
                 FFProgressMax[process.Id] = totalDuration;
                 FFProgressKnow[process.Id] = true;
                 ErrorCode.Add(ConvertID, null);
@@ -1469,7 +1468,7 @@ namespace ViennaConv
             process.StartInfo.FileName = ffmpegPath;
             process.StartInfo.WorkingDirectory = Path.GetDirectoryName(ffmpegPath);
             // dshow captures from the named audio device. "-y" overwrites an existing output file.
-            process.StartInfo.Arguments = "-f dshow -y -i audio=\"" + SourceAudioCard + "\" -c:a " + AudioRecCodecs + " -b:a " + AudioRecBitrate + " " + macska + outfile + macska;
+            process.StartInfo.Arguments = "-f dshow -y -i audio=\"" + SourceAudioCard + "\" -c:a " + AudioRecCodecs + " -b:a " + AudioRecBitrate + " " + quote + outfile + quote;
             if (HideCMD)
             {
                 process.StartInfo.CreateNoWindow = true;
@@ -1519,11 +1518,11 @@ namespace ViennaConv
             string data = e.Data;
             if (data != null)
             {
-                if (ErorCodeDatabase.Tables != null && ErorCodeDatabase.Tables.Count > 0)
+                if (ErrorCodeDatabase.Tables != null && ErrorCodeDatabase.Tables.Count > 0)
                 {
-                    for (int index = 0; index < ErorCodeDatabase.Tables[0].Rows.Count; index++)
+                    for (int index = 0; index < ErrorCodeDatabase.Tables[0].Rows.Count; index++)
                     {
-                        DataRow row = ErorCodeDatabase.Tables[0].Rows[index];
+                        DataRow row = ErrorCodeDatabase.Tables[0].Rows[index];
                         if (data.Contains(row[0].ToString()))
                         {
                             ErrorCode[process.Id] = data;
@@ -1638,7 +1637,7 @@ namespace ViennaConv
                     {
                         FileName = "regsvr32.exe",
                         WorkingDirectory = system,
-                        Arguments = macska + dllPath + macska + " /s",
+                        Arguments = quote + dllPath + quote + " /s",
                         CreateNoWindow = true,
                         UseShellExecute = true,
                         Verb = "runas",
@@ -1707,11 +1706,11 @@ namespace ViennaConv
                     if (lastLine.Contains("time="))
                     {
                         Regex timeRegex = new Regex("\\d{2}:\\d{2}:\\d{2}", RegexOptions.IgnoreCase);
-                        AudioRecordLenght = timeRegex.Match(lastLine).ToString();
+                        AudioRecordLength = timeRegex.Match(lastLine).ToString();
                         Regex sizeRegex = new Regex("\\d{1,8}(?=KiB|kB)", RegexOptions.IgnoreCase);
                         string size = sizeRegex.Match(lastLine).ToString();
                         string[] sizeParts = Regex.Split(size, "[\\s,KiB]+");
-                        double sizeMB = double.Parse(sizeParts[0].ToString()) / 1024d;
+                        double sizeMB = double.Parse(sizeParts[0]) / 1024d;
                         AudioRecordFileSize = string.Format("{0:0.00}", sizeMB) + " MB";
                     }
                 }
@@ -1736,13 +1735,13 @@ namespace ViennaConv
                 if (lastLine.Contains("time="))
                 {
                     Regex timeRegex = new Regex("\\d{2}:\\d{2}:\\d{2}", RegexOptions.IgnoreCase);
-                    AudioRecordLenght = timeRegex.Match(lastLine).ToString();
+                    AudioRecordLength = timeRegex.Match(lastLine).ToString();
                     // This parser expects "kB" units, while the stderr parser in RecInfo takes
                     // "KiB" and "kB".
                     Regex sizeRegex = new Regex("\\d{1,8}kB", RegexOptions.IgnoreCase);
                     string size = sizeRegex.Match(lastLine).ToString();
                     string[] sizeParts = Regex.Split(size, "[\\s,kB]+");
-                    double sizeMB = double.Parse(sizeParts[0].ToString()) / 1024d;
+                    double sizeMB = double.Parse(sizeParts[0]) / 1024d;
                     AudioRecordFileSize = string.Format("{0:0.000}", sizeMB) + " MB";
                 }
             }
@@ -1774,7 +1773,7 @@ namespace ViennaConv
             process.StartInfo.FileName = ffmpegPath;
             process.StartInfo.WorkingDirectory = Path.GetDirectoryName(ffmpegPath);
             process.StartInfo.Arguments = "-y" + audioInput + " -f gdigrab -framerate " + framerate + captureRegion + " -i " + captureSource +
-                " -vcodec " + VideoRecCodecs + " -b:v " + VideoRecBitrate + " " + macska + outfile + macska;
+                " -vcodec " + VideoRecCodecs + " -b:v " + VideoRecBitrate + " " + quote + outfile + quote;
             // The arguments are kept so that ReRec can restart the same capture, possibly without
             // the audio input.
             ScreenRecArgs = process.StartInfo.Arguments;
@@ -1816,10 +1815,10 @@ namespace ViennaConv
         public void VideoRecStop()
         {
             // A suspended recorder is resumed first so that it can react to the stop request.
-            if (RecPaus)
+            if (RecPaused)
             {
                 SuspendExitProcess.ResumeProcess(VideoRecID);
-                RecPaus = false;
+                RecPaused = false;
             }
             VideoRecStopping();
             FFMpegStop.StopProgram(VideoRecID);
@@ -1829,19 +1828,19 @@ namespace ViennaConv
         {
             try
             {
-                // false suspends the recorder process and true resumes it. RecPaus records which
+                // false suspends the recorder process and true resumes it. RecPaused records which
                 // state it is in.
                 if (!resume)
                 {
                     SuspendExitProcess.SuspendProcess(VideoRecID);
                     resume = true;
-                    RecPaus = true;
+                    RecPaused = true;
                     return;
                 }
                 if (resume)
                 {
                     SuspendExitProcess.ResumeProcess(VideoRecID);
-                    RecPaus = false;
+                    RecPaused = false;
                 }
             }
             catch (Exception)
@@ -1852,7 +1851,7 @@ namespace ViennaConv
         /// <summary>
         /// This holds a single double quote, used to wrap paths in argument strings.
         /// </summary>
-        private string macska = "\"";
+        private string quote = "\"";
         private List<string> FFmpegProcessOut = new List<string>();
         private Dictionary<int, string> FFMpegOutFilename = new Dictionary<int, string>();
         private string Commands = "";
@@ -1860,7 +1859,7 @@ namespace ViennaConv
         private string disableAud = "";
         private string copyVid = "";
         private string copyAud = "";
-        private string owerWriteFile = "";
+        private string overwriteFile = "";
         private string Flagsx264 = "";
         private string openclx264 = "";
         private string openclx265 = "";
@@ -1935,7 +1934,7 @@ namespace ViennaConv
         private bool regsvrEnd = false;
         private bool Noregsvr = false;
         private string ScreenRecArgs = "";
-        private bool RecPaus = false;
+        private bool RecPaused = false;
 
         public FFMPEG()
         {
@@ -2020,7 +2019,7 @@ namespace ViennaConv
         public static bool HWIntelQSyncHEVC = false;
         public static bool HWAMDvceHEVC = false;
         public static bool RecAState = false;
-        public static string AudioRecordLenght = "";
+        public static string AudioRecordLength = "";
         public static string AudioRecordFileSize = "";
         public static string AudioRecCodecs = "mp3";
         public static string AudioRecBitrate = "128k";
@@ -2031,7 +2030,7 @@ namespace ViennaConv
         public static int InterlacedScanOrder = 0;
         public static int InterlacedScanMethod = 0;
         public static bool HWInterlacedDV = false;
-        public static DataSet ErorCodeDatabase = new DataSet("ErorDataSet");
+        public static DataSet ErrorCodeDatabase = new DataSet("ErorDataSet");
         public static string EffectFadeIn = "";
         public static string EffectFadeOut = "";
         public static string EffectBW = "";
@@ -2059,7 +2058,7 @@ namespace ViennaConv
         public static Dictionary<int, bool> FFProgressKnow = new Dictionary<int, bool>();
         public static Dictionary<int, double> FFProgress = new Dictionary<int, double>();
         public static Dictionary<int, double> FFProgressMax = new Dictionary<int, double>();
-        public static Dictionary<int, string> FFConvertLenght2 = new Dictionary<int, string>();
+        public static Dictionary<int, string> FFConvertLength = new Dictionary<int, string>();
         public static Dictionary<int, string> FFActualPosition = new Dictionary<int, string>();
         public static Dictionary<int, string> FFPercent = new Dictionary<int, string>();
         public static Dictionary<int, string> FFBitrate = new Dictionary<int, string>();
@@ -2075,13 +2074,12 @@ namespace ViennaConv
         public static Dictionary<int, int> ErrorID = new Dictionary<int, int>();
         public static Dictionary<int, List<string>> RecDict = new Dictionary<int, List<string>>();
         public static Dictionary<int, Stopwatch> elapsedTime = new Dictionary<int, Stopwatch>();
-        public static Dictionary<int, RemeiningTimerProject.RemainingTimer> RT2 = new Dictionary<int, RemeiningTimerProject.RemainingTimer>();
+        public static Dictionary<int, RemainingTimer> RemainingTimers = new Dictionary<int, RemainingTimer>();
         public static string ffmpegPath = string.Concat(RootPath, "\\ffmpeg.exe");
         public static string ffprobePath = string.Concat(RootPath, "\\ffprobe.exe");
-        public static RemeiningTimerProject.RemainingTimer RT = new RemeiningTimerProject.RemainingTimer();
-        private static double RemainValue = 0d;
+        public static RemainingTimer RT = new RemainingTimer();
         public static string virtualAudioDllsPath = RootPath;
         public static bool InfoKnow = false;
-        public static string InfoLenght = "";
+        public static string InfoLength = "";
     }
 }
