@@ -12,7 +12,7 @@ using System.Linq;
 namespace RensaLix.Forms
 {
     /// <summary>
-    /// Interaction logic for mycompress.xaml
+    /// Interaction logic for MyCompress.xaml
     /// </summary>
     public partial class MyCompress : Window
     {
