@@ -516,7 +516,7 @@ namespace RensaLix.Forms
                     // The window closes, so the scheduled stop must not fire after it.
                     RecordingScheduleTimer.Stop();
 
-                    if (messangesWindow.ShowCustomMessageBox("Kívánja menteni a hangfájlon végzett módosításokat?",
+                    if (CustomMessageBox.ShowCustomMessageBox("Kívánja menteni a hangfájlon végzett módosításokat?",
                                                              "Hangrögzítő", true) ==
                         System.Windows.Forms.DialogResult.Yes)
                     {

@@ -6,7 +6,7 @@ namespace RensaLix.Forms
     /// The program's question box (SoundRecWindow asks on closing whether to save): the text and
     /// caption, with Yes/No buttons when yesNo is set, else OK; the answer as a DialogResult.
     /// </summary>
-    public static class messangesWindow
+    public static class CustomMessageBox
     {
         public static DialogResult ShowCustomMessageBox(string text, string caption, bool yesNo)
         {
