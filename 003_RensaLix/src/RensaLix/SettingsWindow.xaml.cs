@@ -151,7 +151,7 @@ namespace RensaLix
                 linkfile.Close();
             }
 
-            downSpeedUP.Text = ini.IniReadValue("Path", "Youtube-dl").Replace("Codecs\\Youtube\\", "");
+            DownloaderProgramCb.Text = ini.IniReadValue("Path", "Youtube-dl").Replace("Codecs\\Youtube\\", "");
 
             presetsloading();
             MainPageLoad();
@@ -830,8 +830,8 @@ namespace RensaLix
                 ini.IniWriteValue("Settings", "Blur", "0");
             }
 
-            PelmeLix.Youtube.YoutubePath = RootPath + "\\Codecs\\Youtube\\" + downSpeedUP.Text;
-            ini.IniWriteValue("Path", "Youtube-dl", "Codecs\\Youtube\\" + downSpeedUP.Text);
+            PelmeLix.Youtube.YoutubePath = RootPath + "\\Codecs\\Youtube\\" + DownloaderProgramCb.Text;
+            ini.IniWriteValue("Path", "Youtube-dl", "Codecs\\Youtube\\" + DownloaderProgramCb.Text);
 
             this.Close();
         }
