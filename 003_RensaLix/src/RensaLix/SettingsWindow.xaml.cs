@@ -147,7 +147,7 @@ namespace RensaLix
                     }
                 }
                 System.IO.StreamWriter linkfile = new System.IO.StreamWriter(RootPath + "\\Configs\\videoURL.txt");
-                linkfile.Write((object)sb);
+                linkfile.Write(sb);
                 linkfile.Close();
             }
 
@@ -771,20 +771,15 @@ namespace RensaLix
 
 
 
-            bool value = (bool)dxva2Cb.IsChecked;
-            SettingsPreload.dxva2Set = value;
+            SettingsPreload.dxva2Set = (bool)dxva2Cb.IsChecked;
 
-            value = (bool)qsvCb.IsChecked;
-            SettingsPreload.qsvSet = value;
+            SettingsPreload.qsvSet = (bool)qsvCb.IsChecked;
 
-            value = (bool)cudaCb.IsChecked;
-            SettingsPreload.cudaSet = value;
+            SettingsPreload.cudaSet = (bool)cudaCb.IsChecked;
 
-            value = (bool)nvencCb.IsChecked;
-            SettingsPreload.nvencSet = value;
+            SettingsPreload.nvencSet = (bool)nvencCb.IsChecked;
 
-            value = (bool)AmdAppCb.IsChecked;
-            SettingsPreload.amdvceSet = value;
+            SettingsPreload.amdvceSet = (bool)AmdAppCb.IsChecked;
 
 
 
