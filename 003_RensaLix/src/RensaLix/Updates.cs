@@ -611,19 +611,19 @@ namespace RensaLix
             {
                 if (Color == 0)
                 {
-                    Color Gowald = (Color)ColorConverter.ConvertFromString("#FF00589E");
-                    Color Kek = (Color)ColorConverter.ConvertFromString("#FF0082E0");
+                    Color startColor = (Color)ColorConverter.ConvertFromString("#FF00589E");
+                    Color stopColor = (Color)ColorConverter.ConvertFromString("#FF0082E0");
 
                     LinearGradientBrush LGB = new LinearGradientBrush();
                     LGB.StartPoint = new Point(0, 0);
                     LGB.EndPoint = new Point(0, 1);
 
                     GradientStop G1 = new GradientStop();
-                    G1.Color = Gowald;
+                    G1.Color = startColor;
                     G1.Offset = 0;
                     LGB.GradientStops.Add(G1);
                     GradientStop G2 = new GradientStop();
-                    G2.Color = Kek;
+                    G2.Color = stopColor;
                     G2.Offset = 1;
                     LGB.GradientStops.Add(G2);
 
@@ -632,19 +632,19 @@ namespace RensaLix
 
                 if (Color == 1)
                 {
-                    Color Gowald = (Color)ColorConverter.ConvertFromString("#FF167614");
-                    Color Kek = (Color)ColorConverter.ConvertFromString("#FF41B23D");
+                    Color startColor = (Color)ColorConverter.ConvertFromString("#FF167614");
+                    Color stopColor = (Color)ColorConverter.ConvertFromString("#FF41B23D");
 
                     LinearGradientBrush LGB = new LinearGradientBrush();
                     LGB.StartPoint = new Point(0, 0);
                     LGB.EndPoint = new Point(0, 1);
 
                     GradientStop G1 = new GradientStop();
-                    G1.Color = Gowald;
+                    G1.Color = startColor;
                     G1.Offset = 0;
                     LGB.GradientStops.Add(G1);
                     GradientStop G2 = new GradientStop();
-                    G2.Color = Kek;
+                    G2.Color = stopColor;
                     G2.Offset = 1;
                     LGB.GradientStops.Add(G2);
 
@@ -653,19 +653,19 @@ namespace RensaLix
 
                 if (Color == 2)
                 {
-                    Color Gowald = (Color)ColorConverter.ConvertFromString("#FFF2B100");
-                    Color Kek = (Color)ColorConverter.ConvertFromString("#FFFECD48");
+                    Color startColor = (Color)ColorConverter.ConvertFromString("#FFF2B100");
+                    Color stopColor = (Color)ColorConverter.ConvertFromString("#FFFECD48");
 
                     LinearGradientBrush LGB = new LinearGradientBrush();
                     LGB.StartPoint = new Point(0, 0);
                     LGB.EndPoint = new Point(0, 1);
 
                     GradientStop G1 = new GradientStop();
-                    G1.Color = Gowald;
+                    G1.Color = startColor;
                     G1.Offset = 0;
                     LGB.GradientStops.Add(G1);
                     GradientStop G2 = new GradientStop();
-                    G2.Color = Kek;
+                    G2.Color = stopColor;
                     G2.Offset = 1;
                     LGB.GradientStops.Add(G2);
 
@@ -674,19 +674,19 @@ namespace RensaLix
 
                 if (Color == 3)
                 {
-                    Color Gowald = (Color)ColorConverter.ConvertFromString("#FFAC0100");
-                    Color Kek = (Color)ColorConverter.ConvertFromString("#FFDD0100");
+                    Color startColor = (Color)ColorConverter.ConvertFromString("#FFAC0100");
+                    Color stopColor = (Color)ColorConverter.ConvertFromString("#FFDD0100");
 
                     LinearGradientBrush LGB = new LinearGradientBrush();
                     LGB.StartPoint = new Point(0, 0);
                     LGB.EndPoint = new Point(0, 1);
 
                     GradientStop G1 = new GradientStop();
-                    G1.Color = Gowald;
+                    G1.Color = startColor;
                     G1.Offset = 0;
                     LGB.GradientStops.Add(G1);
                     GradientStop G2 = new GradientStop();
-                    G2.Color = Kek;
+                    G2.Color = stopColor;
                     G2.Offset = 1;
                     LGB.GradientStops.Add(G2);
 
