@@ -499,12 +499,12 @@ namespace RensaLix
 
                 // GroupBy keeps the first-appearance order of formats, so each distinct format
                 // becomes one category in the order it first occurs in the file. groups feed
-                // AudioCategory and vgroups feed VideoCategory, despite the list names.
+                // AudioCategory and vgroups feed VideoCategory.
                 var groups = SettingsPreload.axd.Descendants("PresetList").Attributes("value").GroupBy(x => (String)x).ToList();
-                List<String> newVideoCategory = new List<String>();
+                List<String> audioFormats = new List<String>();
 
                 var vgroups = SettingsPreload.vxd.Descendants("PresetList").Attributes("value").GroupBy(x => (String)x).ToList();
-                List<String> newAudioCategory = new List<String>();
+                List<String> videoFormats = new List<String>();
 
                 List<String> favourite = SettingsPreload.vxd.Root.Descendants("PresetList").Elements("Favourite").Select(x => x.Value).ToList();
                 List<String> favourite2 = SettingsPreload.axd.Root.Descendants("PresetList").Elements("Favourite").Select(x => x.Value).ToList();
@@ -524,7 +524,7 @@ namespace RensaLix
 
                 foreach (var g in groups)
                 {
-                    newVideoCategory.Add(g.Key);
+                    audioFormats.Add(g.Key);
                     AudioCategory.Add(new ListBoxCategoryItem()
                     {
                         Format = g.Key,
@@ -532,7 +532,7 @@ namespace RensaLix
                 }
                 foreach (var g in vgroups)
                 {
-                    newAudioCategory.Add(g.Key);
+                    videoFormats.Add(g.Key);
                     VideoCategory.Add(new ListBoxCategoryItem()
                     {
                         Format = g.Key,
@@ -541,7 +541,7 @@ namespace RensaLix
 
                 string desc = "";
                 // Runs once per audio preset, not once per format. The last preset of each format
-                // decides that format's icon. The inner bound newVideoCategory.Count equals
+                // decides that format's icon. The inner bound audioFormats.Count equals
                 // AudioCategory.Count because both are filled from groups.
                 for (int i = 0; i < formatlist.Count; i++)
                 {
@@ -559,7 +559,7 @@ namespace RensaLix
                     iconCropped.EndInit();
 
 
-                    for (int z = 0; z < newVideoCategory.Count; z++)
+                    for (int z = 0; z < audioFormats.Count; z++)
                     {
                         if (formatlist[i] == AudioCategory[z].Format)
                         {
@@ -569,7 +569,7 @@ namespace RensaLix
                     }
                 }
 
-                // Same pass for video formats. newAudioCategory.Count matches VideoCategory.Count
+                // Same pass for video formats. videoFormats.Count matches VideoCategory.Count
                 // because both come from vgroups.
                 for (int j = 0; j < vformatlist.Count; j++)
                 {
@@ -586,7 +586,7 @@ namespace RensaLix
 
                     iconCropped2.EndInit();
 
-                    for (int y = 0; y < newAudioCategory.Count; y++)
+                    for (int y = 0; y < videoFormats.Count; y++)
                     {
                         if (vformatlist[j] == VideoCategory[y].Format)
                         {
