@@ -415,17 +415,17 @@ namespace RensaLix
                     {
                         if (k != index)
                         {
-                            ListBoxCategoryItem abcd;
+                            ListBoxCategoryItem otherFormat;
                             if (IsAudio == false)
                             {
-                                abcd = (ListBoxCategoryItem)vidcategoryList.Items[k];
-                                if (abcd != null)
+                                otherFormat = (ListBoxCategoryItem)vidcategoryList.Items[k];
+                                if (otherFormat != null)
                                 {
-                                    if (abcd.IconSource != null)
+                                    if (otherFormat.IconSource != null)
                                     {
                                         BitmapImage IconBitmap = new BitmapImage();
                                         IconBitmap.BeginInit();
-                                        IconBitmap.UriSource = abcd.IconSource;
+                                        IconBitmap.UriSource = otherFormat.IconSource;
                                         IconBitmap.EndInit();
 
                                         CroppedBitmap cropped = new CroppedBitmap();
@@ -435,21 +435,21 @@ namespace RensaLix
 
                                         cropped.EndInit();
 
-                                        abcd.ListImage = cropped;
+                                        otherFormat.ListImage = cropped;
                                         vidcategoryList.Items.Refresh();
                                     }
                                 }
                             }
                             else
                             {
-                                abcd = (ListBoxCategoryItem)audcategoryList.Items[k];
-                                if (abcd != null)
+                                otherFormat = (ListBoxCategoryItem)audcategoryList.Items[k];
+                                if (otherFormat != null)
                                 {
-                                    if (abcd.IconSource != null)
+                                    if (otherFormat.IconSource != null)
                                     {
                                         BitmapImage IconBitmap = new BitmapImage();
                                         IconBitmap.BeginInit();
-                                        IconBitmap.UriSource = abcd.IconSource;
+                                        IconBitmap.UriSource = otherFormat.IconSource;
                                         IconBitmap.EndInit();
 
                                         CroppedBitmap cropped = new CroppedBitmap();
@@ -459,7 +459,7 @@ namespace RensaLix
 
                                         cropped.EndInit();
 
-                                        abcd.ListImage = cropped;
+                                        otherFormat.ListImage = cropped;
                                         audcategoryList.Items.Refresh();
                                     }
                                 }
@@ -733,7 +733,7 @@ namespace RensaLix
                 xdocument = XDocument.Load(url);
                 // The query runs lazily when the loop below enumerates it. A PresetList without a
                 // PresetName element makes it throw.
-                var ptuChild = xdocument.Root.Descendants("PresetList")
+                var matchingPresets = xdocument.Root.Descendants("PresetList")
                                        .Where(xNode => xNode.Element("PresetName").Value == selectedText);
 
 
@@ -748,7 +748,7 @@ namespace RensaLix
 
                     // The file is saved once per matching entry that has a Favourite element. With
                     // no match the icon still changes but nothing is written.
-                    foreach (XElement xElement in ptuChild)
+                    foreach (XElement xElement in matchingPresets)
                     {
                         if (xElement.Element("Favourite") != null)
                         {
@@ -766,7 +766,7 @@ namespace RensaLix
                     (sender as System.Windows.Controls.Image).Source = image;
                     (sender as System.Windows.Controls.Image).Tag = "false";
 
-                    foreach (XElement xElement in ptuChild)
+                    foreach (XElement xElement in matchingPresets)
                     {
                         if (xElement.Element("Favourite") != null)
                         {
@@ -814,9 +814,9 @@ namespace RensaLix
                 XDocument xdocument = new XDocument();
                 string url = RootPath + "\\Configs\\presets.xml";
                 xdocument = XDocument.Load(url);
-                var ptuChild = xdocument.Root.Descendants("PresetList")
+                var matchingPresets = xdocument.Root.Descendants("PresetList")
                                        .Where(xNode => xNode.Element("PresetName").Value == selectedText);
-                foreach (XElement xElement in ptuChild)
+                foreach (XElement xElement in matchingPresets)
                 {
 
                     if (xElement.Element("PresetName") != null)
@@ -879,14 +879,14 @@ namespace RensaLix
                 XDocument xdocument = new XDocument();
                 string url = RootPath + "\\Configs\\custompreset.xml";
                 xdocument = XDocument.Load(url);
-                var ptuChild = xdocument.Root.Descendants("CustomSettings")
+                var matchingPresets = xdocument.Root.Descendants("CustomSettings")
                                        .Where(xNode => xNode.Element("PresetName").Value == selectedText);
-                foreach (XElement xElement in ptuChild)
+                foreach (XElement xElement in matchingPresets)
                 {
                     if (xElement.Element("PresetName") != null)
                     {
-                        string naev = xElement.Element("PresetName").Value.ToString();
-                        if ((sender as System.Windows.Controls.Image).Tag.ToString() == naev)
+                        string presetName = xElement.Element("PresetName").Value.ToString();
+                        if ((sender as System.Windows.Controls.Image).Tag.ToString() == presetName)
                         {
                             xElement.Remove();
                             xdocument.Save(RootPath + "\\Configs\\custompreset.xml");
