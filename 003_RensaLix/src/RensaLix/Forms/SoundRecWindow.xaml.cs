@@ -296,7 +296,7 @@ namespace RensaLix.Forms
 						new WasapiLoopbackCapture(RecDevice);
 					var format = _captureInstance.WaveFormat;
 					int sampleRate = format.SampleRate;
-					int bitRate = format.Channels;
+					int channels = format.Channels;
 
 					// Keeps the rate within 8000..48000 Hz and the channels at two or fewer in the
 					// format handed to LAME, e.g. 96000 becomes 48000 and 6 channels become 2.
@@ -308,9 +308,9 @@ namespace RensaLix.Forms
 					{
 						sampleRate = 8000;
 					}
-					if (bitRate > 2)
+					if (channels > 2)
 					{
-						bitRate = 2;
+						channels = 2;
 					}
 
 					// The device's samples (32 bits are float) are turned into that format: the first
@@ -318,7 +318,7 @@ namespace RensaLix.Forms
 					captureBuffer = new BufferedWaveProvider(format.BitsPerSample == 32 ? WaveFormat.CreateIeeeFloatWaveFormat(format.SampleRate, format.Channels) :
 						new WaveFormat(format.SampleRate, format.BitsPerSample, format.Channels)) { ReadFully = false };
 					captureConverted = new SampleToWaveProvider(new WdlResamplingSampleProvider(
-						new MultiplexingSampleProvider(new[] { captureBuffer.ToSampleProvider() }, bitRate), sampleRate));
+						new MultiplexingSampleProvider(new[] { captureBuffer.ToSampleProvider() }, channels), sampleRate));
 					format = captureConverted.WaveFormat;
 					convertedData = new byte[format.AverageBytesPerSecond];
 
