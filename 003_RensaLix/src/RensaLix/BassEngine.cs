@@ -182,11 +182,11 @@ namespace RensaLix
 
 
                 // Returns 0 if the plugin cannot be loaded.
-                int enclame = Bass.BASS_PluginLoad("bass_aac.dll");
+                int aacPlugin = Bass.BASS_PluginLoad("bass_aac.dll");
                 BASS_INFO info = new BASS_INFO();
                 Bass.BASS_GetInfo(info);
                 Debug.WriteLine(info.ToString());
-                BASS_PLUGININFO plugInfo = Bass.BASS_PluginGetInfo(enclame);
+                BASS_PLUGININFO plugInfo = Bass.BASS_PluginGetInfo(aacPlugin);
                 // With the plugin not loaded there is no plugin info to list.
                 if (plugInfo != null)
                 foreach (var item in plugInfo.formats)
