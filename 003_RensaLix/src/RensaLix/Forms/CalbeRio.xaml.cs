@@ -150,8 +150,8 @@ namespace RensaLix.Forms
             notifier.MouseDoubleClick += new System.Windows.Forms.MouseEventHandler(notifier_MouseDown);
 
 
-            var iconPath = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/ViennaResources;Component/images/calberio.ico")).Stream;
-            notifier.Icon = new System.Drawing.Icon(iconPath);
+            var iconStream = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/ViennaResources;Component/images/calberio.ico")).Stream;
+            notifier.Icon = new System.Drawing.Icon(iconStream);
         }
 
         private void spectrumAnalyzer_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
@@ -781,15 +781,15 @@ namespace RensaLix.Forms
                 {
                     stations.ReadXml(reader);
                 }
-                var users = new List<Stations>();
+                var stationList = new List<Stations>();
                 // The table's first four columns must exist in that order. The row whose URL
                 // matches the last station supplies ListName for the footer and the recording
                 // folder.
                 for (var i = 0; i < stations.Tables[0].Rows.Count; i++)
                 {
                     var row = stations.Tables[0].Rows[i];
-                    users.Add(new Stations { RadioName = row[0].ToString(), Location = row[1].ToString(), Genre = row[2].ToString(), URL = row[3].ToString() });
-                    ListLv.ItemsSource = users;
+                    stationList.Add(new Stations { RadioName = row[0].ToString(), Location = row[1].ToString(), Genre = row[2].ToString(), URL = row[3].ToString() });
+                    ListLv.ItemsSource = stationList;
 
                     if (row[3].ToString() == lastStation)
                     {
