@@ -204,7 +204,6 @@ namespace RensaLix
                     FFMpegStop.StopAllFFMPEG();
                     Updates.MainVersionCheck();
 
-                    // #108
                     SettingsPreload.HWAccCheck();
 
                     timer1.Stop();
@@ -289,7 +288,6 @@ namespace RensaLix
                     FFMpegStop.StopAllFFMPEG();
                     Updates.MainVersionCheck();
 
-                    // #108
                     SettingsPreload.HWAccCheck();
 
                     if (errorfiles.Count > 0)
