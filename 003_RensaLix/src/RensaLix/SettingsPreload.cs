@@ -241,8 +241,6 @@ namespace RensaLix
                 // Any failure in the import ends up here and is only appended to a per-minute file
                 // under the temp folder; the caller is given no sign that the import stopped
                 // partway.
-                string desktoppath = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-
                 if (Directory.Exists(ErrorLOGpath))
                 {
                     // The file name carries the time to the minute, so failures within the same
@@ -250,8 +248,8 @@ namespace RensaLix
                     // line.
                     string path1 = ErrorLOGpath + "\\Error_RensaLix_" + DateTime.Now.ToString("yyyy-MM-dd-HH-mm") + ".txt";
                     System.IO.File.AppendAllText(path1, "Message :" + ex.Message + Environment.NewLine + "StackTrace :" + ex.StackTrace + Environment.NewLine + "Date :" + DateTime.Now.ToString());
-                    string Errortext5 = Environment.NewLine + "-----------------------------------------------------------------------------" + Environment.NewLine;
-                    System.IO.File.AppendAllText(path1, Errortext5);
+                    string separator = Environment.NewLine + "-----------------------------------------------------------------------------" + Environment.NewLine;
+                    System.IO.File.AppendAllText(path1, separator);
                 }
             }
         }
@@ -469,14 +467,12 @@ namespace RensaLix
             }
             catch (Exception ex)
             {
-                string desktoppath = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-
                 if (Directory.Exists(ErrorLOGpath))
                 {
                     string path1 = ErrorLOGpath + "\\Error_RensaLix_" + DateTime.Now.ToString("yyyy-MM-dd-HH-mm") + ".txt";
                     System.IO.File.AppendAllText(path1, "Message :" + ex.Message + Environment.NewLine + "StackTrace :" + ex.StackTrace + Environment.NewLine + "Date :" + DateTime.Now.ToString());
-                    string Errortext5 = Environment.NewLine + "-----------------------------------------------------------------------------" + Environment.NewLine;
-                    System.IO.File.AppendAllText(path1, Errortext5);
+                    string separator = Environment.NewLine + "-----------------------------------------------------------------------------" + Environment.NewLine;
+                    System.IO.File.AppendAllText(path1, separator);
                 }
             }
         }
