@@ -75,8 +75,8 @@ namespace RensaLix.Control
             // Both custom buttons share this handler, so a caller who needs to know which was
             // pressed must add its own handlers.
             cancelButton.Click += close_Click;
-            CustomButton1.Click += button3_Click;
-            CustomButton2.Click += button3_Click;
+            CustomButton1.Click += CustomButton_Click;
+            CustomButton2.Click += CustomButton_Click;
 
             ContentExpandedInfo.Visibility = Visibility.Hidden;
             this.Height = this.Height - ContentExpandedInfo.Height;
@@ -249,7 +249,7 @@ namespace RensaLix.Control
             }
         }
 
-        public void button3_Click(object sender, RoutedEventArgs e)
+        public void CustomButton_Click(object sender, RoutedEventArgs e)
         {
             if (this.AutoClose == true)
             {
