@@ -8,7 +8,7 @@ namespace RensaLix
     {
         public static void OriginalLanguage() 
         {
-            MainControl abc = new MainControl();
+            new MainControl();
         }
 
         public static void ChangeLanguage(string LanguageCode) 
