@@ -416,7 +416,7 @@ namespace RensaLix.Forms
             _items2.Add(new InfoDataClass
             {
                 VID = "0",
-                VExt = ("MP3").ToUpper().ToString(),
+                VExt = "MP3",
                 VResolution = "audio only",
                 VCodecs = "128k",
             });
@@ -424,7 +424,7 @@ namespace RensaLix.Forms
             _items2.Add(new InfoDataClass
             {
                 VID = "0",
-                VExt = ("MP3").ToUpper().ToString(),
+                VExt = "MP3",
                 VResolution = "audio only",
                 VCodecs = "192k",
             });
