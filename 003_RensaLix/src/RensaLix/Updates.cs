@@ -95,7 +95,6 @@ namespace RensaLix
 
         public static void VersionCheck()
         {
-            string temp = System.IO.Path.GetTempPath();
             if (ini.IniReadValue("Settings", "HideCMD") == "true")
             {
                 HideCMD = true;
@@ -547,7 +546,7 @@ namespace RensaLix
                 if ((appVersion.CompareTo(newVersion) < 0) || DateTime.Parse(publicDate) > DateTime.Parse(dt1))
                 {
                     AviableVersion = newVersion.ToString();
-                    LastVersionModify = publicDate.ToString();
+                    LastVersionModify = publicDate;
 
                     ini.IniWriteValue("Updates", "LastUpdateCheck", DateTime.Now.ToLongDateString());
 
@@ -581,7 +580,7 @@ namespace RensaLix
                     AviableVersion = end + build;
                 }
 
-                LastVersionModify = publicDate.ToString();
+                LastVersionModify = publicDate;
 
                 ini.IniWriteValue("Updates", "LastUpdateCheck", DateTime.Now.ToLongDateString());
                 if (null != SearchEnd) SearchEnd(null, EventArgs.Empty);
