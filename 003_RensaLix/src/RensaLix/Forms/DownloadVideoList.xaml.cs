@@ -322,7 +322,7 @@ namespace RensaLix.Forms
 
             // The video formats are shown first. The box stays disabled until ResInfoEvent has
             // filled the lists.
-            resselCb.ItemsSource = _items;
+            resselCb.ItemsSource = videoFormats;
             saveSelCb.SelectedIndex = 0;
             resselCb.IsEnabled = false;
         }
@@ -336,8 +336,8 @@ namespace RensaLix.Forms
         }
 
         #region Formats and Downloading
-        List<InfoDataClass> _items = new List<InfoDataClass>();
-        List<InfoDataClass> _items2 = new List<InfoDataClass>();
+        List<InfoDataClass> videoFormats = new List<InfoDataClass>();
+        List<InfoDataClass> audioFormats = new List<InfoDataClass>();
         public class InfoDataClass
         {
             private string vid;
@@ -397,7 +397,7 @@ namespace RensaLix.Forms
         }
         private void ResInfoEvent(Object s, EventArgs e)
         {
-            ReadFormats(_items, _items2);
+            ReadFormats(videoFormats, audioFormats);
             // A plain List as ItemsSource needs an explicit Refresh. The first entry is then
             // selected so the Selected* fields get filled.
             this.Dispatcher.BeginInvoke(new ThreadStart(() => this.resselCb.IsEnabled = true));
@@ -409,11 +409,11 @@ namespace RensaLix.Forms
         /// Fills the video and audio format lists from Youtube.AviableFormats (VideoDownloadAdd
         /// reads them the same way).
         /// </summary>
-        internal static void ReadFormats(List<InfoDataClass> _items, List<InfoDataClass> _items2)
+        internal static void ReadFormats(List<InfoDataClass> videoFormats, List<InfoDataClass> audioFormats)
         {
             // The two MP3 entries are added before any parsed audio rows, so index 0 of the audio
             // list is always MP3 128k. Their VID of "0" does not come from the format table.
-            _items2.Add(new InfoDataClass
+            audioFormats.Add(new InfoDataClass
             {
                 VID = "0",
                 VExt = "MP3",
@@ -421,7 +421,7 @@ namespace RensaLix.Forms
                 VCodecs = "128k",
             });
 
-            _items2.Add(new InfoDataClass
+            audioFormats.Add(new InfoDataClass
             {
                 VID = "0",
                 VExt = "MP3",
@@ -493,12 +493,12 @@ namespace RensaLix.Forms
                     vRes = objMat.ToString();
 
                     // The video list only takes rows that have a WxH size and an mp4 or webm type.
-                    // Audio-only rows usually have no size, so they land only in _items2.
+                    // Audio-only rows usually have no size, so they land only in audioFormats.
                     if (vRes != "")
                     {
                         if (VType.Contains("mp4") || VType.Contains("webm"))
                         {
-                            _items.Add(new InfoDataClass
+                            videoFormats.Add(new InfoDataClass
                             {
                                 VID = VID,
                                 VResolution = vRes,
@@ -511,7 +511,7 @@ namespace RensaLix.Forms
                     {
 
 
-                        _items2.Add(new InfoDataClass
+                        audioFormats.Add(new InfoDataClass
                         {
                             VID = VID,
                             VResolution = vRes,
@@ -546,13 +546,13 @@ namespace RensaLix.Forms
             // entry, so the Selected* fields are those of the new list.
             if (saveSelCb.SelectedValue.ToString() == "video")
             {
-                resselCb.ItemsSource = _items;
+                resselCb.ItemsSource = videoFormats;
                 SelectedOnlyAudio = false;
                 resselCb.SelectedIndex = 0;
             }
             if (saveSelCb.SelectedValue.ToString() == "audio")
             {
-                resselCb.ItemsSource = _items2;
+                resselCb.ItemsSource = audioFormats;
                 SelectedOnlyAudio = true;
                 resselCb.SelectedIndex = 0;
             }

@@ -28,8 +28,8 @@ namespace RensaLix.Forms
         private string SelectedExt = "";
         private string SelectedRes = "";
         private string SelectedASize = "";
-        private List<DownloadVideoList.InfoDataClass> _items = new List<DownloadVideoList.InfoDataClass>();
-        private List<DownloadVideoList.InfoDataClass> _items2 = new List<DownloadVideoList.InfoDataClass>();
+        private List<DownloadVideoList.InfoDataClass> videoFormats = new List<DownloadVideoList.InfoDataClass>();
+        private List<DownloadVideoList.InfoDataClass> audioFormats = new List<DownloadVideoList.InfoDataClass>();
 
         public delegate void TextAvailableEventHandler(string ID, string name, string time, string Thumb, bool OnlyAudio,
             string UserName, string PassWord, string SelectedExt, string ExtTag, string Resolution, string ASize);
@@ -44,7 +44,7 @@ namespace RensaLix.Forms
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             pathLb.Content = DownloadPath;
-            resselCb.ItemsSource = _items;
+            resselCb.ItemsSource = videoFormats;
             saveSelCb.SelectedIndex = 0;
 
             // The title, length and thumbnail come from one downloader run, the formats from
@@ -90,7 +90,7 @@ namespace RensaLix.Forms
 
         private void ResInfoEvent(object s, EventArgs e)
         {
-            DownloadVideoList.ReadFormats(_items, _items2);
+            DownloadVideoList.ReadFormats(videoFormats, audioFormats);
             Dispatcher.BeginInvoke(new ThreadStart(() =>
             {
                 resselCb.IsEnabled = true;
@@ -103,7 +103,7 @@ namespace RensaLix.Forms
         private void saveSelCb_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             SelectedOnlyAudio = saveSelCb.SelectedValue.ToString() == "audio";
-            resselCb.ItemsSource = SelectedOnlyAudio ? _items2 : _items;
+            resselCb.ItemsSource = SelectedOnlyAudio ? audioFormats : videoFormats;
             resselCb.Items.Refresh();
             resselCb.SelectedIndex = 0;
         }
