@@ -146,17 +146,17 @@ namespace RensaLix.Forms
                      VolumeL.ClearValue(StyleProperty);
                      VolumeR.ClearValue(StyleProperty);
                      
-                     VolumeR.Style = W7ProgressBar as Style;
-                     VolumeL.Style = W7ProgressBar as Style;
+                     VolumeR.Style = W7ProgressBar;
+                     VolumeL.Style = W7ProgressBar;
 
                 } else
                 if (ProgressBarID == 1)
                 {
                 	VolumeL.ClearValue(StyleProperty);
-                    VolumeL.Style = VolumeMeter as Style;
+                    VolumeL.Style = VolumeMeter;
                         
                     VolumeR.ClearValue(StyleProperty);
-                    VolumeR.Style = VolumeMeter as Style;
+                    VolumeR.Style = VolumeMeter;
                 } 
             	
             }
@@ -561,18 +561,18 @@ namespace RensaLix.Forms
                     VolumeL.ClearValue(StyleProperty);
                     VolumeR.ClearValue(StyleProperty);
 
-                    VolumeR.Style = W7ProgressBar as Style;
-                    VolumeL.Style = W7ProgressBar as Style;
+                    VolumeR.Style = W7ProgressBar;
+                    VolumeL.Style = W7ProgressBar;
 
                 }
                 else
                     if (ProgressBarID == 1)
                     {
                         VolumeL.ClearValue(StyleProperty);
-                        VolumeL.Style = VolumeMeter as Style;
+                        VolumeL.Style = VolumeMeter;
 
                         VolumeR.ClearValue(StyleProperty);
-                        VolumeR.Style = VolumeMeter as Style;
+                        VolumeR.Style = VolumeMeter;
                     } 
             }
         }
