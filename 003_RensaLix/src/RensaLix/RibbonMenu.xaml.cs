@@ -178,13 +178,13 @@ namespace RensaLix
                                 button.IsEnabled = true;
                             }
                         }
-                        stackPanel.Children.Add((UIElement)image);
-                        stackPanel.Children.Add((UIElement)label);
+                        stackPanel.Children.Add(image);
+                        stackPanel.Children.Add(label);
                         button.Click += recentItem_Click;
-                        button.Content = (object)stackPanel;
-                        button.Tag = (object)RecentFiles[n];
+                        button.Content = stackPanel;
+                        button.Tag = RecentFiles[n];
                         button.Height = 21.0;
-                        button.ToolTip = (object)button.Tag.ToString();
+                        button.ToolTip = button.Tag.ToString();
                         button.Padding = new Thickness(0.0);
                         button.Width = 220.0;
                         Button button2 = new Button();
@@ -197,15 +197,15 @@ namespace RensaLix
                         bitmapImage3.UriSource = new Uri("pack://application:,,,/ViennaResources;Component/Images/" + "historyRemoveMenuIcon.png");
                         image2.Source = bitmapImage3;
                         bitmapImage3.EndInit();
-                        button2.Content = (object)image2;
+                        button2.Content = image2;
                         button2.Width = 24.0;
                         button2.Height = 21.0;
-                        button2.Tag = (object)n;
-                        button2.ToolTip = (object)RecentFiles[n];
+                        button2.Tag = n;
+                        button2.ToolTip = RecentFiles[n];
                         button2.Click += recentItemRemove_Click;
-                        source.Children.Add((UIElement)button);
-                        source.Children.Add((UIElement)button2);
-                        recentFileItems.Items.Add((object)source);
+                        source.Children.Add(button);
+                        source.Children.Add(button2);
+                        recentFileItems.Items.Add(source);
                     }
                 }
                 else
