@@ -88,7 +88,7 @@ namespace RensaLix
                 "Codecs\\FFMpeg\\ffprobe.exe",
         };
 
-        private int g = -1;
+        private int checkIndex = -1;
         private List<string> errorfiles = new List<string>();
 
         public SplashWindow()
@@ -188,16 +188,16 @@ namespace RensaLix
                 var txtLines = File.ReadLines(RootPath + "\\Configs\\FileList.txt").ToList();
 
                 CheckProgressBar.Maximum = txtLines.Count;
-                if (g < txtLines.Count - 1)
+                if (checkIndex < txtLines.Count - 1)
                 {
-                    g = g + 1;
-                    string str = txtLines[g];
+                    checkIndex = checkIndex + 1;
+                    string str = txtLines[checkIndex];
 
                     if (!File.Exists(RootPath + "\\" + str) || new FileInfo(RootPath + "\\" + str).Length == 0)
                     {
                         errorfiles.Add(str);
                     }
-                    CheckProgressBar.Value = g + 1;
+                    CheckProgressBar.Value = checkIndex + 1;
                 }
                 else
                 {
@@ -272,15 +272,15 @@ namespace RensaLix
             else
             {
                 CheckProgressBar.Maximum = checkfiles.Length;
-                if (g < checkfiles.Length - 1)
+                if (checkIndex < checkfiles.Length - 1)
                 {
-                    g = g + 1;
-                    string str = checkfiles[g];
+                    checkIndex = checkIndex + 1;
+                    string str = checkfiles[checkIndex];
                     if (!File.Exists(str))
                     {
                         errorfiles.Add(str);
                     }
-                    CheckProgressBar.Value = g + 1;
+                    CheckProgressBar.Value = checkIndex + 1;
                 }
                 else
                 {
