@@ -32,12 +32,12 @@ namespace RensaLix
 
         IniFile ini = new IniFile(RootPath + "\\Settings.ini");
 
-        private string filePath3;
+        private string presetsPath;
         Microsoft.Win32.SaveFileDialog saveFileDialog1 = new Microsoft.Win32.SaveFileDialog();
         public delegate void ClearRecentEventHandler();
         public event ClearRecentEventHandler ClearRecent;
 
-        XDocument xdoc3 = new XDocument();
+        XDocument presetsDoc = new XDocument();
 
         bool newacodecs = false;
         bool newvcodecs = false;
@@ -123,8 +123,8 @@ namespace RensaLix
             }
 
 
-            filePath3 = RootPath + "\\Configs\\presets.xml";
-            xdoc3 = XDocument.Load(filePath3);
+            presetsPath = RootPath + "\\Configs\\presets.xml";
+            presetsDoc = XDocument.Load(presetsPath);
            
             if (File.Exists(RootPath + "\\Configs\\videoURL.txt"))
             {
@@ -160,7 +160,7 @@ namespace RensaLix
 
         private void presetsloading()
         {
-            foreach (XElement xele2 in xdoc3.Descendants("PresetName"))
+            foreach (XElement xele2 in presetsDoc.Descendants("PresetName"))
             {
                 if (xele2.FirstAttribute.Value == "Custom")
                 {
@@ -848,7 +848,7 @@ namespace RensaLix
 
             if (s != null)
             {
-                IEnumerable<XElement> selectedPresets = from xle1 in xdoc3.Root.Descendants("PresetList") where xle1.Element("PresetName").Value == s select xle1;
+                IEnumerable<XElement> selectedPresets = from xle1 in presetsDoc.Root.Descendants("PresetList") where xle1.Element("PresetName").Value == s select xle1;
 
 
                 foreach (XElement xele2 in selectedPresets)
@@ -869,10 +869,10 @@ namespace RensaLix
 
         private void CusRemButton_Click(object sender, RoutedEventArgs e)
         {
-            xdoc3.Descendants("PresetList").
+            presetsDoc.Descendants("PresetList").
                 Where(node => (string)node.Element("PresetName") == SeCombobox.Text)
                 .Remove();
-            xdoc3.Save(RootPath + "\\Configs\\presets.xml");
+            presetsDoc.Save(RootPath + "\\Configs\\presets.xml");
             SeCombobox.Items.Clear();
             presetsloading();
             CusRemButton.IsEnabled = false;
