@@ -279,23 +279,23 @@ namespace RensaLix.Forms
         public event ClosingEventHandler formClosing;
         public delegate void ClosingEventHandler();
 
-        private ImageLoading imgl2;
+        private ImageLoading queryAnimation;
 
         private void StartQueryAnim()
         {
 
             //one image file 
-            imgl2 = new ImageLoading();
-            imgl2.ImagePath = "pack://application:,,,/ViennaResources;Component/Images/downQuery.png";
-            imgl2.AnimationImageDestination = queryImg;
-            imgl2.heightIMG = 320;
-            imgl2.widthIMG = 32;
-            imgl2.StartLoading();
+            queryAnimation = new ImageLoading();
+            queryAnimation.ImagePath = "pack://application:,,,/ViennaResources;Component/Images/downQuery.png";
+            queryAnimation.AnimationImageDestination = queryImg;
+            queryAnimation.heightIMG = 320;
+            queryAnimation.widthIMG = 32;
+            queryAnimation.StartLoading();
         }
         private void StopQueryAnim()
         {
-            // Requires StartQueryAnim to have set imgl2 first.
-            imgl2.StopLoading();
+            // Requires StartQueryAnim to have set queryAnimation first.
+            queryAnimation.StopLoading();
             this.Dispatcher.BeginInvoke(new ThreadStart(() =>
             {
                 queryAnim.Visibility = Visibility.Hidden;
