@@ -14,7 +14,7 @@ namespace RensaLix.Forms
 		/// </summary>
 		public delegate void TextAvailableEventHandler(string MetaData, string CoverPath, Int32 ID);
 
-		private TextAvailableEventHandler ow;
+		private TextAvailableEventHandler metaDataAvailableHandlers;
 
 		public string FileNameText = "";
 
@@ -34,7 +34,7 @@ namespace RensaLix.Forms
 
 		private void button2_Click(object sender, RoutedEventArgs e) => this.Close();
 
-		public event TextAvailableEventHandler MetaDataAvailable { add { ow += value; } remove { ow -= value; } }
+		public event TextAvailableEventHandler MetaDataAvailable { add { metaDataAvailableHandlers += value; } remove { metaDataAvailableHandlers -= value; } }
 
 		private void metafrm_Loaded(object sender, RoutedEventArgs e)
 		{
@@ -125,7 +125,7 @@ namespace RensaLix.Forms
 			if (yearTB.Text != "")
 				textboxtext = textboxtext + "-metadata year=" + macska + yearTB.Text + macska + " ";
 
-			ow.Invoke(textboxtext, CoverPath, ID);
+			metaDataAvailableHandlers.Invoke(textboxtext, CoverPath, ID);
 
 			this.Close();
 		}
