@@ -488,7 +488,7 @@ namespace RensaLix
             Close();
         }
 
-        private void Download32Button_Click(object sender, RoutedEventArgs e)
+        private void DownloadButton_Click(object sender, RoutedEventArgs e)
         {
 
             saveFileDialog1.Filter = "(*" + Path.GetExtension(Updates.downloadSetup) + ")|*" + Path.GetExtension(Updates.downloadSetup) + "|Minden fájl (*.*)|*.*";
