@@ -723,7 +723,7 @@ namespace RensaLix.Forms
 
                 #region Icon "Replace"
 
-                string FullTitleReplac = FullTitle;
+                string trayTitle = FullTitle;
 
                 // NotifyIcon.Text only accepts a limited length, so longer titles are cut to 62
                 // characters before they are assigned. For example, a 70-character title keeps its
@@ -731,13 +731,13 @@ namespace RensaLix.Forms
                 if (FullTitle.Length > 63)
                 {
 
-                    FullTitleReplac = FullTitle.Substring(0, 62);
+                    trayTitle = FullTitle.Substring(0, 62);
                 }
 
                 // The cut title doubles as the "last shown" marker. A balloon appears only when it
                 // differs from the current tray text, which happens once per track change, not on
                 // every tick.
-                if (FullTitleReplac != notifier.Text)
+                if (trayTitle != notifier.Text)
                 {
                     #region Értesítő
 
@@ -750,7 +750,7 @@ namespace RensaLix.Forms
 
                     }
 
-                    notifier.Text = FullTitleReplac;
+                    notifier.Text = trayTitle;
 
                     #endregion
                 }
