@@ -150,8 +150,8 @@ namespace RensaLix.Forms
             notifier.MouseDoubleClick += new System.Windows.Forms.MouseEventHandler(notifier_MouseDown);
 
 
-            var iconPath = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/ViennaResources;Component/images/calberio.ico")).Stream;
-            notifier.Icon = new System.Drawing.Icon(iconPath);
+            var iconStream = System.Windows.Application.GetResourceStream(new Uri("pack://application:,,,/ViennaResources;Component/images/calberio.ico")).Stream;
+            notifier.Icon = new System.Drawing.Icon(iconStream);
         }
 
         private void spectrumAnalyzer_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
@@ -723,7 +723,7 @@ namespace RensaLix.Forms
 
                 #region Icon "Replace"
 
-                string FullTitleReplac = FullTitle;
+                string trayTitle = FullTitle;
 
                 // NotifyIcon.Text only accepts a limited length, so longer titles are cut to 62
                 // characters before they are assigned. For example, a 70-character title keeps its
@@ -731,13 +731,13 @@ namespace RensaLix.Forms
                 if (FullTitle.Length > 63)
                 {
 
-                    FullTitleReplac = FullTitle.Substring(0, 62);
+                    trayTitle = FullTitle.Substring(0, 62);
                 }
 
                 // The cut title doubles as the "last shown" marker. A balloon appears only when it
                 // differs from the current tray text, which happens once per track change, not on
                 // every tick.
-                if (FullTitleReplac != notifier.Text)
+                if (trayTitle != notifier.Text)
                 {
                     #region Értesítő
 
@@ -750,7 +750,7 @@ namespace RensaLix.Forms
 
                     }
 
-                    notifier.Text = FullTitleReplac;
+                    notifier.Text = trayTitle;
 
                     #endregion
                 }
@@ -781,15 +781,15 @@ namespace RensaLix.Forms
                 {
                     stations.ReadXml(reader);
                 }
-                var users = new List<Stations>();
+                var stationList = new List<Stations>();
                 // The table's first four columns must exist in that order. The row whose URL
                 // matches the last station supplies ListName for the footer and the recording
                 // folder.
                 for (var i = 0; i < stations.Tables[0].Rows.Count; i++)
                 {
                     var row = stations.Tables[0].Rows[i];
-                    users.Add(new Stations { RadioName = row[0].ToString(), Location = row[1].ToString(), Genre = row[2].ToString(), URL = row[3].ToString() });
-                    ListLv.ItemsSource = users;
+                    stationList.Add(new Stations { RadioName = row[0].ToString(), Location = row[1].ToString(), Genre = row[2].ToString(), URL = row[3].ToString() });
+                    ListLv.ItemsSource = stationList;
 
                     if (row[3].ToString() == lastStation)
                     {

@@ -415,17 +415,17 @@ namespace RensaLix
                     {
                         if (k != index)
                         {
-                            ListBoxCategoryItem abcd;
+                            ListBoxCategoryItem otherFormat;
                             if (IsAudio == false)
                             {
-                                abcd = (ListBoxCategoryItem)vidcategoryList.Items[k];
-                                if (abcd != null)
+                                otherFormat = (ListBoxCategoryItem)vidcategoryList.Items[k];
+                                if (otherFormat != null)
                                 {
-                                    if (abcd.IconSource != null)
+                                    if (otherFormat.IconSource != null)
                                     {
                                         BitmapImage IconBitmap = new BitmapImage();
                                         IconBitmap.BeginInit();
-                                        IconBitmap.UriSource = abcd.IconSource;
+                                        IconBitmap.UriSource = otherFormat.IconSource;
                                         IconBitmap.EndInit();
 
                                         CroppedBitmap cropped = new CroppedBitmap();
@@ -435,21 +435,21 @@ namespace RensaLix
 
                                         cropped.EndInit();
 
-                                        abcd.ListImage = cropped;
+                                        otherFormat.ListImage = cropped;
                                         vidcategoryList.Items.Refresh();
                                     }
                                 }
                             }
                             else
                             {
-                                abcd = (ListBoxCategoryItem)audcategoryList.Items[k];
-                                if (abcd != null)
+                                otherFormat = (ListBoxCategoryItem)audcategoryList.Items[k];
+                                if (otherFormat != null)
                                 {
-                                    if (abcd.IconSource != null)
+                                    if (otherFormat.IconSource != null)
                                     {
                                         BitmapImage IconBitmap = new BitmapImage();
                                         IconBitmap.BeginInit();
-                                        IconBitmap.UriSource = abcd.IconSource;
+                                        IconBitmap.UriSource = otherFormat.IconSource;
                                         IconBitmap.EndInit();
 
                                         CroppedBitmap cropped = new CroppedBitmap();
@@ -459,7 +459,7 @@ namespace RensaLix
 
                                         cropped.EndInit();
 
-                                        abcd.ListImage = cropped;
+                                        otherFormat.ListImage = cropped;
                                         audcategoryList.Items.Refresh();
                                     }
                                 }
@@ -499,12 +499,12 @@ namespace RensaLix
 
                 // GroupBy keeps the first-appearance order of formats, so each distinct format
                 // becomes one category in the order it first occurs in the file. groups feed
-                // AudioCategory and vgroups feed VideoCategory, despite the list names.
+                // AudioCategory and vgroups feed VideoCategory.
                 var groups = SettingsPreload.axd.Descendants("PresetList").Attributes("value").GroupBy(x => (String)x).ToList();
-                List<String> newVideoCategory = new List<String>();
+                List<String> audioFormats = new List<String>();
 
                 var vgroups = SettingsPreload.vxd.Descendants("PresetList").Attributes("value").GroupBy(x => (String)x).ToList();
-                List<String> newAudioCategory = new List<String>();
+                List<String> videoFormats = new List<String>();
 
                 List<String> favourite = SettingsPreload.vxd.Root.Descendants("PresetList").Elements("Favourite").Select(x => x.Value).ToList();
                 List<String> favourite2 = SettingsPreload.axd.Root.Descendants("PresetList").Elements("Favourite").Select(x => x.Value).ToList();
@@ -524,7 +524,7 @@ namespace RensaLix
 
                 foreach (var g in groups)
                 {
-                    newVideoCategory.Add(g.Key);
+                    audioFormats.Add(g.Key);
                     AudioCategory.Add(new ListBoxCategoryItem()
                     {
                         Format = g.Key,
@@ -532,7 +532,7 @@ namespace RensaLix
                 }
                 foreach (var g in vgroups)
                 {
-                    newAudioCategory.Add(g.Key);
+                    videoFormats.Add(g.Key);
                     VideoCategory.Add(new ListBoxCategoryItem()
                     {
                         Format = g.Key,
@@ -541,7 +541,7 @@ namespace RensaLix
 
                 string desc = "";
                 // Runs once per audio preset, not once per format. The last preset of each format
-                // decides that format's icon. The inner bound newVideoCategory.Count equals
+                // decides that format's icon. The inner bound audioFormats.Count equals
                 // AudioCategory.Count because both are filled from groups.
                 for (int i = 0; i < formatlist.Count; i++)
                 {
@@ -559,7 +559,7 @@ namespace RensaLix
                     iconCropped.EndInit();
 
 
-                    for (int z = 0; z < newVideoCategory.Count; z++)
+                    for (int z = 0; z < audioFormats.Count; z++)
                     {
                         if (formatlist[i] == AudioCategory[z].Format)
                         {
@@ -569,7 +569,7 @@ namespace RensaLix
                     }
                 }
 
-                // Same pass for video formats. newAudioCategory.Count matches VideoCategory.Count
+                // Same pass for video formats. videoFormats.Count matches VideoCategory.Count
                 // because both come from vgroups.
                 for (int j = 0; j < vformatlist.Count; j++)
                 {
@@ -586,7 +586,7 @@ namespace RensaLix
 
                     iconCropped2.EndInit();
 
-                    for (int y = 0; y < newAudioCategory.Count; y++)
+                    for (int y = 0; y < videoFormats.Count; y++)
                     {
                         if (vformatlist[j] == VideoCategory[y].Format)
                         {
@@ -733,7 +733,7 @@ namespace RensaLix
                 xdocument = XDocument.Load(url);
                 // The query runs lazily when the loop below enumerates it. A PresetList without a
                 // PresetName element makes it throw.
-                var ptuChild = xdocument.Root.Descendants("PresetList")
+                var matchingPresets = xdocument.Root.Descendants("PresetList")
                                        .Where(xNode => xNode.Element("PresetName").Value == selectedText);
 
 
@@ -748,7 +748,7 @@ namespace RensaLix
 
                     // The file is saved once per matching entry that has a Favourite element. With
                     // no match the icon still changes but nothing is written.
-                    foreach (XElement xElement in ptuChild)
+                    foreach (XElement xElement in matchingPresets)
                     {
                         if (xElement.Element("Favourite") != null)
                         {
@@ -766,7 +766,7 @@ namespace RensaLix
                     (sender as System.Windows.Controls.Image).Source = image;
                     (sender as System.Windows.Controls.Image).Tag = "false";
 
-                    foreach (XElement xElement in ptuChild)
+                    foreach (XElement xElement in matchingPresets)
                     {
                         if (xElement.Element("Favourite") != null)
                         {
@@ -814,9 +814,9 @@ namespace RensaLix
                 XDocument xdocument = new XDocument();
                 string url = RootPath + "\\Configs\\presets.xml";
                 xdocument = XDocument.Load(url);
-                var ptuChild = xdocument.Root.Descendants("PresetList")
+                var matchingPresets = xdocument.Root.Descendants("PresetList")
                                        .Where(xNode => xNode.Element("PresetName").Value == selectedText);
-                foreach (XElement xElement in ptuChild)
+                foreach (XElement xElement in matchingPresets)
                 {
 
                     if (xElement.Element("PresetName") != null)
@@ -879,14 +879,14 @@ namespace RensaLix
                 XDocument xdocument = new XDocument();
                 string url = RootPath + "\\Configs\\custompreset.xml";
                 xdocument = XDocument.Load(url);
-                var ptuChild = xdocument.Root.Descendants("CustomSettings")
+                var matchingPresets = xdocument.Root.Descendants("CustomSettings")
                                        .Where(xNode => xNode.Element("PresetName").Value == selectedText);
-                foreach (XElement xElement in ptuChild)
+                foreach (XElement xElement in matchingPresets)
                 {
                     if (xElement.Element("PresetName") != null)
                     {
-                        string naev = xElement.Element("PresetName").Value.ToString();
-                        if ((sender as System.Windows.Controls.Image).Tag.ToString() == naev)
+                        string presetName = xElement.Element("PresetName").Value.ToString();
+                        if ((sender as System.Windows.Controls.Image).Tag.ToString() == presetName)
                         {
                             xElement.Remove();
                             xdocument.Save(RootPath + "\\Configs\\custompreset.xml");

@@ -32,12 +32,12 @@ namespace RensaLix
 
         IniFile ini = new IniFile(RootPath + "\\Settings.ini");
 
-        private string filePath3;
+        private string presetsPath;
         Microsoft.Win32.SaveFileDialog saveFileDialog1 = new Microsoft.Win32.SaveFileDialog();
         public delegate void ClearRecentEventHandler();
         public event ClearRecentEventHandler ClearRecent;
 
-        XDocument xdoc3 = new XDocument();
+        XDocument presetsDoc = new XDocument();
 
         bool newacodecs = false;
         bool newvcodecs = false;
@@ -123,8 +123,8 @@ namespace RensaLix
             }
 
 
-            filePath3 = RootPath + "\\Configs\\presets.xml";
-            xdoc3 = XDocument.Load(filePath3);
+            presetsPath = RootPath + "\\Configs\\presets.xml";
+            presetsDoc = XDocument.Load(presetsPath);
            
             if (File.Exists(RootPath + "\\Configs\\videoURL.txt"))
             {
@@ -147,11 +147,11 @@ namespace RensaLix
                     }
                 }
                 System.IO.StreamWriter linkfile = new System.IO.StreamWriter(RootPath + "\\Configs\\videoURL.txt");
-                linkfile.Write((object)sb);
+                linkfile.Write(sb);
                 linkfile.Close();
             }
 
-            downSpeedUP.Text = ini.IniReadValue("Path", "Youtube-dl").Replace("Codecs\\Youtube\\", "");
+            DownloaderProgramCb.Text = ini.IniReadValue("Path", "Youtube-dl").Replace("Codecs\\Youtube\\", "");
 
             presetsloading();
             MainPageLoad();
@@ -160,7 +160,7 @@ namespace RensaLix
 
         private void presetsloading()
         {
-            foreach (XElement xele2 in xdoc3.Descendants("PresetName"))
+            foreach (XElement xele2 in presetsDoc.Descendants("PresetName"))
             {
                 if (xele2.FirstAttribute.Value == "Custom")
                 {
@@ -488,7 +488,7 @@ namespace RensaLix
             Close();
         }
 
-        private void Download32Button_Click(object sender, RoutedEventArgs e)
+        private void DownloadButton_Click(object sender, RoutedEventArgs e)
         {
 
             saveFileDialog1.Filter = "(*" + Path.GetExtension(Updates.downloadSetup) + ")|*" + Path.GetExtension(Updates.downloadSetup) + "|Minden fájl (*.*)|*.*";
@@ -771,20 +771,15 @@ namespace RensaLix
 
 
 
-            bool value = (bool)dxva2Cb.IsChecked;
-            SettingsPreload.dxva2Set = value;
+            SettingsPreload.dxva2Set = (bool)dxva2Cb.IsChecked;
 
-            value = (bool)qsvCb.IsChecked;
-            SettingsPreload.qsvSet = value;
+            SettingsPreload.qsvSet = (bool)qsvCb.IsChecked;
 
-            value = (bool)cudaCb.IsChecked;
-            SettingsPreload.cudaSet = value;
+            SettingsPreload.cudaSet = (bool)cudaCb.IsChecked;
 
-            value = (bool)nvencCb.IsChecked;
-            SettingsPreload.nvencSet = value;
+            SettingsPreload.nvencSet = (bool)nvencCb.IsChecked;
 
-            value = (bool)AmdAppCb.IsChecked;
-            SettingsPreload.amdvceSet = value;
+            SettingsPreload.amdvceSet = (bool)AmdAppCb.IsChecked;
 
 
 
@@ -830,8 +825,8 @@ namespace RensaLix
                 ini.IniWriteValue("Settings", "Blur", "0");
             }
 
-            PelmeLix.Youtube.YoutubePath = RootPath + "\\Codecs\\Youtube\\" + downSpeedUP.Text;
-            ini.IniWriteValue("Path", "Youtube-dl", "Codecs\\Youtube\\" + downSpeedUP.Text);
+            PelmeLix.Youtube.YoutubePath = RootPath + "\\Codecs\\Youtube\\" + DownloaderProgramCb.Text;
+            ini.IniWriteValue("Path", "Youtube-dl", "Codecs\\Youtube\\" + DownloaderProgramCb.Text);
 
             this.Close();
         }
@@ -853,7 +848,7 @@ namespace RensaLix
 
             if (s != null)
             {
-                IEnumerable<XElement> selectedPresets = from xle1 in xdoc3.Root.Descendants("PresetList") where xle1.Element("PresetName").Value == s select xle1;
+                IEnumerable<XElement> selectedPresets = from xle1 in presetsDoc.Root.Descendants("PresetList") where xle1.Element("PresetName").Value == s select xle1;
 
 
                 foreach (XElement xele2 in selectedPresets)
@@ -874,10 +869,10 @@ namespace RensaLix
 
         private void CusRemButton_Click(object sender, RoutedEventArgs e)
         {
-            xdoc3.Descendants("PresetList").
+            presetsDoc.Descendants("PresetList").
                 Where(node => (string)node.Element("PresetName") == SeCombobox.Text)
                 .Remove();
-            xdoc3.Save(RootPath + "\\Configs\\presets.xml");
+            presetsDoc.Save(RootPath + "\\Configs\\presets.xml");
             SeCombobox.Items.Clear();
             presetsloading();
             CusRemButton.IsEnabled = false;
