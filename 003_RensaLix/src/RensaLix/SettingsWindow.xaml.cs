@@ -45,7 +45,7 @@ namespace RensaLix
 
         bool CondecsLoaded = false;
         string Beta = "";
-        string macska = "\"";
+        string quote = "\"";
 
         DispatcherTimer timer = new DispatcherTimer();
         DispatcherTimer timer2 = new DispatcherTimer();
@@ -555,7 +555,7 @@ namespace RensaLix
                             {
                                 process = new Process();
                                 process.StartInfo.FileName = temp + "\\rensalix\\Update\\RensaLix.exe";
-                                process.StartInfo.Arguments = Updates.SetupPortableX64 + " /DIR=" + macska + RootPath + macska;
+                                process.StartInfo.Arguments = Updates.SetupPortableX64 + " /DIR=" + quote + RootPath + quote;
                                 process.Start();
                                 Environment.Exit(1);
                             }
@@ -571,7 +571,7 @@ namespace RensaLix
                             {
                                 process = new Process();
                                 process.StartInfo.FileName = temp + "\\rensalix\\Update\\RensaLix.exe";
-                                process.StartInfo.Arguments = Updates.SetupPortable + " /DIR=" + macska + RootPath + macska;
+                                process.StartInfo.Arguments = Updates.SetupPortable + " /DIR=" + quote + RootPath + quote;
                                 process.Start();
                                 Environment.Exit(1);
                             }

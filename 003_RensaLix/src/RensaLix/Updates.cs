@@ -35,7 +35,7 @@ namespace RensaLix
         private static BackgroundWorker backgroundWorkerAddons = new BackgroundWorker();
         static string temp = System.IO.Path.GetTempPath();
         public static WebClient Updateclient;
-        static string macska = "\"";
+        static string quote = "\"";
         static bool AutoAddonUpdate = false;
         public static AutoResetEvent _resetEvent = new AutoResetEvent(false);
 
@@ -393,7 +393,7 @@ namespace RensaLix
                             {
                                 Process process = new Process();
                                 process.StartInfo.FileName = temp + "\\rensalix\\Update\\RensaLix.exe";
-                                process.StartInfo.Arguments = SetupPortableX64 + " /DIR=" + macska + RootPath + macska;
+                                process.StartInfo.Arguments = SetupPortableX64 + " /DIR=" + quote + RootPath + quote;
                                 process.StartInfo.UseShellExecute = true;
                                 process.StartInfo.Verb = "runas";
                                 process.Start();
@@ -415,7 +415,7 @@ namespace RensaLix
                             {
                                 Process process = new Process();
                                 process.StartInfo.FileName = temp + "\\rensalix\\Update\\RensaLix.exe";
-                                process.StartInfo.Arguments = SetupPortable + " /DIR=" + macska + RootPath + macska;
+                                process.StartInfo.Arguments = SetupPortable + " /DIR=" + quote + RootPath + quote;
                                 process.Start();
                                 Environment.Exit(1);
                             }
@@ -832,7 +832,7 @@ namespace RensaLix
 
                 Process config = new Process();
                 config.StartInfo.FileName = "cmd.exe";
-                config.StartInfo.Arguments = "/C " + macska + RootPath + "\\Codecs\\Youtube\\youtube-dl.exe" + macska + Certificate + " -U";
+                config.StartInfo.Arguments = "/C " + quote + RootPath + "\\Codecs\\Youtube\\youtube-dl.exe" + quote + Certificate + " -U";
                 config.EnableRaisingEvents = true;
                 if (HideCMD)
                 {
@@ -867,7 +867,7 @@ namespace RensaLix
 
                 Process config = new Process();
                 config.StartInfo.FileName = "cmd.exe";
-                config.StartInfo.Arguments = "/C " + macska + RootPath + "\\Codecs\\Youtube\\yt-dlp.exe" + macska + Certificate + " -U";
+                config.StartInfo.Arguments = "/C " + quote + RootPath + "\\Codecs\\Youtube\\yt-dlp.exe" + quote + Certificate + " -U";
                 config.EnableRaisingEvents = true;
                 if (HideCMD)
                 {

@@ -26,7 +26,7 @@ namespace RensaLix.Forms
 		/// Holds a single double-quote character, which wraps each tag value so values containing
 		/// spaces stay one argument.
 		/// </summary>
-		string macska = "\"";
+		string quote = "\"";
 
 		public Int32 ID = 0;
 
@@ -111,19 +111,19 @@ namespace RensaLix.Forms
 			// gives -metadata title="Foo" . If all fields are empty, the string stays empty.
 			string textboxtext = "";
 			if (titleTB.Text != "")
-				textboxtext = textboxtext + "-metadata title=" + macska + titleTB.Text + macska + " ";
+				textboxtext = textboxtext + "-metadata title=" + quote + titleTB.Text + quote + " ";
 
 			if (actorsTB.Text != "")
-				textboxtext = textboxtext + "-metadata artist=" + macska + actorsTB.Text + macska + " ";
+				textboxtext = textboxtext + "-metadata artist=" + quote + actorsTB.Text + quote + " ";
 
 			if (composerTB.Text != "")
-				textboxtext = textboxtext + "-metadata composer=" + macska + composerTB.Text + macska + " ";
+				textboxtext = textboxtext + "-metadata composer=" + quote + composerTB.Text + quote + " ";
 
 			if (commentsTB.Text != "")
-				textboxtext = textboxtext + "-metadata comment=" + macska + commentsTB.Text + macska + " ";
+				textboxtext = textboxtext + "-metadata comment=" + quote + commentsTB.Text + quote + " ";
 
 			if (yearTB.Text != "")
-				textboxtext = textboxtext + "-metadata year=" + macska + yearTB.Text + macska + " ";
+				textboxtext = textboxtext + "-metadata year=" + quote + yearTB.Text + quote + " ";
 
 			metaDataAvailableHandlers.Invoke(textboxtext, CoverPath, ID);
 
