@@ -8,7 +8,7 @@ using System.Windows.Controls;
 using System.Windows.Interop;
 using System.Windows.Media;
 
-namespace WpfBlur2
+namespace WpfBlur
 {
 	/// <summary>
 	/// Turns on blur behind a window, clipped to a rounded rectangle matching a Border's corner
