@@ -263,7 +263,7 @@ namespace RensaLix
             }
         }
 
-        private void View5_Click(object sender, RoutedEventArgs e)
+        private void MoveUp_Click(object sender, RoutedEventArgs e)
         {
             if (listView1.SelectedItem != null)
             {
@@ -281,7 +281,7 @@ namespace RensaLix
             }
         }
 
-        private void View6_Click(object sender, RoutedEventArgs e)
+        private void MoveDown_Click(object sender, RoutedEventArgs e)
         {
             if (listView1.SelectedItem != null)
             {
@@ -322,7 +322,7 @@ namespace RensaLix
         {
             // IsChecked is a nullable bool, so only true shows the status bar. False and null both
             // hide it.
-            if (View9.IsChecked == true)
+            if (ShowStatusBar.IsChecked == true)
             {
                 Statusbar.Visibility = Visibility.Visible;
             }
@@ -337,15 +337,15 @@ namespace RensaLix
         /// </summary>
         public void CompactMode()
         {
-            // View7 and View8 act as a pair, so one of them is kept checked as the opposite of the
+            // NormalView and CompactView act as a pair, so one of them is kept checked as the opposite of the
             // other.
-            if (View8.IsChecked == true)
+            if (CompactView.IsChecked == true)
             {
-                View7.IsChecked = false;
+                NormalView.IsChecked = false;
             }
             else
             {
-                View7.IsChecked = true;
+                NormalView.IsChecked = true;
             }
             // The custom aspect button is hidden in compact view and shown again in normal view.
             asceptcusBt.Visibility = Visibility.Collapsed;
@@ -356,13 +356,13 @@ namespace RensaLix
         /// </summary>
         public void NormalMode()
         {
-            if (View7.IsChecked == true)
+            if (NormalView.IsChecked == true)
             {
-                View8.IsChecked = false;
+                CompactView.IsChecked = false;
             }
             else
             {
-                View8.IsChecked = true;
+                CompactView.IsChecked = true;
             }
             asceptcusBt.Visibility = Visibility.Visible;
         }
@@ -370,7 +370,7 @@ namespace RensaLix
         /// <summary>
         /// Ribbonview: Show or Hide the StatusBar
         /// </summary>
-        private void View9_Click(object sender, RoutedEventArgs e)
+        private void ShowStatusBar_Click(object sender, RoutedEventArgs e)
         {
             statusBarHideShow();
         }
@@ -378,7 +378,7 @@ namespace RensaLix
         /// <summary>
         /// Ribbonview: Compact View
         /// </summary>
-        private void View8_Click(object sender, RoutedEventArgs e)
+        private void CompactView_Click(object sender, RoutedEventArgs e)
         {
             CompactMode();
         }
@@ -386,7 +386,7 @@ namespace RensaLix
         /// <summary>
         /// Ribbonview: Normal View
         /// </summary>
-        private void View7_Click(object sender, RoutedEventArgs e)
+        private void NormalView_Click(object sender, RoutedEventArgs e)
         {
             NormalMode();
         }
@@ -426,7 +426,7 @@ namespace RensaLix
             recentFileItems.Items.Refresh();
         }
 
-        private void View11_Click(object sender, RoutedEventArgs e)
+        private void CheckAll_Click(object sender, RoutedEventArgs e)
         {
             listView1.Focusable = true;
             // SelectAll toggles between checking and unchecking every row. IsItemSelected is set
@@ -557,7 +557,7 @@ namespace RensaLix
         /// <summary>
         /// Open FileProperties window when the file must be checked
         /// </summary>
-        private void View12_Click(object sender, RoutedEventArgs e)
+        private void FileProperties_Click(object sender, RoutedEventArgs e)
         {
             if (listView1.SelectedItem != null)
             {
