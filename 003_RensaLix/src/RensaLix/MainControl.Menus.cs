@@ -238,7 +238,7 @@ namespace RensaLix
         }
 
         // ABC Listazas
-        private void ShortUp_Click(object sender, RoutedEventArgs e)
+        private void SortAscending_Click(object sender, RoutedEventArgs e)
         {
             // An empty SortBy means no sort field has been chosen yet, so the order is left
             // unchanged.
@@ -253,7 +253,7 @@ namespace RensaLix
             }
         }
 
-        private void ShortDown_Click(object sender, RoutedEventArgs e)
+        private void SortDescending_Click(object sender, RoutedEventArgs e)
         {
             if (SortBy != "")
             {
@@ -570,69 +570,69 @@ namespace RensaLix
                 frmx.Show();
             }
         }
-        private void ShortList(int index)
+        private void CheckSortButton(int index)
         {
             if (index == 1)
             {
-                ShortName.IsChecked = true;
+                SortName.IsChecked = true;
             }
             // Only one sort option stays checked. Any index outside 1 to 4 leaves the checks
             // unchanged.
             switch (index)
             {
                 case 1:
-                    ShortName.IsChecked = true;
-                    ShortDate.IsChecked = false;
-                    ShortTime.IsChecked = false;
-                    ShortSize.IsChecked = false;
+                    SortName.IsChecked = true;
+                    SortDate.IsChecked = false;
+                    SortTime.IsChecked = false;
+                    SortSize.IsChecked = false;
                     break;
 
                 case 2:
-                    ShortName.IsChecked = false;
-                    ShortDate.IsChecked = true;
-                    ShortTime.IsChecked = false;
-                    ShortSize.IsChecked = false;
+                    SortName.IsChecked = false;
+                    SortDate.IsChecked = true;
+                    SortTime.IsChecked = false;
+                    SortSize.IsChecked = false;
                     break;
 
                 case 3:
-                    ShortName.IsChecked = false;
-                    ShortDate.IsChecked = false;
-                    ShortTime.IsChecked = true;
-                    ShortSize.IsChecked = false;
+                    SortName.IsChecked = false;
+                    SortDate.IsChecked = false;
+                    SortTime.IsChecked = true;
+                    SortSize.IsChecked = false;
                     break;
 
                 case 4:
-                    ShortName.IsChecked = false;
-                    ShortDate.IsChecked = false;
-                    ShortTime.IsChecked = false;
-                    ShortSize.IsChecked = true;
+                    SortName.IsChecked = false;
+                    SortDate.IsChecked = false;
+                    SortTime.IsChecked = false;
+                    SortSize.IsChecked = true;
                     break;
             }
         }
 
-        private void ShortName_Click(object sender, RoutedEventArgs e)
+        private void SortName_Click(object sender, RoutedEventArgs e)
         {
-            ShortList(1);
+            CheckSortButton(1);
             // SortBy holds the property name of ListViewItemsData that SortDescription uses. It
             // must match that property name exactly.
             SortBy = "ItemsName";
         }
 
-        private void ShortDate_Click(object sender, RoutedEventArgs e)
+        private void SortDate_Click(object sender, RoutedEventArgs e)
         {
-            ShortList(2);
+            CheckSortButton(2);
             SortBy = "ItemModify";
         }
 
-        private void ShortTime_Click(object sender, RoutedEventArgs e)
+        private void SortTime_Click(object sender, RoutedEventArgs e)
         {
-            ShortList(3);
+            CheckSortButton(3);
             SortBy = "ListTimeLbl";
         }
 
-        private void ShortSize_Click(object sender, RoutedEventArgs e)
+        private void SortSize_Click(object sender, RoutedEventArgs e)
         {
-            ShortList(4);
+            CheckSortButton(4);
             SortBy = "ListFileSizeLbl2";
         }
 
