@@ -346,7 +346,7 @@ namespace RensaLix
                     ProgressCircle.EndAngle = (int) percent*3.6;
 
                     DVDCalcSizeLb.Content = returnVal + "MB";
-                    label4.Content = (int) percent + @"%";
+                    ProgressPercentLb.Content = (int) percent + @"%";
                 }
                 else
                 {
@@ -356,7 +356,7 @@ namespace RensaLix
                     ProgressCircle.EndAngle = (int) percent*3.6;
 
                     DVDCalcSizeLb.Content = "0 MB";
-                    label4.Content = "0%";
+                    ProgressPercentLb.Content = "0%";
                 }
 
                 // Above capacity the ring is forced to a full 360 degrees and turned red, whatever
@@ -365,12 +365,12 @@ namespace RensaLix
                 {
                     ProgressCircle.Fill = Brushes.Tomato;
                     ProgressCircle.EndAngle = 360;
-                    label4.Foreground = Brushes.Tomato;
+                    ProgressPercentLb.Foreground = Brushes.Tomato;
                 }
                 else
                 {
                     ProgressCircle.Fill = (LinearGradientBrush) Application.Current.Resources["Purple_TextColorNew"];
-                    label4.Foreground = (LinearGradientBrush) Application.Current.Resources["Purple_TextColorNew"];
+                    ProgressPercentLb.Foreground = (LinearGradientBrush) Application.Current.Resources["Purple_TextColorNew"];
                 }
 
                 #endregion
@@ -770,7 +770,7 @@ namespace RensaLix
         public void ProgressHead(int value)
         {
             var prog = value/100.00;
-            label4.Content = value + "%";
+            ProgressPercentLb.Content = value + "%";
             // The ring angle is set only when one of the three tabs is marked selected through its
             // Tag.
             if (DownloadTab.Tag.ToString() == "IsSelected")
