@@ -614,7 +614,7 @@ namespace RensaLix
                             dialog.cancelButton.Content = "Leállítás";
                             dialog.CustomButton1.Visibility = Visibility.Visible;
                             dialog.CustomButton1.Content = "Újrapróbálás";
-                            dialog.CustomButton1.Click += checkButton_Click;
+                            dialog.CustomButton1.Click += RetryBurn_Click;
                
                             dialog.Owner = Window.GetWindow(this);
                             dialog.ShowDialog();
@@ -623,7 +623,7 @@ namespace RensaLix
 
         }
 
-        private void checkButton_Click(object sender,RoutedEventArgs e)
+        private void RetryBurn_Click(object sender,RoutedEventArgs e)
         {
             var check = new DVDCreate();
             check.DVDBurnData += DVD_BurnData;

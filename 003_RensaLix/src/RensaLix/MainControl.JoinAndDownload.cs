@@ -505,7 +505,7 @@ namespace RensaLix
                         DFrm.DownloadPath = TargetTb.Text;
                         DFrm.Owner = Window.GetWindow(this);
                         // Feliratkozás a szöveghez az esemény figyeléséhez
-                        DFrm.TextAvailable += new VideoDownloadAdd.TextAvailableEventHandler(ResForm_TextAvailable);
+                        DFrm.TextAvailable += new VideoDownloadAdd.TextAvailableEventHandler(VideoDownloadAdd_TextAvailable);
                         DFrm.Show();
                     }
                 }
@@ -535,7 +535,7 @@ namespace RensaLix
             DFrm.DownloadPath = TargetTb.Text;
             DFrm.Owner = Window.GetWindow(this);
             // Feliratkozás a szöveghez az esemény figyeléséhez
-            DFrm.TextAvailable += new VideoDownloadAdd.TextAvailableEventHandler(ResForm_TextAvailable);
+            DFrm.TextAvailable += new VideoDownloadAdd.TextAvailableEventHandler(VideoDownloadAdd_TextAvailable);
             isListDownload = false;
             DFrm.Show();
         }

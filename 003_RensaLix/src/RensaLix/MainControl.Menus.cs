@@ -212,12 +212,12 @@ namespace RensaLix
             ListviewObject = (ListViewItemsData)listView1.SelectedItem;
             FileRename frmx = new FileRename(ListviewObject.ItemsName);
             frmx.Owner = Window.GetWindow(this);
-            frmx.TextAvailable += new FileRename.TextAvailableEventHandler(Frm2_TextAvailable);
+            frmx.TextAvailable += new FileRename.TextAvailableEventHandler(FileRename_TextAvailable);
             frmx.ShowDialog();
         }
 
         //Rename the ListViewItem
-        void Frm2_TextAvailable(string T)
+        void FileRename_TextAvailable(string T)
         {
             // This uses the current selection, so it relies on the rename dialog having been
             // opened for that same item.
@@ -233,7 +233,7 @@ namespace RensaLix
             ListviewObject = (ListViewItemsData)listView1.SelectedItem;
             FileRename frmx = new FileRename(ListviewObject.ItemsName);
             frmx.Owner = Window.GetWindow(this);
-            frmx.TextAvailable += new FileRename.TextAvailableEventHandler(Frm2_TextAvailable);
+            frmx.TextAvailable += new FileRename.TextAvailableEventHandler(FileRename_TextAvailable);
             frmx.ShowDialog();
         }
 

@@ -373,7 +373,7 @@ namespace RensaLix
                 VolumeMeter.Start();
                 // AudioRecEnd is attached to this new FFMPEG instance each time, so each start
                 // adds its own handler.
-                ffmpeg.AudioRecEnd += new EventHandler(recCapEnd);
+                ffmpeg.AudioRecEnd += new EventHandler(RecordingEnd);
                 // Tick is attached again on every start, so after several recordings the handler
                 // runs several times per tick.
                 RecordingTimer.Tick += new EventHandler(RecordingTimer_Tick);
@@ -497,7 +497,7 @@ namespace RensaLix
                 recCapStop.IsEnabled = true;
 
                 VolumeMeter.Start();
-                ffmpeg.VideoRecEnd += new EventHandler(recCapEnd);
+                ffmpeg.VideoRecEnd += new EventHandler(RecordingEnd);
                 RecordingTimer.Tick += new EventHandler(RecordingTimer_Tick);
                 RecordingTimer.Interval = new TimeSpan(0, 0, 0, 0, 200);
                 RecordingTimer.Start();
@@ -509,7 +509,7 @@ namespace RensaLix
         /// Called by either recording's end event, possibly off the UI thread, so the controls are
         /// reset through the dispatcher.
         /// </summary>
-        private void recCapEnd(object sender, EventArgs e)
+        private void RecordingEnd(object sender, EventArgs e)
         {
 
             this.Dispatcher.BeginInvoke((ThreadStart)(() =>
@@ -551,7 +551,7 @@ namespace RensaLix
         #endregion
         #region "Youtube"
 
-        private void ResForm_TextAvailable(string ID, string name,
+        private void VideoDownloadAdd_TextAvailable(string ID, string name,
                                           string time, string Thumb, bool OnlyAudio, string UserName,
                                           string PassWord, string SelectedExt, string ExtTag, string Resolution, string ASize)
         {

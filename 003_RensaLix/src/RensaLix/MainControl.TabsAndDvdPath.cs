@@ -141,7 +141,7 @@ namespace RensaLix
             StartDVDCreate.IsEnabled = false;
         }
 
-        private void CDSelectClick2(object sender, RoutedEventArgs e)
+        private void DvdDrive_Click(object sender, RoutedEventArgs e)
         {
             RibbonMenuItem ribbonMenuItem = (sender as RibbonMenuItem);
             if (DVDPathStackPanel.Children.Count > 2)

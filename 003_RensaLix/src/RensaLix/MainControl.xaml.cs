@@ -365,7 +365,7 @@ namespace RensaLix
                 driveIcon.EndInit();
                 driveItem.ImageSource = driveIcon;
                 driveItem.Tag = i.ToString();
-                driveItem.Click += CDSelectClick2;
+                driveItem.Click += DvdDrive_Click;
                 DVDSoureBt.Items.Add(driveItem);
             }
             // Set before the audio-only switch below, so handlers fired by changing IsChecked see
