@@ -101,9 +101,9 @@ namespace RensaLix
         private void YTEnd(int ID)
         {
             bool YoutubeFinished = true;
-            // The finished item is taken from the current index YDstartCheck, not from the ID
+            // The finished item is taken from the current index downloadIndex, not from the ID
             // passed in, so the two must stay in step.
-            ListViewItemsData item = (ListViewItemsData)listView1.Items[YDstartCheck];
+            ListViewItemsData item = (ListViewItemsData)listView1.Items[downloadIndex];
 
             string finishedFile = "";
             item.ProgressbarIndeterminate = false;
@@ -116,17 +116,17 @@ namespace RensaLix
             ListviewObject.CutButtonIcon = "pack://application:,,,/ViennaResources;Component/Images/cutMenuIcon.png";
             ListviewObject.CutButtonText = "Szerkesztés";
 
-            // YDstartCheck is the index of the item being downloaded; while items remain it moves
+            // downloadIndex is the index of the item being downloaded; while items remain it moves
             // to the next one and starts it, so downloads run one after another.
-            if (YDstartCheck < listView1.Items.Count - 1)
+            if (downloadIndex < listView1.Items.Count - 1)
             {
 
-                YDstartCheck += 1;
+                downloadIndex += 1;
                 // Integer division makes the header progress move in whole steps; with 3 items
                 // each step is 100/3 = 33, so after the second item it shows 66, and 100 is set
                 // only in the final branch.
                 int newprogr = 100 / listView1.Items.Count;
-                newprogr = newprogr * YDstartCheck;
+                newprogr = newprogr * downloadIndex;
                 ProgressHead(newprogr);
                 MediaDownload();
             }
@@ -152,9 +152,9 @@ namespace RensaLix
                     }
 
                     listView1.Items.Refresh();
-                    YDstartCheck = 0;
+                    downloadIndex = 0;
 
-                    // Resets YDstartCheck to the number of items already unchecked (done), so the
+                    // Resets downloadIndex to the number of items already unchecked (done), so the
                     // next run begins after the finished ones, provided finished items sit at the
                     // front of the list.
                     for (int i = 0; i < listView1.Items.Count; i++)
@@ -163,7 +163,7 @@ namespace RensaLix
 
                         if (item.ListCheck == "false")
                         {
-                            YDstartCheck++;
+                            downloadIndex++;
                         }
                     }
                     DownloadBtEnable = false;

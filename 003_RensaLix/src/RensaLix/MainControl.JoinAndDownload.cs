@@ -686,7 +686,7 @@ namespace RensaLix
 
                 // Once the count of added items equals the count the list form announced, both
                 // counters are cleared and a single download is started, unless a scheduled
-                // download is pending. MediaDownload handles only the item at YDstartCheck.
+                // download is pending. MediaDownload handles only the item at downloadIndex.
                 if (DownloadVideoList.addingCount == VideoListAddedCount)
                 {
                     VideoListAddedCount = 0;
@@ -714,9 +714,9 @@ namespace RensaLix
             {
             }
 
-            // Only the item at index YDstartCheck is handled, and an out-of-range index throws. An
+            // Only the item at index downloadIndex is handled, and an out-of-range index throws. An
             // unchecked item gets no download call, but the event handlers are attached anyway.
-            ListviewObject = (ListViewItemsData)listView1.Items[YDstartCheck];
+            ListviewObject = (ListViewItemsData)listView1.Items[downloadIndex];
             if (ListviewObject.ListCheck == "True")
             {
                 Youtube.VideoFormat = ListviewObject.DownID; //"18"

@@ -83,7 +83,7 @@ namespace RensaLix
         private string prewVbitrate = "";
         private int checkedcounter = 0;
         private string YTURL = "";
-        private int YDstartCheck = 0;
+        private int downloadIndex = 0;
         private int DVDCreateVideosCount = 0;
         private nint hWndNextViewer;
         private HwndSource hWndSource;
