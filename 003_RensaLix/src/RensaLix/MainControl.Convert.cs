@@ -54,7 +54,7 @@ namespace RensaLix
                     string fileSizekb = kb.ToString() + " kB";
 
                     string filename2 = System.IO.Path.GetFileName(filename); //kiterjesztéssel
-                    string filename3 = System.IO.Path.GetFileNameWithoutExtension(filename);//kiterjesztés nélkül
+                    string nameWithoutExtension = System.IO.Path.GetFileNameWithoutExtension(filename);//kiterjesztés nélkül
                     string filepath = System.IO.Path.GetFullPath(filename);   //filenak további infói
                     string VBitrateInfolbl = "";
                     string ABitrateInfolbl = "";
@@ -71,8 +71,8 @@ namespace RensaLix
                     // Line 65 has already turned an empty result into "N/A", so this fallback runs
                     // whenever MediaInfo gives no duration.
                     if (VidLengthFull == "" || VidLengthFull == "N/A") {
-                        FFMPEG ffinfo5 = new FFMPEG();
-                        ffinfo5.ffprobeInfo(Path.GetFullPath(filename));
+                        FFMPEG ffprobe = new FFMPEG();
+                        ffprobe.ffprobeInfo(Path.GetFullPath(filename));
                         // give ffprobe a moment to report the duration
                         Thread.Sleep(200);
                         if (FFMPEG.InfoKnow == false) {
@@ -146,13 +146,13 @@ namespace RensaLix
                         }
                     }
 
-                    string AudBitrInfolTest = AudBitrInfol;
+                    string resolutionOrABitrate = AudBitrInfol;
 
                     if (MI.Get(StreamKind.Video, 0, "Width") != "") {
                         // For video files, resolutionOrABitrate holds the resolution as "W*H", for
                         // example "1920*1080". For audio-only files it holds the audio bitrate
                         // text.
-                        AudBitrInfolTest = VideoSize.Replace('X', '*');
+                        resolutionOrABitrate = VideoSize.Replace('X', '*');
                     }
 
                     // Aud ch
@@ -181,7 +181,7 @@ namespace RensaLix
                     string ListImage_Thumbnail = ""; //default
 
                     // Interlaced scanorder detection
-                    string EncIntExt = "";
+                    string InterlaceType = "";
                     if (FFMPEG.disable_video) {
                         // we set audio extraction mode
                         if (LoadedWindow) {
@@ -201,10 +201,10 @@ namespace RensaLix
                             VideoThumb.Audio = false;
                             MusicFiles(false);
                             // Scan type is read only when the ini asks for automatic interlace
-                            // handling. An empty EncIntExt means Converting() leaves the interlace
+                            // handling. An empty InterlaceType means Converting() leaves the interlace
                             // settings untouched for this item.
                             if (ini.IniReadValue("HWAcc", "HWInterlacedDV") == "auto") {
-                                EncIntExt = MI.Get(StreamKind.Video, 0, MedInfoVScan);
+                                InterlaceType = MI.Get(StreamKind.Video, 0, MedInfoVScan);
                             }
                         }
                     }
@@ -219,14 +219,14 @@ namespace RensaLix
                     VideoThumb.ThumbnailCreate(filepath, VidLengthFull);
                     ListImage_Thumbnail = VideoThumb.ThumbPath;
 
-                    BitmapImage bi3 = new BitmapImage();
+                    BitmapImage thumbnailImage = new BitmapImage();
                     try {
-                        bi3.BeginInit();
+                        thumbnailImage.BeginInit();
                         // OnLoad reads the whole image during EndInit, so the thumbnail file is
                         // not held open by the bitmap afterwards.
-                        bi3.CacheOption = BitmapCacheOption.OnLoad; //FONTOS, különben nem fog tudni mindet kijelölni             
-                        bi3.UriSource = new Uri(ListImage_Thumbnail, UriKind.RelativeOrAbsolute);
-                        bi3.EndInit();
+                        thumbnailImage.CacheOption = BitmapCacheOption.OnLoad; //FONTOS, különben nem fog tudni mindet kijelölni             
+                        thumbnailImage.UriSource = new Uri(ListImage_Thumbnail, UriKind.RelativeOrAbsolute);
+                        thumbnailImage.EndInit();
                     }
                     catch (Exception) {
                         // The checks below run in order, and each later one overrides the earlier
@@ -442,7 +442,7 @@ namespace RensaLix
                     //Model the data to be used in the Listview
                     string VidCodInfoLblFinal = Path.GetExtension(filename).ToUpper().TrimStart(new char[] { '.' });
                     listView1.Items.Add(new ListViewItemsData() {
-                        ItemsName = filename3,                                      		//ListName_col
+                        ItemsName = nameWithoutExtension,                                      		//ListName_col
                         SourceFilePath = filepath,                                    //Source File
                         ListImage_Thumbnail = ListImage_Thumbnail,                     //ListImage_col
                         ListFileSizeLbl = filesizeFull,                                   //list file size col
@@ -477,13 +477,13 @@ namespace RensaLix
                         CutButtonIcon = "pack://application:,,,/ViennaResources;Component/Images/cutMenuIcon.png",
                         CutButtonText = "Szerkesztés",
                         subtitleTb = "",
-                        InterlaceType = EncIntExt,
+                        InterlaceType = InterlaceType,
                         VBitrate = VBitrateInfolbl,
                         ABitrate = ABitrateInfolbl,
                         ACodecs = "",
                         VCodecs = "",
                         preferredvis = colVis,
-                        resolutionOrABitrate = AudBitrInfolTest
+                        resolutionOrABitrate = resolutionOrABitrate
                     });
                     // Each added file is recorded in the recent list, and the checked count is
                     // refreshed for every file.
