@@ -158,13 +158,13 @@ namespace RensaLix
                     // button keeps whatever state it had.
                     try
                     {
-                        bool title = false;
+                        bool linkFound = false;
                         // All URL detection, including the .m3u8 check, runs only when the URL
                         // prefix list exists; without the file the paste button is never touched.
                         if (System.IO.File.Exists(RootPath + "\\Configs\\videoURL.txt"))
                         {
                             // A playlist link ending in .m3u8 is accepted whatever its host, and
-                            // sets title so the prefix loop below cannot disable the button again.
+                            // sets linkFound so the prefix loop below cannot disable the button again.
                             if (Clipboard.GetText().EndsWith(".m3u8"))
                             {
                                 YoutubeURLBt.IsEnabled = true;
@@ -184,7 +184,7 @@ namespace RensaLix
                                 watcher.Tag = Clipboard.GetText().ToString();
                                 watcher.Click += YoutubeRibbonClick;
                                 YoutubeURLBt.Items.Add(watcher);
-                                title = true;
+                                linkFound = true;
                             }
                             // The list is reread on every clipboard change, so edits to the file
                             // take effect without a restart. Each line is a prefix matched with
@@ -227,7 +227,7 @@ namespace RensaLix
                                                 YoutubeURLBt.Items.Add(watcher);
                                             }
                                         }
-                                        title = true;
+                                        linkFound = true;
                                     }
                                     else
                                     {
@@ -248,10 +248,10 @@ namespace RensaLix
                                         watcher.Tag = Clipboard.GetText().ToString();
                                         watcher.Click += YoutubeRibbonClick;
                                         YoutubeURLBt.Items.Add(watcher);
-                                        title = true;
+                                        linkFound = true;
                                     }
                                 }
-                                else if (title == false)
+                                else if (linkFound == false)
                                 {
                                     BitmapImage notfound = new BitmapImage();
                                     notfound.BeginInit();
