@@ -31,7 +31,7 @@ namespace RensaLix
         {
             // The sender carries the download ID as text; it is matched against each row's ID to
             // find the row to update.
-            int ID2 = int.Parse(s.ToString());
+            int id = int.Parse(s.ToString());
 
             for (int i = 0; i < listView1.Items.Count; i++)
             {
@@ -43,7 +43,7 @@ namespace RensaLix
                         new ThreadStart(() => ProgressHead(int.Parse(ListviewObject.Percent.TrimEnd('%')))));              
                
 
-                if (ID2 == ListviewObject.ID)
+                if (id == ListviewObject.ID)
                 {
                     // ID 0 is never updated here, so a row with that ID shows no progress.
                     if (ListviewObject.ID != 0)
@@ -265,7 +265,7 @@ namespace RensaLix
         //DVD iso, írható DVD méretének számítása
         private void DVDSizeCalculate(string value)
         {
-            double returnVal = 0;
+            double totalSize = 0;
 
             // Defaults used when no bitrate text is given: 5000 kbit/s and a 4370 MB single-layer
             // disc.
@@ -328,31 +328,31 @@ namespace RensaLix
                     item.ListOutFileSizeLbl = outSize + "MB";
                     // double.Parse uses the current culture, the same one ToString used inside
                     // CalculateSize, so the round trip agrees with itself.
-                    returnVal = returnVal + double.Parse(outSize);
+                    totalSize = totalSize + double.Parse(outSize);
                 }
 
                 #region DVDDiskImage
 
                 double percent;
 
-                if (returnVal > 0)
+                if (totalSize > 0)
                 {
                     // DVDSizeCalculate sums per-item estimates in MB against a fixed 4370 MB
                     // capacity; e.g. 2185 MB gives 2185/4370*100 = 50%, drawn as a 180 degree arc
                     // (3.6 degrees per percent).
-                    percent = returnVal/DVDSize*100;
+                    percent = totalSize/DVDSize*100;
                     // The cast binds to percent only, so the fraction is dropped before
                     // multiplying by 3.6; 50.9% draws 180 degrees, not 183.24.
                     ProgressCircle.EndAngle = (int) percent*3.6;
 
-                    DVDCalcSizeLb.Content = returnVal + "MB";
+                    DVDCalcSizeLb.Content = totalSize + "MB";
                     ProgressPercentLb.Content = (int) percent + @"%";
                 }
                 else
                 {
                     // This branch runs when the sum is zero or less, so the angle comes out as
                     // zero or below and the labels show 0 regardless.
-                    percent = returnVal/DVDSize*100;
+                    percent = totalSize/DVDSize*100;
                     ProgressCircle.EndAngle = (int) percent*3.6;
 
                     DVDCalcSizeLb.Content = "0 MB";
@@ -361,7 +361,7 @@ namespace RensaLix
 
                 // Above capacity the ring is forced to a full 360 degrees and turned red, whatever
                 // the computed angle was, so the arc never passes a full circle.
-                if (returnVal > DVDSize)
+                if (totalSize > DVDSize)
                 {
                     ProgressCircle.Fill = Brushes.Tomato;
                     ProgressCircle.EndAngle = 360;
@@ -474,7 +474,7 @@ namespace RensaLix
             double MainProg = 0;
             try
             {
-                int ID2 = int.Parse(s.ToString());
+                int id = int.Parse(s.ToString());
 
                 for (int i = 0; i < listView1.Items.Count; i++)
                 {
@@ -482,7 +482,7 @@ namespace RensaLix
                     if (ListviewObjectDVD.ListCheck == "True")
                     {
                         MainProg += DVDCreate.DVDProgress.ContainsKey(ListviewObjectDVD.ID) ? DVDCreate.DVDProgress[ListviewObjectDVD.ID] : 0;
-                        if (ID2 == ListviewObjectDVD.ID)
+                        if (id == ListviewObjectDVD.ID)
                         {
                             // Progress is read by the row's ID; rows that are not marked or have
                             // another ID are left untouched.
