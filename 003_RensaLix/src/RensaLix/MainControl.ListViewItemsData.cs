@@ -232,11 +232,11 @@ namespace RensaLix
 			{
 				get
 				{
-					return dt;
+					return _VidOutCodInfoIcovis;
 				}
 				set
 				{
-					dt = value;
+					_VidOutCodInfoIcovis = value;
 				}
 			}
 
@@ -247,11 +247,11 @@ namespace RensaLix
 			{
 				get
 				{
-					return du;
+					return _ListOutFileSizeIcovis;
 				}
 				set
 				{
-					du = value;
+					_ListOutFileSizeIcovis = value;
 				}
 			}
 
@@ -596,7 +596,7 @@ namespace RensaLix
 			{
 				add
 				{
-					PropertyChangedEventHandler propertyChangedEventHandler = cf;
+					PropertyChangedEventHandler propertyChangedEventHandler = _PropertyChanged;
 					PropertyChangedEventHandler propertyChangedEventHandler2;
 					do
 					{
@@ -605,19 +605,19 @@ namespace RensaLix
 						// CompareExchange returns the value it found; if that differs from the
 						// snapshot, another thread changed the list and the combine is redone on
 						// the newer value.
-						propertyChangedEventHandler = Interlocked.CompareExchange(ref cf, value2, propertyChangedEventHandler2);
+						propertyChangedEventHandler = Interlocked.CompareExchange(ref _PropertyChanged, value2, propertyChangedEventHandler2);
 					}
 					while (propertyChangedEventHandler != propertyChangedEventHandler2);
 				}
 				remove
 				{
-					PropertyChangedEventHandler propertyChangedEventHandler = cf;
+					PropertyChangedEventHandler propertyChangedEventHandler = _PropertyChanged;
 					PropertyChangedEventHandler propertyChangedEventHandler2;
 					do
 					{
 						propertyChangedEventHandler2 = propertyChangedEventHandler;
 						PropertyChangedEventHandler value2 = (PropertyChangedEventHandler)Delegate.Remove(propertyChangedEventHandler2, value);
-						propertyChangedEventHandler = Interlocked.CompareExchange(ref cf, value2, propertyChangedEventHandler2);
+						propertyChangedEventHandler = Interlocked.CompareExchange(ref _PropertyChanged, value2, propertyChangedEventHandler2);
 					}
 					while (propertyChangedEventHandler != propertyChangedEventHandler2);
 				}
@@ -631,9 +631,9 @@ namespace RensaLix
 			{
 				// Raising with no subscribers is a no-op, so an item can be filled in before any
 				// list binds to it.
-				if (cf != null)
+				if (_PropertyChanged != null)
 				{
-					cf(this, new PropertyChangedEventArgs(propertyName));
+					_PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
 				}
 			}
 		}

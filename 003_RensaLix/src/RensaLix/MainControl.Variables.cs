@@ -150,9 +150,9 @@ namespace RensaLix
             /// Stays null until a binding or handler subscribes, so any code that raises it has to
             /// check for null first.
             /// </summary>
-            private PropertyChangedEventHandler cf;
-            private string dt;
-            private string du;
+            private PropertyChangedEventHandler _PropertyChanged;
+            private string _VidOutCodInfoIcovis;
+            private string _ListOutFileSizeIcovis;
         }
         #endregion
     }
