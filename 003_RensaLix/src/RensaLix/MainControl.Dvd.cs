@@ -585,7 +585,7 @@ namespace RensaLix
                     // Burn progress comes as text such as " 42.5%"; the sign and leading space are
                     // stripped and it is parsed invariantly so a dot decimal works in every
                     // culture.
-                    cutValue = DVDCreate.DvdISOPercent.TrimEnd(Convert.ToChar("%")).TrimStart(Convert.ToChar(" "));
+                    cutValue = DVDCreate.DvdISOPercent.TrimEnd('%').TrimStart(' ');
               
                     MainProgressbar(Double.Parse(cutValue, CultureInfo.InvariantCulture), 1);
                 }
@@ -769,7 +769,6 @@ namespace RensaLix
         //Progressbar
         public void ProgressHead(int value)
         {
-            var prog = value/100.00;
             ProgressPercentLb.Content = value + "%";
             // The ring angle is set only when one of the three tabs is marked selected through its
             // Tag.

@@ -229,7 +229,6 @@ namespace RensaLix
 
         private void listnameLB_MouseDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            ListviewObject = new MainControl.ListViewItemsData();
             ListviewObject = (ListViewItemsData)listView1.SelectedItem;
             FileRename frmx = new FileRename(ListviewObject.ItemsName);
             frmx.Owner = Window.GetWindow(this);
@@ -561,7 +560,6 @@ namespace RensaLix
         {
             if (listView1.SelectedItem != null)
             {
-                ListviewObject = new MainControl.ListViewItemsData();
                 ListviewObject = (ListViewItemsData)listView1.SelectedItem;
                 FilePropertiesForm frmx = new FilePropertiesForm()
                 {

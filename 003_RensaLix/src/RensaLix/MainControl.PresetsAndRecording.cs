@@ -338,7 +338,7 @@ namespace RensaLix
         private void recStart_Click(object sender, RoutedEventArgs e)
         {
            
-            FFMPEG ffmpeg = new FFMPEG(); ;
+            FFMPEG ffmpeg = new FFMPEG();
             FFMPEG.AudioRecBitrate = ARecBitrateSel.SelectedValue.ToString();
             FFMPEG.AudioRecCodecs = ARecCodecSel.SelectedValue.ToString();
 

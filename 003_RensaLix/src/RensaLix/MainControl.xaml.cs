@@ -285,7 +285,7 @@ namespace RensaLix
         {
             // Flag 3 (SHARD_PATHW) tells the shell that pv is a wide-character path, which matches
             // the LPWStr marshalling declared below.
-            SHAddToRecentDocs(3, fileName);
+            SHAddToRecentDocs((uint)ShellAddRecentDocs.SHARD_PATHW, fileName);
         }
         [DllImport("shell32.dll")]
         public static extern void SHAddToRecentDocs(uint uFlags, [MarshalAs(UnmanagedType.LPWStr)] string pv);
