@@ -68,7 +68,7 @@ namespace RensaLix
                     if (VidLengthFull == "") {
                         VidLengthFull = "N/A";
                     }
-                    // Line 65 has already turned an empty result into "N/A", so this fallback runs
+                    // The check above has already turned an empty result into "N/A", so this fallback runs
                     // whenever MediaInfo gives no duration.
                     if (VidLengthFull == "" || VidLengthFull == "N/A") {
                         FFMPEG ffprobe = new FFMPEG();
@@ -166,7 +166,7 @@ namespace RensaLix
                     string colVis = "Visible"; // both empty, decides column visibility
                     string audVis = "Visible";
                     // The video column is hidden only when MediaInfo reports neither a bitrate nor
-                    // a codec, and the fallback at line 108 also found nothing.
+                    // a codec, and the bitrate fallback above also found nothing.
                     if (MI.Get(StreamKind.Video, 0, MedInfoVBitr) == "" && MI.Get(StreamKind.Video, 0, MedInfoVCod) == "") {
                         // we may still have calculated a value?
                         if (vbitrate == "") {

@@ -624,8 +624,9 @@ namespace RensaLix
 			}
 
 			/// <summary>
-			/// With CallerMemberName each setter passes its own property name, so bindings refresh
-			/// only the one property that changed.
+			/// The CallerMemberName here is the stand-in declared in MainControl.Variables.cs, which
+			/// the compiler does not fill in: every setter raises with a null name, so bindings
+			/// refresh every property of the item, the ones set without notification too.
 			/// </summary>
 			protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
 			{

@@ -36,6 +36,8 @@ namespace RensaLix
         /// This attribute sits only on parameters, one per parameter, and is not inherited. It is
         /// declared here so caller-name property notification can be written on .NET Framework 4.0,
         /// whose base library does not include it.
+        /// The compiler fills in the caller's name only for the framework's own attribute, so
+        /// with this one OnPropertyChanged() gets null.
         /// </summary>
         [AttributeUsage(AttributeTargets.Parameter, AllowMultiple = false, Inherited = false)]
         public class CallerMemberNameAttribute : Attribute
