@@ -16,7 +16,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Globalization;
 using System.Xml.Linq;
-using Timer2 = System.Windows.Threading.DispatcherTimer;
 using MediaInfoLib;
 using System.Dynamic;
 using SharpCompress.Readers;
@@ -499,7 +498,7 @@ namespace RensaLix
                 CodecsLabels();
             }
             else {
-                MenuRecove();
+                ClearMainMenu();
                 SelectedMainMenu(ConvertTab);
                 AddFiles(OpenFilename);
 	        }

@@ -206,7 +206,7 @@ namespace RensaLix
         }
 
         // Tabs carry "IsSelected" in their Tag while they are the main menu.
-        private void MenuRecove()
+        private void ClearMainMenu()
         {
             ConvertTab.Tag = "";
             DVDCreateTab.Tag = "";

@@ -72,7 +72,7 @@ namespace RensaLix
                         // considered. An entry with no PresetType element throws here.
                         IEnumerable<XElement> presetList =
                             from preElement in xdoc.Root.Descendants("PresetList")
-                            where (string)preElement.Element("PresetType").Value == category
+                            where preElement.Element("PresetType").Value == category
                             select preElement;
                          
                         foreach (XElement presetXML in presetList)

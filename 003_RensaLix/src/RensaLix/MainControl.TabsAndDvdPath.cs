@@ -31,7 +31,7 @@ namespace RensaLix
             BitmapImage bitmap2 = new BitmapImage();
             foreach (RibbonTab tab in new[] { ConvertTab, DVDCreateTab, DownloadTab })
             {
-                if (tab.IsSelected) { MenuRecove(); SelectedMainMenu(tab); }
+                if (tab.IsSelected) { ClearMainMenu(); SelectedMainMenu(tab); }
             }
             // The download tab turns the main button into a download starter and disables presets;
             // every other tab, the DVD tab included, first takes the convert branch.

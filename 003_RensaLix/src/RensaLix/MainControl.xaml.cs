@@ -38,7 +38,7 @@ namespace RensaLix
         private string temp = Path.GetTempPath();
         private string windir = Environment.GetEnvironmentVariable("WINDIR");
         private string programfiles = Environment.GetEnvironmentVariable("PROGRAMFILES");
-        private string allusers = Environment.GetEnvironmentVariable("USERPROFILE");
+        private string userProfile = Environment.GetEnvironmentVariable("USERPROFILE");
         private string desktop = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
         private string system = Environment.GetFolderPath(Environment.SpecialFolder.System);
         private string docs = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
