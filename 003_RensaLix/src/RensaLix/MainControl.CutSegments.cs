@@ -214,7 +214,7 @@ namespace RensaLix
                     ABitrate = ViennaConv.FFMPEG.ABitrate;
                 }
                 string ListOutFileSizeLbl = "N/A";
-                string abitInt; double abitFilter; double MB1;
+                string abitInt; double abitFilter; double totalBitrate;
                 if (ListTimeLbl != "" && ListTimeLbl != "N/A")
                 {
                     if (ViennaConv.FFMPEG.ABitrate != null && ViennaConv.FFMPEG.ABitrate != "")
@@ -229,14 +229,14 @@ namespace RensaLix
                         if (ViennaConv.FFMPEG.ABitrate == "4") { abitFilter = 165; }; if (ViennaConv.FFMPEG.ABitrate == "5") { abitFilter = 130; };
                         if (ViennaConv.FFMPEG.ABitrate == "6") { abitFilter = 115; }; if (ViennaConv.FFMPEG.ABitrate == "7") { abitFilter = 100; };
                         if (ViennaConv.FFMPEG.ABitrate == "8") { abitFilter = 85; }; if (ViennaConv.FFMPEG.ABitrate == "9") { abitFilter = 65; };
-                        MB1 = 0.0;
+                        totalBitrate = 0.0;
                         // The full source duration is used for the estimate, not the cut length.
                         TimeSpan t = TimeSpan.Parse(ListTimeLbl);
                         // Audio-only sources are estimated from the audio bitrate alone.
                         if (listVidIcovis == "Hidden" && listAudIcovis == "Visible")
                         {
-                            MB1 = abitFilter;
-                            ListOutFileSizeLbl = CalculateSize(t.TotalSeconds, MB1, true) + "MB";
+                            totalBitrate = abitFilter;
+                            ListOutFileSizeLbl = CalculateSize(t.TotalSeconds, totalBitrate, true) + "MB";
                         }
                         else
                         {
@@ -244,8 +244,8 @@ namespace RensaLix
                             // own video bitrate is added to the audio bitrate.
                             if (ViennaConv.FFMPEG.VBitrate != "" && ViennaConv.FFMPEG.ABitrate != "")
                             {
-                                MB1 = abitFilter + double.Parse(ViennaConv.FFMPEG.VBitrate.TrimEnd('k'));
-                                ListOutFileSizeLbl = CalculateSize(t.TotalSeconds, MB1, false) + "MB";
+                                totalBitrate = abitFilter + double.Parse(ViennaConv.FFMPEG.VBitrate.TrimEnd('k'));
+                                ListOutFileSizeLbl = CalculateSize(t.TotalSeconds, totalBitrate, false) + "MB";
                             }
                             else
                             {
@@ -264,8 +264,8 @@ namespace RensaLix
                                 // A source that reports no video bitrate keeps "N/A".
                                 if (bitrateString != "")
                                 {
-                                    MB1 = abitFilter + double.Parse(bitrateString);
-                                    ListOutFileSizeLbl = CalculateSize(t.TotalSeconds, MB1, false) + "MB";
+                                    totalBitrate = abitFilter + double.Parse(bitrateString);
+                                    ListOutFileSizeLbl = CalculateSize(t.TotalSeconds, totalBitrate, false) + "MB";
                                 }
                             }
                         }
@@ -273,8 +273,8 @@ namespace RensaLix
                         // result above.
                         if (ViennaConv.FFMPEG.disable_video)
                         {
-                            MB1 = abitFilter;
-                            ListOutFileSizeLbl = CalculateSize(t.TotalSeconds, MB1, true) + "MB";
+                            totalBitrate = abitFilter;
+                            ListOutFileSizeLbl = CalculateSize(t.TotalSeconds, totalBitrate, true) + "MB";
                         }
                     }
                     else
@@ -283,7 +283,7 @@ namespace RensaLix
                         // own audio and video bitrates.
                         if (ViennaConv.FFMPEG.VBitrate == "" && ViennaConv.FFMPEG.ABitrate == "")
                         {
-                            MB1 = 0.0;
+                            totalBitrate = 0.0;
                             TimeSpan t = TimeSpan.Parse(ListTimeLbl);
                             string bitrateString;
                             if (VidBitrInfoLbl.Contains(" Mb/s"))
@@ -302,20 +302,20 @@ namespace RensaLix
                             string azBitr = AudBitrInfoLbl.TrimEnd('k', 'b', '/', 's').Replace(" ", "");
                             if (listVidIcovis == "Visible" && listAudIcovis == "Visible" && bitrateString != "")
                             {
-                                MB1 = double.Parse(azBitr, System.Globalization.CultureInfo.InvariantCulture) + double.Parse(bitrateString, System.Globalization.CultureInfo.InvariantCulture);
+                                totalBitrate = double.Parse(azBitr, System.Globalization.CultureInfo.InvariantCulture) + double.Parse(bitrateString, System.Globalization.CultureInfo.InvariantCulture);
                             }
                             else if (listVidIcovis == "Hidden" && listAudIcovis == "Visible")
                             {
                                 if (azBitr != "")
                                 {
-                                    MB1 = double.Parse(azBitr, System.Globalization.CultureInfo.InvariantCulture);
+                                    totalBitrate = double.Parse(azBitr, System.Globalization.CultureInfo.InvariantCulture);
                                 }
 
                             }
-                            // If neither branch applies, MB1 stays 0 and the estimate is computed
+                            // If neither branch applies, totalBitrate stays 0 and the estimate is computed
                             // for a zero bitrate; a video that reports no bitrate keeps "N/A".
                             if (listVidIcovis == "Hidden" || bitrateString != "")
-                                ListOutFileSizeLbl = CalculateSize(t.TotalSeconds, MB1, false) + "MB";
+                                ListOutFileSizeLbl = CalculateSize(t.TotalSeconds, totalBitrate, false) + "MB";
                         }
                     }
                 }
