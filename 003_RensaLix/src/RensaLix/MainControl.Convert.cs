@@ -542,8 +542,8 @@ namespace RensaLix
         private void Converting()
         {
             if (listView1.Items.Count > 0) {
-                FFMPEG ffempeg = new FFMPEG();
-                ffempeg.ErrorEvent += new System.EventHandler(ErrorFinish);
+                FFMPEG ffmpeg = new FFMPEG();
+                ffmpeg.ErrorEvent += new System.EventHandler(ErrorFinish);
                 for (int i = 0; i < listView1.Items.Count; i++) {
                     // Resolution is cleared for each item, so an earlier item's value is not
                     // carried over. It is set again only when this item has a resolution.
@@ -630,7 +630,7 @@ namespace RensaLix
 
                             // The settings are static FFMPEG fields, so they must all be set
                             // before StartEncode reads them for this item.
-                            ffempeg.StartEncode(
+                            ffmpeg.StartEncode(
                                 ListviewObject.SourceFilePath,
                                 TargetTb.Text + ListviewObject.ItemsName,
                                 ListviewObject.FullDurationTime,
@@ -644,8 +644,8 @@ namespace RensaLix
 
                             // Conv Finish
                             if (!StartedEncode) {
-                                ffempeg.ConvertingEnd += new System.EventHandler(EncodeFinish);
-                                ffempeg.ConvertingData += new System.EventHandler(Encode_Check);
+                                ffmpeg.ConvertingEnd += new System.EventHandler(EncodeFinish);
+                                ffmpeg.ConvertingData += new System.EventHandler(Encode_Check);
                             }
 
                             // FFmpeg sikerült-e elindulni
