@@ -31,7 +31,7 @@ namespace RensaLix
             BitmapImage bitmap2 = new BitmapImage();
             foreach (RibbonTab tab in new[] { ConvertTab, DVDCreateTab, DownloadTab })
             {
-                if (tab.IsSelected) { MenuRecove(); SelectedMainMenu(tab); }
+                if (tab.IsSelected) { ClearMainMenu(); SelectedMainMenu(tab); }
             }
             // The download tab turns the main button into a download starter and disables presets;
             // every other tab, the DVD tab included, first takes the convert branch.
@@ -141,7 +141,7 @@ namespace RensaLix
             StartDVDCreate.IsEnabled = false;
         }
 
-        private void CDSelectClick2(object sender, RoutedEventArgs e)
+        private void DvdDrive_Click(object sender, RoutedEventArgs e)
         {
             RibbonMenuItem ribbonMenuItem = (sender as RibbonMenuItem);
             if (DVDPathStackPanel.Children.Count > 2)

@@ -212,12 +212,12 @@ namespace RensaLix
             ListviewObject = (ListViewItemsData)listView1.SelectedItem;
             FileRename frmx = new FileRename(ListviewObject.ItemsName);
             frmx.Owner = Window.GetWindow(this);
-            frmx.TextAvailable += new FileRename.TextAvailableEventHandler(Frm2_TextAvailable);
+            frmx.TextAvailable += new FileRename.TextAvailableEventHandler(FileRename_TextAvailable);
             frmx.ShowDialog();
         }
 
         //Rename the ListViewItem
-        void Frm2_TextAvailable(string T)
+        void FileRename_TextAvailable(string T)
         {
             // This uses the current selection, so it relies on the rename dialog having been
             // opened for that same item.
@@ -229,16 +229,15 @@ namespace RensaLix
 
         private void listnameLB_MouseDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            ListviewObject = new MainControl.ListViewItemsData();
             ListviewObject = (ListViewItemsData)listView1.SelectedItem;
             FileRename frmx = new FileRename(ListviewObject.ItemsName);
             frmx.Owner = Window.GetWindow(this);
-            frmx.TextAvailable += new FileRename.TextAvailableEventHandler(Frm2_TextAvailable);
+            frmx.TextAvailable += new FileRename.TextAvailableEventHandler(FileRename_TextAvailable);
             frmx.ShowDialog();
         }
 
         // ABC Listazas
-        private void ShortUp_Click(object sender, RoutedEventArgs e)
+        private void SortAscending_Click(object sender, RoutedEventArgs e)
         {
             // An empty SortBy means no sort field has been chosen yet, so the order is left
             // unchanged.
@@ -253,7 +252,7 @@ namespace RensaLix
             }
         }
 
-        private void ShortDown_Click(object sender, RoutedEventArgs e)
+        private void SortDescending_Click(object sender, RoutedEventArgs e)
         {
             if (SortBy != "")
             {
@@ -263,7 +262,7 @@ namespace RensaLix
             }
         }
 
-        private void View5_Click(object sender, RoutedEventArgs e)
+        private void MoveUp_Click(object sender, RoutedEventArgs e)
         {
             if (listView1.SelectedItem != null)
             {
@@ -281,7 +280,7 @@ namespace RensaLix
             }
         }
 
-        private void View6_Click(object sender, RoutedEventArgs e)
+        private void MoveDown_Click(object sender, RoutedEventArgs e)
         {
             if (listView1.SelectedItem != null)
             {
@@ -322,7 +321,7 @@ namespace RensaLix
         {
             // IsChecked is a nullable bool, so only true shows the status bar. False and null both
             // hide it.
-            if (View9.IsChecked == true)
+            if (ShowStatusBar.IsChecked == true)
             {
                 Statusbar.Visibility = Visibility.Visible;
             }
@@ -337,15 +336,15 @@ namespace RensaLix
         /// </summary>
         public void CompactMode()
         {
-            // View7 and View8 act as a pair, so one of them is kept checked as the opposite of the
+            // NormalView and CompactView act as a pair, so one of them is kept checked as the opposite of the
             // other.
-            if (View8.IsChecked == true)
+            if (CompactView.IsChecked == true)
             {
-                View7.IsChecked = false;
+                NormalView.IsChecked = false;
             }
             else
             {
-                View7.IsChecked = true;
+                NormalView.IsChecked = true;
             }
             // The custom aspect button is hidden in compact view and shown again in normal view.
             asceptcusBt.Visibility = Visibility.Collapsed;
@@ -356,13 +355,13 @@ namespace RensaLix
         /// </summary>
         public void NormalMode()
         {
-            if (View7.IsChecked == true)
+            if (NormalView.IsChecked == true)
             {
-                View8.IsChecked = false;
+                CompactView.IsChecked = false;
             }
             else
             {
-                View8.IsChecked = true;
+                CompactView.IsChecked = true;
             }
             asceptcusBt.Visibility = Visibility.Visible;
         }
@@ -370,7 +369,7 @@ namespace RensaLix
         /// <summary>
         /// Ribbonview: Show or Hide the StatusBar
         /// </summary>
-        private void View9_Click(object sender, RoutedEventArgs e)
+        private void ShowStatusBar_Click(object sender, RoutedEventArgs e)
         {
             statusBarHideShow();
         }
@@ -378,7 +377,7 @@ namespace RensaLix
         /// <summary>
         /// Ribbonview: Compact View
         /// </summary>
-        private void View8_Click(object sender, RoutedEventArgs e)
+        private void CompactView_Click(object sender, RoutedEventArgs e)
         {
             CompactMode();
         }
@@ -386,7 +385,7 @@ namespace RensaLix
         /// <summary>
         /// Ribbonview: Normal View
         /// </summary>
-        private void View7_Click(object sender, RoutedEventArgs e)
+        private void NormalView_Click(object sender, RoutedEventArgs e)
         {
             NormalMode();
         }
@@ -426,7 +425,7 @@ namespace RensaLix
             recentFileItems.Items.Refresh();
         }
 
-        private void View11_Click(object sender, RoutedEventArgs e)
+        private void CheckAll_Click(object sender, RoutedEventArgs e)
         {
             listView1.Focusable = true;
             // SelectAll toggles between checking and unchecking every row. IsItemSelected is set
@@ -557,11 +556,10 @@ namespace RensaLix
         /// <summary>
         /// Open FileProperties window when the file must be checked
         /// </summary>
-        private void View12_Click(object sender, RoutedEventArgs e)
+        private void FileProperties_Click(object sender, RoutedEventArgs e)
         {
             if (listView1.SelectedItem != null)
             {
-                ListviewObject = new MainControl.ListViewItemsData();
                 ListviewObject = (ListViewItemsData)listView1.SelectedItem;
                 FilePropertiesForm frmx = new FilePropertiesForm()
                 {
@@ -570,69 +568,69 @@ namespace RensaLix
                 frmx.Show();
             }
         }
-        private void ShortList(int index)
+        private void CheckSortButton(int index)
         {
             if (index == 1)
             {
-                ShortName.IsChecked = true;
+                SortName.IsChecked = true;
             }
             // Only one sort option stays checked. Any index outside 1 to 4 leaves the checks
             // unchanged.
             switch (index)
             {
                 case 1:
-                    ShortName.IsChecked = true;
-                    ShortDate.IsChecked = false;
-                    ShortTime.IsChecked = false;
-                    ShortSize.IsChecked = false;
+                    SortName.IsChecked = true;
+                    SortDate.IsChecked = false;
+                    SortTime.IsChecked = false;
+                    SortSize.IsChecked = false;
                     break;
 
                 case 2:
-                    ShortName.IsChecked = false;
-                    ShortDate.IsChecked = true;
-                    ShortTime.IsChecked = false;
-                    ShortSize.IsChecked = false;
+                    SortName.IsChecked = false;
+                    SortDate.IsChecked = true;
+                    SortTime.IsChecked = false;
+                    SortSize.IsChecked = false;
                     break;
 
                 case 3:
-                    ShortName.IsChecked = false;
-                    ShortDate.IsChecked = false;
-                    ShortTime.IsChecked = true;
-                    ShortSize.IsChecked = false;
+                    SortName.IsChecked = false;
+                    SortDate.IsChecked = false;
+                    SortTime.IsChecked = true;
+                    SortSize.IsChecked = false;
                     break;
 
                 case 4:
-                    ShortName.IsChecked = false;
-                    ShortDate.IsChecked = false;
-                    ShortTime.IsChecked = false;
-                    ShortSize.IsChecked = true;
+                    SortName.IsChecked = false;
+                    SortDate.IsChecked = false;
+                    SortTime.IsChecked = false;
+                    SortSize.IsChecked = true;
                     break;
             }
         }
 
-        private void ShortName_Click(object sender, RoutedEventArgs e)
+        private void SortName_Click(object sender, RoutedEventArgs e)
         {
-            ShortList(1);
+            CheckSortButton(1);
             // SortBy holds the property name of ListViewItemsData that SortDescription uses. It
             // must match that property name exactly.
             SortBy = "ItemsName";
         }
 
-        private void ShortDate_Click(object sender, RoutedEventArgs e)
+        private void SortDate_Click(object sender, RoutedEventArgs e)
         {
-            ShortList(2);
+            CheckSortButton(2);
             SortBy = "ItemModify";
         }
 
-        private void ShortTime_Click(object sender, RoutedEventArgs e)
+        private void SortTime_Click(object sender, RoutedEventArgs e)
         {
-            ShortList(3);
+            CheckSortButton(3);
             SortBy = "ListTimeLbl";
         }
 
-        private void ShortSize_Click(object sender, RoutedEventArgs e)
+        private void SortSize_Click(object sender, RoutedEventArgs e)
         {
-            ShortList(4);
+            CheckSortButton(4);
             SortBy = "ListFileSizeLbl2";
         }
 

@@ -31,7 +31,7 @@ namespace RensaLix
         {
             // The sender carries the download ID as text; it is matched against each row's ID to
             // find the row to update.
-            int ID2 = int.Parse(s.ToString());
+            int id = int.Parse(s.ToString());
 
             for (int i = 0; i < listView1.Items.Count; i++)
             {
@@ -43,7 +43,7 @@ namespace RensaLix
                         new ThreadStart(() => ProgressHead(int.Parse(ListviewObject.Percent.TrimEnd('%')))));              
                
 
-                if (ID2 == ListviewObject.ID)
+                if (id == ListviewObject.ID)
                 {
                     // ID 0 is never updated here, so a row with that ID shows no progress.
                     if (ListviewObject.ID != 0)
@@ -101,9 +101,9 @@ namespace RensaLix
         private void YTEnd(int ID)
         {
             bool YoutubeFinished = true;
-            // The finished item is taken from the current index YDstartCheck, not from the ID
+            // The finished item is taken from the current index downloadIndex, not from the ID
             // passed in, so the two must stay in step.
-            ListViewItemsData item = (ListViewItemsData)listView1.Items[YDstartCheck];
+            ListViewItemsData item = (ListViewItemsData)listView1.Items[downloadIndex];
 
             string finishedFile = "";
             item.ProgressbarIndeterminate = false;
@@ -116,17 +116,17 @@ namespace RensaLix
             ListviewObject.CutButtonIcon = "pack://application:,,,/ViennaResources;Component/Images/cutMenuIcon.png";
             ListviewObject.CutButtonText = "Szerkesztés";
 
-            // YDstartCheck is the index of the item being downloaded; while items remain it moves
+            // downloadIndex is the index of the item being downloaded; while items remain it moves
             // to the next one and starts it, so downloads run one after another.
-            if (YDstartCheck < listView1.Items.Count - 1)
+            if (downloadIndex < listView1.Items.Count - 1)
             {
 
-                YDstartCheck += 1;
+                downloadIndex += 1;
                 // Integer division makes the header progress move in whole steps; with 3 items
                 // each step is 100/3 = 33, so after the second item it shows 66, and 100 is set
                 // only in the final branch.
                 int newprogr = 100 / listView1.Items.Count;
-                newprogr = newprogr * YDstartCheck;
+                newprogr = newprogr * downloadIndex;
                 ProgressHead(newprogr);
                 MediaDownload();
             }
@@ -152,9 +152,9 @@ namespace RensaLix
                     }
 
                     listView1.Items.Refresh();
-                    YDstartCheck = 0;
+                    downloadIndex = 0;
 
-                    // Resets YDstartCheck to the number of items already unchecked (done), so the
+                    // Resets downloadIndex to the number of items already unchecked (done), so the
                     // next run begins after the finished ones, provided finished items sit at the
                     // front of the list.
                     for (int i = 0; i < listView1.Items.Count; i++)
@@ -163,7 +163,7 @@ namespace RensaLix
 
                         if (item.ListCheck == "false")
                         {
-                            YDstartCheck++;
+                            downloadIndex++;
                         }
                     }
                     DownloadBtEnable = false;
@@ -265,7 +265,7 @@ namespace RensaLix
         //DVD iso, írható DVD méretének számítása
         private void DVDSizeCalculate(string value)
         {
-            double returnVal = 0;
+            double totalSize = 0;
 
             // Defaults used when no bitrate text is given: 5000 kbit/s and a 4370 MB single-layer
             // disc.
@@ -328,49 +328,49 @@ namespace RensaLix
                     item.ListOutFileSizeLbl = outSize + "MB";
                     // double.Parse uses the current culture, the same one ToString used inside
                     // CalculateSize, so the round trip agrees with itself.
-                    returnVal = returnVal + double.Parse(outSize);
+                    totalSize = totalSize + double.Parse(outSize);
                 }
 
                 #region DVDDiskImage
 
                 double percent;
 
-                if (returnVal > 0)
+                if (totalSize > 0)
                 {
                     // DVDSizeCalculate sums per-item estimates in MB against a fixed 4370 MB
                     // capacity; e.g. 2185 MB gives 2185/4370*100 = 50%, drawn as a 180 degree arc
                     // (3.6 degrees per percent).
-                    percent = returnVal/DVDSize*100;
+                    percent = totalSize/DVDSize*100;
                     // The cast binds to percent only, so the fraction is dropped before
                     // multiplying by 3.6; 50.9% draws 180 degrees, not 183.24.
                     ProgressCircle.EndAngle = (int) percent*3.6;
 
-                    DVDCalcSizeLb.Content = returnVal + "MB";
-                    label4.Content = (int) percent + @"%";
+                    DVDCalcSizeLb.Content = totalSize + "MB";
+                    ProgressPercentLb.Content = (int) percent + @"%";
                 }
                 else
                 {
                     // This branch runs when the sum is zero or less, so the angle comes out as
                     // zero or below and the labels show 0 regardless.
-                    percent = returnVal/DVDSize*100;
+                    percent = totalSize/DVDSize*100;
                     ProgressCircle.EndAngle = (int) percent*3.6;
 
                     DVDCalcSizeLb.Content = "0 MB";
-                    label4.Content = "0%";
+                    ProgressPercentLb.Content = "0%";
                 }
 
                 // Above capacity the ring is forced to a full 360 degrees and turned red, whatever
                 // the computed angle was, so the arc never passes a full circle.
-                if (returnVal > DVDSize)
+                if (totalSize > DVDSize)
                 {
                     ProgressCircle.Fill = Brushes.Tomato;
                     ProgressCircle.EndAngle = 360;
-                    label4.Foreground = Brushes.Tomato;
+                    ProgressPercentLb.Foreground = Brushes.Tomato;
                 }
                 else
                 {
                     ProgressCircle.Fill = (LinearGradientBrush) Application.Current.Resources["Purple_TextColorNew"];
-                    label4.Foreground = (LinearGradientBrush) Application.Current.Resources["Purple_TextColorNew"];
+                    ProgressPercentLb.Foreground = (LinearGradientBrush) Application.Current.Resources["Purple_TextColorNew"];
                 }
 
                 #endregion
@@ -474,7 +474,7 @@ namespace RensaLix
             double MainProg = 0;
             try
             {
-                int ID2 = int.Parse(s.ToString());
+                int id = int.Parse(s.ToString());
 
                 for (int i = 0; i < listView1.Items.Count; i++)
                 {
@@ -482,7 +482,7 @@ namespace RensaLix
                     if (ListviewObjectDVD.ListCheck == "True")
                     {
                         MainProg += DVDCreate.DVDProgress.ContainsKey(ListviewObjectDVD.ID) ? DVDCreate.DVDProgress[ListviewObjectDVD.ID] : 0;
-                        if (ID2 == ListviewObjectDVD.ID)
+                        if (id == ListviewObjectDVD.ID)
                         {
                             // Progress is read by the row's ID; rows that are not marked or have
                             // another ID are left untouched.
@@ -585,7 +585,7 @@ namespace RensaLix
                     // Burn progress comes as text such as " 42.5%"; the sign and leading space are
                     // stripped and it is parsed invariantly so a dot decimal works in every
                     // culture.
-                    cutValue = DVDCreate.DvdISOPercent.TrimEnd(Convert.ToChar("%")).TrimStart(Convert.ToChar(" "));
+                    cutValue = DVDCreate.DvdISOPercent.TrimEnd('%').TrimStart(' ');
               
                     MainProgressbar(Double.Parse(cutValue, CultureInfo.InvariantCulture), 1);
                 }
@@ -614,7 +614,7 @@ namespace RensaLix
                             dialog.cancelButton.Content = "Leállítás";
                             dialog.CustomButton1.Visibility = Visibility.Visible;
                             dialog.CustomButton1.Content = "Újrapróbálás";
-                            dialog.CustomButton1.Click += checkButton_Click;
+                            dialog.CustomButton1.Click += RetryBurn_Click;
                
                             dialog.Owner = Window.GetWindow(this);
                             dialog.ShowDialog();
@@ -623,7 +623,7 @@ namespace RensaLix
 
         }
 
-        private void checkButton_Click(object sender,RoutedEventArgs e)
+        private void RetryBurn_Click(object sender,RoutedEventArgs e)
         {
             var check = new DVDCreate();
             check.DVDBurnData += DVD_BurnData;
@@ -769,8 +769,7 @@ namespace RensaLix
         //Progressbar
         public void ProgressHead(int value)
         {
-            var prog = value/100.00;
-            label4.Content = value + "%";
+            ProgressPercentLb.Content = value + "%";
             // The ring angle is set only when one of the three tabs is marked selected through its
             // Tag.
             if (DownloadTab.Tag.ToString() == "IsSelected")
