@@ -133,7 +133,7 @@ namespace RensaLix
                 if (UpdateNotify && !Updates.UpdateNoCheck)
                 {
                     UpdateNotify = false;
-                    this.Dispatcher.BeginInvoke(new ThreadStart(() => Updates.UpdateMessange(Window.GetWindow(this))));
+                    this.Dispatcher.BeginInvoke(new ThreadStart(() => Updates.UpdateMessage(Window.GetWindow(this))));
                 }
             }
         }

@@ -186,7 +186,7 @@ namespace RensaLix
 
             if (!File.Exists(RootPath + "\\Codecs\\Youtube\\youtube-dl.exe"))
             {
-                Updates.NoFileUpdateMessange(this);
+                Updates.NoFileUpdateMessage(this);
             }
         }
 

@@ -174,7 +174,7 @@ namespace RensaLix
             #endregion
         }
 
-        public static void NoFileUpdateMessange(Window window)
+        public static void NoFileUpdateMessage(Window window)
         {
             if (!File.Exists(RootPath + "\\Codecs\\Youtube\\youtube-dl.exe"))
             {
@@ -302,7 +302,7 @@ namespace RensaLix
             }
         }
 
-        public static void UpdateMessange(Window window)
+        public static void UpdateMessage(Window window)
         {
             if (!UpdateNone)
             {
