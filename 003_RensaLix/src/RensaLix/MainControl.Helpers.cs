@@ -125,9 +125,9 @@ namespace RensaLix
 
         private void SearchComplette(object s, EventArgs e)
         {
-            if (Updates.AviableNewVersionVienna)
+            if (Updates.AvailableNewVersionVienna)
             {
-                this.Dispatcher.BeginInvoke(new ThreadStart(() => ErrorMessages("Új verzió érhető el: " + Updates.AviableVersion, "Frissítés", 20)));
+                this.Dispatcher.BeginInvoke(new ThreadStart(() => ErrorMessages("Új verzió érhető el: " + Updates.AvailableVersion, "Frissítés", 20)));
                 // The updater opens once, for the check made at start ("0" is the Settings
                 // window's "Értesítés").
                 if (UpdateNotify && !Updates.UpdateNoCheck)

@@ -85,7 +85,7 @@ namespace RensaLix
 
             label8.Content = ini.IniReadValue("Updates", "LastUpdateCheck");
             
-            UpdateVer2Lb.Content = Updates.AviableVersion + "  Módosítva: " + Updates.LastVersionModify;
+            UpdateVer2Lb.Content = Updates.AvailableVersion + "  Módosítva: " + Updates.LastVersionModify;
 
             if (ini.IniReadValue("Updates", "UpdateInterval") == "")
             {
@@ -209,13 +209,13 @@ namespace RensaLix
             if (Updates.UpdateNone)
             {
                 UpdateNone();
-                UpdateVer2Lb.Content = Updates.AviableVersion + "  Módosítva: " + Updates.LastVersionModify;
+                UpdateVer2Lb.Content = Updates.AvailableVersion + "  Módosítva: " + Updates.LastVersionModify;
             }
 
             if (!Updates.UpdateNone)
             {
-                UpdateAviable();
-                UpdateVer2Lb.Content = Updates.AviableVersion + "  Módosítva: " + Updates.LastVersionModify;
+                UpdateAvailable();
+                UpdateVer2Lb.Content = Updates.AvailableVersion + "  Módosítva: " + Updates.LastVersionModify;
                 UpdateCountBg.Visibility = Visibility.Visible;
             }
 
@@ -266,7 +266,7 @@ namespace RensaLix
             }));
         }
 
-        public void UpdateAviable()
+        public void UpdateAvailable()
         {
             this.Dispatcher.Invoke((Action)(() =>
             {
@@ -1685,7 +1685,7 @@ namespace RensaLix
 
             int addonUpdCount = 0;
 
-            if (Updates.FFUpdateAviable)
+            if (Updates.FFUpdateAvailable)
             {
                 Updates.AddonsSideColors(2, FFSide);
                 PluginCountBg.Visibility = Visibility.Visible;
@@ -1696,7 +1696,7 @@ namespace RensaLix
                 Updates.AddonsSideColors(1, FFSide);
             }
 
-            if (Updates.MediaInfoAviable)
+            if (Updates.MediaInfoAvailable)
             {
                 Updates.AddonsSideColors(2, MedSide);
                 PluginCountBg.Visibility = Visibility.Visible;
@@ -1707,7 +1707,7 @@ namespace RensaLix
                 Updates.AddonsSideColors(1, MedSide);
             }
 
-            if (Updates.YoutubeAviable)
+            if (Updates.YoutubeAvailable)
             {
                 Updates.AddonsSideColors(2, YTSide);
                 PluginCountBg.Visibility = Visibility.Visible;

@@ -54,8 +54,8 @@ namespace RensaLix
         public static bool UpdateNoCheck = true;
         public static bool UpdateNone = true;
         public static bool UpdateError = false;
-        public static bool AviableNewVersionVienna = false;
-        public static string AviableVersion = "";
+        public static bool AvailableNewVersionVienna = false;
+        public static string AvailableVersion = "";
         public static string LastVersionModify = "";
         public static string VersionHistory = "";
         public static bool HideCMD = false;
@@ -64,24 +64,24 @@ namespace RensaLix
         public static string YoutubeDownloadProgressString = "";
         public static bool YTUptoDate = false;
         public static string YoutubeVersions = "";
-        public static string YoutubeVersionAviable = "";
+        public static string YoutubeVersionAvailable = "";
 
         public static string MediaInfoVersions = "";
         public static string FFMpegVersions = "";
 
-        public static string FFMpegVersionAviable = "";
-        public static string MediaInfoAviableURL = "";
-        public static string PelmeLixAviableVersion = "";
-        public static string PelmeLixAviableURL = "";
+        public static string FFMpegVersionAvailable = "";
+        public static string MediaInfoAvailableURL = "";
+        public static string PelmeLixAvailableVersion = "";
+        public static string PelmeLixAvailableURL = "";
 
-        public static string MediaInfoVersionAviable = "";
-        public static string FFMpegAviableURL = "";
+        public static string MediaInfoVersionAvailable = "";
+        public static string FFMpegAvailableURL = "";
         public static string ViennaDownVersions = "";
 
-        public static bool FFUpdateAviable = false;
-        public static bool MediaInfoAviable = false;
-        public static bool YoutubeAviable = false;
-        public static bool PelmeLixAviable = false;
+        public static bool FFUpdateAvailable = false;
+        public static bool MediaInfoAvailable = false;
+        public static bool YoutubeAvailable = false;
+        public static bool PelmeLixAvailable = false;
         public static bool AddonsUpdateError = false;
         public static bool FFAddonsUpdateError = false;
         public static bool MEDAddonsUpdateError = false;
@@ -315,7 +315,7 @@ namespace RensaLix
                 }
 
                 updater.Download.Click += new RoutedEventHandler(DownClick);
-                updater.verLbl.Content = AviableVersion + " (" + LastVersionModify + ")";
+                updater.verLbl.Content = AvailableVersion + " (" + LastVersionModify + ")";
                 updater.Owner = Window.GetWindow(window);
                 updater.ShowDialog();
             }
@@ -498,16 +498,16 @@ namespace RensaLix
                     SetupPortable = update.IniReadValue("Setup", "PortableSwitch");
                     SetupPortableX64 = update.IniReadValue("Setup", "PortableSwitchX64");
 
-                    YoutubeVersionAviable = update.IniReadValue("YTDownloader", "Version");
-                    FFMpegVersionAviable = update.IniReadValue("FFMPeg", "Version");
-                    MediaInfoVersionAviable = update.IniReadValue("MediaInfo", "Version");
+                    YoutubeVersionAvailable = update.IniReadValue("YTDownloader", "Version");
+                    FFMpegVersionAvailable = update.IniReadValue("FFMPeg", "Version");
+                    MediaInfoVersionAvailable = update.IniReadValue("MediaInfo", "Version");
 
-                    FFMpegAviableURL = update.IniReadValue("FFMPeg", "url");
-                    MediaInfoAviableURL = update.IniReadValue("MediaInfo", "url");
+                    FFMpegAvailableURL = update.IniReadValue("FFMPeg", "url");
+                    MediaInfoAvailableURL = update.IniReadValue("MediaInfo", "url");
 
                     VersionHistory = update.IniReadValue("Update", "VersionHistoryXML");
-                    PelmeLixAviableURL = update.IniReadValue("PelmeLix", "url");
-                    PelmeLixAviableVersion = update.IniReadValue("PelmeLix", "Version");
+                    PelmeLixAvailableURL = update.IniReadValue("PelmeLix", "url");
+                    PelmeLixAvailableVersion = update.IniReadValue("PelmeLix", "Version");
 
                     WebClient client = new WebClient();
                     if (VersionHistory != "")
@@ -545,12 +545,12 @@ namespace RensaLix
             {
                 if ((appVersion.CompareTo(newVersion) < 0) || DateTime.Parse(publicDate) > DateTime.Parse(dt1))
                 {
-                    AviableVersion = newVersion.ToString();
+                    AvailableVersion = newVersion.ToString();
                     LastVersionModify = publicDate;
 
                     ini.IniWriteValue("Updates", "LastUpdateCheck", DateTime.Now.ToLongDateString());
 
-                    AviableNewVersionVienna = true;
+                    AvailableNewVersionVienna = true;
                     UpdateNone = false;
                 }
                 else
@@ -558,7 +558,7 @@ namespace RensaLix
                     if (success)
                     {
                         UpdateNone = true;
-                        AviableNewVersionVienna = false;
+                        AvailableNewVersionVienna = false;
                     }
                 }
             }
@@ -575,9 +575,9 @@ namespace RensaLix
                     build = " " + newVersion.Revision.ToString();
                 }
 
-                if (AviableVersion.EndsWith("0"))
+                if (AvailableVersion.EndsWith("0"))
                 {
-                    AviableVersion = end + build;
+                    AvailableVersion = end + build;
                 }
 
                 LastVersionModify = publicDate;
@@ -699,8 +699,8 @@ namespace RensaLix
         {
             //local
             Thread.Sleep(200);
-                FFUpdateAviable = false;
-                MediaInfoAviable = false;
+                FFUpdateAvailable = false;
+                MediaInfoAvailable = false;
                 AddonsUpdateError = false;
 
                 backgroundWorkerAddons.WorkerSupportsCancellation = true;
@@ -718,17 +718,17 @@ namespace RensaLix
             try
             {
                 Version FFMpegVersion = Version.Parse(FFMpegVersions);
-                Version FFMpegVersionNow = Version.Parse(FFMpegVersionAviable);
+                Version FFMpegVersionNow = Version.Parse(FFMpegVersionAvailable);
                 Version MediaInfoLocalVersion = Version.Parse(MediaInfoVersions);
-                Version MediaInfoVersionNow = Version.Parse(MediaInfoVersionAviable);
+                Version MediaInfoVersionNow = Version.Parse(MediaInfoVersionAvailable);
 
                 Version YoutDVersion = Version.Parse(YoutubeVersions);
-                Version YoutDVersionNow = Version.Parse(YoutubeVersionAviable);
+                Version YoutDVersionNow = Version.Parse(YoutubeVersionAvailable);
                 Version ViennaDLLVersion = Version.Parse(ViennaDownVersions);
                 Version ViennaDLLNow = new Version(1, 0);
-                if(PelmeLixAviableVersion != "")
+                if(PelmeLixAvailableVersion != "")
                 {
-                    ViennaDLLNow = Version.Parse(PelmeLixAviableVersion);
+                    ViennaDLLNow = Version.Parse(PelmeLixAvailableVersion);
                 }
                 
                 //FFMpeg
@@ -736,12 +736,12 @@ namespace RensaLix
                 {
                     Application.Current.Dispatcher.Invoke(new Action(() =>
                     {
-                        FFUpdateAviable = true;
+                        FFUpdateAvailable = true;
                     }));
                 }
                 else
                 {
-                    FFUpdateAviable = false;
+                    FFUpdateAvailable = false;
                 }
 
                 //MediaInfo
@@ -749,12 +749,12 @@ namespace RensaLix
                 {
                     Application.Current.Dispatcher.Invoke(new Action(() =>
                     {
-                        MediaInfoAviable = true;
+                        MediaInfoAvailable = true;
                     }));
                 }
                 else
                 {
-                    MediaInfoAviable = false;
+                    MediaInfoAvailable = false;
                 }
 
                 //Youtube-DL
@@ -762,12 +762,12 @@ namespace RensaLix
                 {
                     Application.Current.Dispatcher.Invoke(new Action(() =>
                     {
-                        YoutubeAviable = true;
+                        YoutubeAvailable = true;
                     }));
                 }
                 else
                 {
-                    YoutubeAviable = false;
+                    YoutubeAvailable = false;
                 }
 
                 //PelmeLix
@@ -775,12 +775,12 @@ namespace RensaLix
                 {
                     Application.Current.Dispatcher.Invoke(new Action(() =>
                     {
-                        PelmeLixAviable = true;
+                        PelmeLixAvailable = true;
                     }));
                 }
                 else
                 {
-                    PelmeLixAviable = false;
+                    PelmeLixAvailable = false;
                 }
 
             }
@@ -791,14 +791,14 @@ namespace RensaLix
 
             if (AutoAddonUpdate)
             {
-                if (MediaInfoAviable)
+                if (MediaInfoAvailable)
                 {
                     MediaInfoAddonDownload();
                 }
 
                 YoutubeAddonDownload();
 
-                if (PelmeLixAviable)
+                if (PelmeLixAvailable)
                 {
                     PelmeLixAddonDownload();
                 }
@@ -942,7 +942,7 @@ namespace RensaLix
                     WebClient client = new WebClient();
                     client.DownloadProgressChanged += client_ffDownloadProgressChanged;
                     client.DownloadFileCompleted += client_ffDownloadFileCompleted;
-                    client.DownloadFileAsync(new Uri(FFMpegAviableURL), temp + "\\rensalix\\Update\\FFMpeg.7z");
+                    client.DownloadFileAsync(new Uri(FFMpegAvailableURL), temp + "\\rensalix\\Update\\FFMpeg.7z");
                 });
                 thread.Start();
             }
@@ -1047,7 +1047,7 @@ namespace RensaLix
                     WebClient client = new WebClient();
                     client.DownloadProgressChanged += client_mediainfoDownloadProgressChanged;
                     client.DownloadFileCompleted += client_mediainfoDownloadFileCompleted;
-                    client.DownloadFileAsync(new Uri(MediaInfoAviableURL), temp + "\\rensalix\\Update\\MediaInfo.7z");
+                    client.DownloadFileAsync(new Uri(MediaInfoAvailableURL), temp + "\\rensalix\\Update\\MediaInfo.7z");
                 });
                 thread.Start();
             }
@@ -1154,7 +1154,7 @@ namespace RensaLix
                     WebClient client = new WebClient();
                     client.DownloadProgressChanged += client_pelmeLixDownloadProgressChanged;
                     client.DownloadFileCompleted += client_pelmeLixDownloadFileCompleted;
-                    client.DownloadFileAsync(new Uri(PelmeLixAviableURL), temp + "\\rensalix\\Update\\VienaDown.7z");
+                    client.DownloadFileAsync(new Uri(PelmeLixAvailableURL), temp + "\\rensalix\\Update\\VienaDown.7z");
                 });
                 thread.Start();
             }
