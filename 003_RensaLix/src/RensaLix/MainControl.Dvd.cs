@@ -904,11 +904,11 @@ namespace RensaLix
 
             // Fires once the scheduled time has been reached or passed, then stops the timer so
             // the download starts only once.
-            if (SheduledTime.Subtract(now).TotalSeconds <= 0)
+            if (ScheduledTime.Subtract(now).TotalSeconds <= 0)
             {
                 DownScheduleStart.Stop();
                 scheduleDownBt.IsChecked = false;
-                IsSheduleDown = false;
+                IsScheduleDown = false;
                 MediaDownload();
             }
         }
@@ -916,8 +916,8 @@ namespace RensaLix
         private void schedule_SendTime(DateTime time)
         {
             scheduleDownBt.IsChecked = true;
-            SheduledTime = time;
-            IsSheduleDown = true;
+            ScheduledTime = time;
+            IsScheduleDown = true;
             DownScheduleStart.Start();
         }
 
@@ -927,7 +927,7 @@ namespace RensaLix
 
         private void scheduleDownBt_Unchecked(object sender, RoutedEventArgs e)
         {
-            IsSheduleDown = false;
+            IsScheduleDown = false;
             DownScheduleStart.Stop();
         }
 

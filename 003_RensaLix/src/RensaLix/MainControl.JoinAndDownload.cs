@@ -670,7 +670,7 @@ namespace RensaLix
 
             // When a scheduled download is pending, nothing starts here. Otherwise a single clip
             // starts downloading straight away.
-            if (!IsSheduleDown)
+            if (!IsScheduleDown)
             {
                 if (isListDownload == false)
                 {
@@ -691,7 +691,7 @@ namespace RensaLix
                 {
                     VideoListAddedCount = 0;
                     DownloadVideoList.addingCount = 0;
-                    if (!IsSheduleDown)
+                    if (!IsScheduleDown)
                         MediaDownload();
                     isListDownload = false;
                     VideoListAddedCount = 0;

@@ -347,7 +347,7 @@ namespace RensaLix
                 NormalView.IsChecked = true;
             }
             // The custom aspect button is hidden in compact view and shown again in normal view.
-            asceptcusBt.Visibility = Visibility.Collapsed;
+            aspectcusBt.Visibility = Visibility.Collapsed;
         }
 
         /// <summary>
@@ -363,7 +363,7 @@ namespace RensaLix
             {
                 CompactView.IsChecked = true;
             }
-            asceptcusBt.Visibility = Visibility.Visible;
+            aspectcusBt.Visibility = Visibility.Visible;
         }
 
         /// <summary>
@@ -716,14 +716,14 @@ namespace RensaLix
         /// <summary>
         /// Video resizem AspectRatio 16:9
         /// </summary>
-        private void asceptwBt_Checked(object sender, RoutedEventArgs e)
+        private void aspectwBt_Checked(object sender, RoutedEventArgs e)
         {
             // LoadedWindow guards against Checked events raised while the markup is loading, so
             // those initial values do not overwrite the aspect setting.
             if (LoadedWindow)
             {
-                asceptsBt.IsChecked = false;
-                asceptcusBt.IsChecked = false;
+                aspectsBt.IsChecked = false;
+                aspectcusBt.IsChecked = false;
                 // Each aspect button unchecks the other two, so at most one aspect is active.
                 ViennaConv.FFMPEG.videoaspect = "16:9";
             }
@@ -732,12 +732,12 @@ namespace RensaLix
         /// <summary>
         /// Video resizem AspectRatio 4:3
         /// </summary>
-        private void asceptsBt_Checked(object sender, RoutedEventArgs e)
+        private void aspectsBt_Checked(object sender, RoutedEventArgs e)
         {
             if (LoadedWindow)
             {
-                asceptwBt.IsChecked = false;
-                asceptcusBt.IsChecked = false;
+                aspectwBt.IsChecked = false;
+                aspectcusBt.IsChecked = false;
                 ViennaConv.FFMPEG.videoaspect = "4:3";
             }
         }
@@ -745,7 +745,7 @@ namespace RensaLix
         /// <summary>
         /// Open resolution windows --> Video resizem Custom AspectRatio
         /// </summary>
-        private void asceptcusBt_Checked(object sender, RoutedEventArgs e)
+        private void aspectcusBt_Checked(object sender, RoutedEventArgs e)
         {
             if (LoadedWindow)
             {
@@ -754,15 +754,15 @@ namespace RensaLix
                 ScreenResolution frm = new ScreenResolution();
                 frm.Owner = Window.GetWindow(this);
                 frm.ShowDialog();
-                asceptwBt.IsChecked = false;
-                asceptsBt.IsChecked = false;
+                aspectwBt.IsChecked = false;
+                aspectsBt.IsChecked = false;
             }
         }
 
         /// <summary>
         /// Video resizem AspectRatio clear
         /// </summary>
-        private void asceptwBt_Unchecked(object sender, RoutedEventArgs e)
+        private void aspectwBt_Unchecked(object sender, RoutedEventArgs e)
         {
             if (LoadedWindow)
             {

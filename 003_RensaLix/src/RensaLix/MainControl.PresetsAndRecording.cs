@@ -182,19 +182,19 @@ namespace RensaLix
                                 // than "16:9" or "4:3" clears both.
                                 if (presetXML.Element("AscpetRatio").Value == "16:9")
                                 {
-                                    asceptwBt.IsChecked = true;
+                                    aspectwBt.IsChecked = true;
                                 }
                                 else
                                 {
-                                    asceptwBt.IsChecked = false;
+                                    aspectwBt.IsChecked = false;
                                 }
                                 if (presetXML.Element("AscpetRatio").Value == "4:3")
                                 {
-                                    asceptsBt.IsChecked = true;
+                                    aspectsBt.IsChecked = true;
                                 }
                                 else
                                 {
-                                    asceptsBt.IsChecked = false;
+                                    aspectsBt.IsChecked = false;
                                 }
                             }
                             // CodecsLabels runs once for every preset in the category, not only

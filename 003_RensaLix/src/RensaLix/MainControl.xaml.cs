@@ -96,8 +96,8 @@ namespace RensaLix
         private ListViewItemsData ListviewObjectDVD;
         private bool isNormalWindow = true;
         private bool isListDownload = false;
-        private bool IsSheduleDown = false;
-        private DateTime SheduledTime;
+        private bool IsScheduleDown = false;
+        private DateTime ScheduledTime;
         private DispatcherTimer DownScheduleStart = new DispatcherTimer();
         private bool DownloadIsPaused = false;
         private bool DownloadBtEnable = false;

@@ -43,7 +43,7 @@ namespace RensaLix
         bool newvcodecs = false;
 
 
-        bool CondecsLoaded = false;
+        bool CodecsLoaded = false;
         string Beta = "";
         string quote = "\"";
 
@@ -419,11 +419,11 @@ namespace RensaLix
             ToggleUncheck();
             Toggle2.IsChecked = true;
 
-            if (!CondecsLoaded)
+            if (!CodecsLoaded)
             {
                 CodecsPageLoad();
             }
-            CondecsLoaded = true;
+            CodecsLoaded = true;
         }
 
         private void menu3_Click(object sender, RoutedEventArgs e)
@@ -602,7 +602,7 @@ namespace RensaLix
 
         private void okButton_Click(object sender, RoutedEventArgs e)
         {
-            if (!CondecsLoaded)
+            if (!CodecsLoaded)
             {
                 CodecsPageLoad();
             }
